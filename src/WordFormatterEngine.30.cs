@@ -1,0 +1,6 @@
+namespace WordPRIRENIA0AddIn
+{
+    public static partial class WordFormatterEngine
+    {
+    }
+}

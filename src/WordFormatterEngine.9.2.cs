@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+
+namespace WordPRIRENIA0AddIn
+{
+    public static partial class WordFormatterEngine
+    {
+        public static void ClearHighlightsInWord(object wordAppObj)
+        {
+            dynamic app = wordAppObj;
+            dynamic doc = app.GetActiveDocument();
+            if (doc == null) return;
+
+            // The whole document's highlighting is cleared as one undo step; setting the colour
+            // index to 0 removes highlights of every colour, not only those from error checks.
+            ExecuteWithUndo(wordAppObj, "Xóa tô màu kiểm tra lỗi", () =>
+            {
+                doc.Content.HighlightColorIndex = 0;
+            });
+        }
+
+        public static int FixAllSpellingAndCase(object wordAppObj, AddInConfig config)
+        {
+            dynamic app = wordAppObj;
+            dynamic doc = app.GetActiveDocument();
+            if (doc == null) return 0;
+
+            int fixedParagraphs = 0;
+            ExecuteWithUndo(wordAppObj, "Sửa chính tả & viết hoa NĐ 30", () =>
+            {
+                int pCount = doc.Paragraphs.Count;
+                // Word paragraphs are 1-based, so the loop runs 1..pCount inclusive.
+                for (int pi = 1; pi <= pCount; pi++)
+                {
+                    object paraObj = doc.Paragraphs[pi];
+                    dynamic para = paraObj;
+                    dynamic r = para.Range;
+
+                    string raw = r.Text ?? "";
+                    if (string.IsNullOrWhiteSpace(raw)) continue;
+
+                    // Checks only the paragraph's first character; paragraphs under two characters
+                    // are always re-fonted, and a mismatch on a later character alone is left
+                    // untouched.
+                    bool needsSync = para.Range.Characters.Count < 2 || para.Range.Characters[1].Font.Name != config.FontName || para.Range.Characters[1].Font.Size != (float)config.FontSize;
+                    if (needsSync)
+                    {
+                        r.Font.Name = config.FontName;
+                        r.Font.Size = (float)config.FontSize;
+                    }
+
+                    // Runs after the font sync, but only its return value counts: a paragraph
+                    // whose font alone was changed is not added to the total.
+                    int localFix = CorrectGovSpellingAndCase(wordAppObj, r, config, false);
+                    if (localFix > 0)
+                    {
+                        fixedParagraphs++;
+                    }
+                }
+            }
+            );
+            return fixedParagraphs;
+        }
+    }
+}
