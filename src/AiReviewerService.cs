@@ -258,7 +258,7 @@ namespace WordPRIRENIA0AddIn
         {
             switch (config.AiProviderType)
             {
-                case AiProvider.Gemini:
+                case AiProvider.GoogleGemini:
                     return CallGemini(prompt, config);
                 case AiProvider.OpenAiCompatible:
                 // Unrecognised provider values are handled as OpenAI-compatible.

@@ -5,6 +5,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
+using Extensibility;
+using Microsoft.Office.Core;
 
 namespace WordPRIRENIA0AddIn
 {

@@ -1,5 +1,4 @@
 using System;
-using WordPRIRENIA0AddIn.Core;
 
 namespace WordPRIRENIA0AddIn
 {

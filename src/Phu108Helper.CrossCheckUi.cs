@@ -134,7 +134,7 @@ namespace WordPRIRENIA0AddIn
                 // item rather than by index into the issue list.
                 item.Tag = issue;
 
-                if (issue.Severity == IssueSeverity.High)
+                if (issue.Severity == IssueSeverity.Error)
                 {
                     item.ForeColor = Color.FromArgb(185, 28, 28); // red
                 }

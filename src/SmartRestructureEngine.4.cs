@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using WordPRIRENIA0AddIn.Models;
-using WordPRIRENIA0AddIn.Services;
 using System.Text.RegularExpressions;
 
 namespace WordPRIRENIA0AddIn

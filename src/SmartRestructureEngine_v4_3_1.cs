@@ -35,12 +35,12 @@ namespace WordPRIRENIA0AddIn {
                 } catch {}
 
                 // STEP 2: Paragraph split and merge
-                WordSegmentHelper.AutoSplitAndMergeInWord(doc, out int splitCount, out int mergedCount);
+                AutoSplitAndMergeInWord(doc, out int splitCount, out int mergedCount);
                 summary.SplitParagraphsCount = splitCount;
                 summary.MergedParagraphsCount = mergedCount;
 
                 // Detect Genre from top lines
-                List<string> topLines = WordSegmentHelper.CollectTopDocumentLines(doc, 45);
+                List<string> topLines = CollectTopDocumentLines(doc, 45);
                 DetectedGenreInfo genreInfo = DetectDocumentGenre(topLines);
                 summary.DetectedGenre = genreInfo;
                 
@@ -53,11 +53,11 @@ namespace WordPRIRENIA0AddIn {
                 // Lesson-plan documents keep their own header and signature block, so both
                 // rebuilds are skipped for that standard.
                 if (spec.StandardType != DocumentStandardType.CV5512_GiaoAn) {
-                    summary.HeaderStandardized = WordSegmentHelper.NormalizeOrRebuildHeader(doc, spec, profile, genreInfo);
+                    summary.HeaderStandardized = NormalizeOrRebuildHeader(doc, spec, profile, genreInfo);
                 }
 
                 if (spec.StandardType != DocumentStandardType.CV5512_GiaoAn) {
-                    summary.FooterStandardized = WordSegmentHelper.NormalizeOrRebuildFooter(doc, effectiveConfig, profile);
+                    summary.FooterStandardized = NormalizeOrRebuildFooter(doc, effectiveConfig, profile);
                 }
 
                 // Cleanup & Format
@@ -72,7 +72,7 @@ namespace WordPRIRENIA0AddIn {
                 summary.TablesFormattedCount = WordFormatterEngine.FormatAdministrativeTables(wordAppObj, effectiveConfig);
                 
                 // Fix legal basis punctuation, spelling and case
-                WordSegmentHelper.NormalizeLegalBasisPunctuationInWord(doc);
+                NormalizeLegalBasisPunctuationInWord(doc);
                 // Runs after punctuation normalisation so spelling and case see the corrected
                 // legal-basis text.
                 summary.SpellingParagraphsFixed = WordFormatterEngine.FixAllSpellingAndCase(wordAppObj, effectiveConfig);

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Web.Script.Serialization;
-using Excel = Microsoft.Office.Interop.Excel;
-using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace WordPRIRENIA0AddIn

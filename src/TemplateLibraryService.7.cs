@@ -3,7 +3,6 @@ using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using DialogResult = System.Windows.Forms.DialogResult;
 using System.Collections.Generic;
-using WordPRIRENIA0AddIn.Services;
 
 namespace WordPRIRENIA0AddIn
 {

@@ -283,9 +283,9 @@ namespace WordPRIRENIA0AddIn
 
                             // 2.1 Quốc hiệu
                             dynamic newHeaderCell1 = table.Cell(1, 1);
-                            // An empty or blank Organization falls back to a fixed organization
+                            // An empty or blank issuing agency falls back to a fixed organization
                             // name.
-                            string line1 = (!string.IsNullOrWhiteSpace(config.Organization)) ? config.Organization.ToUpper() : "UBND TỈNH BẮC NINH";
+                            string line1 = (!string.IsNullOrWhiteSpace(config.GetActiveProfile().IssuingAgency)) ? config.GetActiveProfile().IssuingAgency.ToUpper() : "UBND TỈNH BẮC NINH";
 
                             // Each "\r" starts a new paragraph inside the cell, so the header
                             // shows three lines.

@@ -24,7 +24,7 @@ namespace WordPRIRENIA0AddIn
             {
                 foreach (var f in report.Findings)
                 {
-                    string cls = f.Severity == FindingSeverity.Error ? "err" : "warn";
+                    string cls = f.Severity == IssueSeverity.Error ? "err" : "warn";
                     sb.AppendLine(string.Format(
                         "<tr class='{0}'><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td><td>{5}</td></tr>",
                         cls,
@@ -61,7 +61,7 @@ namespace WordPRIRENIA0AddIn
                 // Fallback: dùng nhận diện thể loại văn bản của SmartRestructureEngine
                 var gen = SmartRestructureEngine.DetectDocumentGenre(rawLines);
                 // The genre name is used only for non-CongVan documents with the GENERIC standard.
-                if (gen != null && !gen.IsCongVan && gen.Standard == GenreStandard.GENERIC)
+                if (gen != null && !gen.IsCongVan && gen.Standard == DocumentStandardType.PRIRENIA0_HanhChinh)
                 {
                     return (gen.GenreDisplayName ?? "").ToUpper(CultureInfo.GetCultureInfo("vi-VN"));
                 }

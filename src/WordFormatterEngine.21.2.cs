@@ -13,7 +13,7 @@ namespace WordPRIRENIA0AddIn
         /// GĐ1 P2.0: Vectorized RemoveExtraSpaces
         /// Sử dụng Find & Replace bằng wildcard để dọn khoảng trắng thừa nhanh như chớp.
         /// </summary>
-        public static int RemoveExtraSpaces(dynamic wordAppObj)
+        public static int RemoveExtraSpaces(object wordAppObj)
         {
             // With no active document, nothing is recorded for undo and 0 is returned.
             var doc = WordFormatterEngine.GetActiveDocument(wordAppObj);

@@ -6,7 +6,7 @@ namespace WordPRIRENIA0AddIn
     /// Formats table-cell paragraphs through late-bound Word COM calls, so member errors surface
     /// only at run time.
     /// </summary>
-    public static class WordFormatterEngine
+    public static partial class WordFormatterEngine
     {
         /// <summary>Adds or removes an automatic bottom underline on a table cell range.</summary>
         public static void ApplyShortCellUnderline(dynamic cellRange, bool addLine, float indentPt)

@@ -9,7 +9,7 @@ namespace WordPRIRENIA0AddIn
         /// Inserts the agency header table at the start of the document as a single undo step; does
         /// nothing when no document is active.
         /// </summary>
-        public static void InsertStandardHeaderBlock(dynamic wordAppObj, AddInConfig config)
+        public static void InsertStandardHeaderBlock(object wordAppObj, AddInConfig config)
         {
             dynamic doc = GetActiveDocument(wordAppObj);
             if (doc == null) return;

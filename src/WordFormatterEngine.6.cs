@@ -38,7 +38,7 @@ namespace WordPRIRENIA0AddIn
 
                 // Legacy-encoded paragraphs get no preview, but they still become the
                 // previous-paragraph context for the next Unicode paragraph.
-                if (VietnameseEncodingConverter.DetectEncodingFromFont(fontName) != VietnameseSourceEncoding.Unicode)
+                if (VietnameseEncodingConverter.DetectEncodingFromFont(fontName) != LegacyEncodingType.None)
                 {
                     lastText = trimmed;
                     continue;
@@ -126,7 +126,7 @@ namespace WordPRIRENIA0AddIn
             {
                 foreach (TextFinding f in findings)
                 {
-                    if (f.Category == FindingCategory.Form || f.Category == FindingCategory.Spell || f.Category == FindingCategory.Capitalization)
+                    if (f.Category == IssueCategory.HeaderAndStructure || f.Category == IssueCategory.SpellingAndPunctuation || f.Category == IssueCategory.CapitalizationPRIRENIA0)
                     {
                         try
                         {

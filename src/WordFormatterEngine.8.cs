@@ -19,7 +19,7 @@ namespace WordPRIRENIA0AddIn
                 return convertedCount > 0;
             }
 
-            if (finding.Category == IssueCategory.PageArrangement)
+            if (finding.Category == IssueCategory.PageAndMargin)
             {
                 // Document-wide fixes report true whatever they changed.
                 FormatPageAndMargins(wordAppObj, config);

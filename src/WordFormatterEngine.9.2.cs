@@ -23,7 +23,7 @@ namespace WordPRIRENIA0AddIn
         public static int FixAllSpellingAndCase(object wordAppObj, AddInConfig config)
         {
             dynamic app = wordAppObj;
-            dynamic doc = app.GetActiveDocument();
+            dynamic doc = GetActiveDocument(app);
             if (doc == null) return 0;
 
             int fixedParagraphs = 0;
@@ -43,11 +43,11 @@ namespace WordPRIRENIA0AddIn
                     // Checks only the paragraph's first character; paragraphs under two characters
                     // are always re-fonted, and a mismatch on a later character alone is left
                     // untouched.
-                    bool needsSync = para.Range.Characters.Count < 2 || para.Range.Characters[1].Font.Name != config.FontName || para.Range.Characters[1].Font.Size != (float)config.FontSize;
+                    bool needsSync = para.Range.Characters.Count < 2 || para.Range.Characters[1].Font.Name != "Times New Roman" || para.Range.Characters[1].Font.Size != (float)config.BodyFontSizePt;
                     if (needsSync)
                     {
-                        r.Font.Name = config.FontName;
-                        r.Font.Size = (float)config.FontSize;
+                        r.Font.Name = "Times New Roman";
+                        r.Font.Size = (float)config.BodyFontSizePt;
                     }
 
                     // Runs after the font sync, but only its return value counts: a paragraph
