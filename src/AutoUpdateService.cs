@@ -21,7 +21,7 @@ namespace WordPRIRENIA0AddIn
         public const string DefaultGithubManifestUrl = "https://raw.githubusercontent.com/example-user/my-project/main/Plugin%20cho%20word/version.json";
         public const string DefaultGithubSetupUrl = "https://raw.githubusercontent.com/example-user/my-project/main/Plugin%20cho%20word/release/WordPRIRENIA0Setup.exe";
 
-        private const string LicenseApiBase = "https://script.google.com/macros/s/YOUR_SCRIPT_DEPLOYMENT_ID/exec";
+        private static string LicenseApiBase { get { return LicenseService.ApiBase; } }
 
         private static int _bgCheckRunning = 0;
 
