@@ -525,8 +525,8 @@ namespace WordStub
             foreach (int k in S.ParasIn(R.s, R.e - 1).ToList())
             {
                 if (i >= entries.Count) break;
-                var styleName = "TOC " + entries[i++].Item2;
-                S.PF[S.Marks[k]].Style = styleName;
+                S.PF[S.Marks[k]] = new ParaFmt { Style = "TOC " + entries[i++].Item2 };
+                S.SetChars(S.ParaStart(k), S.Marks[k] + 1, c => { c.Name = null; c.Size = null; c.Bold = null; c.Italic = null; c.Underline = null; c.Color = null; c.Highlight = null; });
             }
         }
         public void UpdatePageNumbers() { Update(); }

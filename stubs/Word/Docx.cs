@@ -526,15 +526,13 @@ namespace WordStub
                 while (i <= m)
                 {
                     for (int c = 0; c < comments.Count; c++)
-                    {
                         if (comments[c].ScopeR.s == i) p.Append(new W.CommentRangeStart { Id = c.ToString() });
-                        if (comments[c].ScopeR.e == i || (comments[c].ScopeR.e > m && i == m && comments[c].ScopeR.s <= m))
+                    for (int c = 0; c < comments.Count; c++)
+                        if (comments[c].ScopeR.e == i || (i == m && m == S.Length - 1 && comments[c].ScopeR.e > m))
                         {
-                            if (comments[c].ScopeR.e != i && comments[c].ScopeR.e <= m) continue;
                             p.Append(new W.CommentRangeEnd { Id = c.ToString() });
                             p.Append(new W.Run(new W.CommentReference { Id = c.ToString() }));
                         }
-                    }
                     if (i == m) break;
                     var f = S.Fields.FirstOrDefault(x => x.R.s == i && x.R.e > i);
                     if (f != null)

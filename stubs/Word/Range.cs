@@ -59,7 +59,8 @@ namespace WordStub
         public string Text
         {
             get { return S.TextOf(s, e); }
-            set { int at = S.Replace(s, e, value); s = at; e = at + Norm(value).Length; }
+            // Cell, row and final paragraph marks stay and the range keeps them, as in Word.
+            set { int at = S.Replace(s, e, value); s = at; e = Math.Max(e, at + Norm(value).Length); }
         }
         static string Norm(string t) { return (t ?? "").Replace("\r\n", "\r"); }
 
