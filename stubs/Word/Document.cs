@@ -272,13 +272,12 @@ namespace WordStub
     public class HeaderFooter
     {
         internal readonly Section Sec;
-        internal readonly bool IsHeader;
+        public bool IsHeader { get; }
         internal Story Own;
         internal bool Linked;
         internal HeaderFooter(Section sec, int index, bool header) { Sec = sec; Index = index; IsHeader = header; Linked = sec.D.SectionList.Count > 0; }
 
         public int Index { get; }
-        public bool IsHeaderProp { get { return IsHeader; } }
         public bool Exists { get { return Index == 1 || (Index == 2 ? Sec.DiffFirst : Sec.OddEven); } set { } }
         internal HeaderFooter Source
         {

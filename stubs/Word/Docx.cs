@@ -72,9 +72,11 @@ namespace WordStub
         {
             var ids = new Dictionary<string, string>();
             var styles = part?.Styles;
-            if (styles == null) return ids;
-            var defaults = styles.DocDefaults;
             var n = d.StyleList.Normal;
+            // Without styles or defaults in the file, Word shows Times New Roman 10 pt, single spaced.
+            n.CF = new CharFmt(); n.PF = new ParaFmt();
+            if (styles == null) { n.CF.Name = "Times New Roman"; n.CF.Size = 10; return ids; }
+            var defaults = styles.DocDefaults;
             foreach (var st in styles.Elements<W.Style>())
             {
                 string id = st.StyleId?.Value, name = st.StyleName?.Val?.Value ?? id;

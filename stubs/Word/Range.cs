@@ -110,11 +110,15 @@ namespace WordStub
         public ParagraphFormat ParagraphFormat { get { return new ParagraphFormat(this); } }
         public ParagraphFormat Format { get { return ParagraphFormat; } }
 
+        /// <summary>The value all characters share, else null; paragraph marks count only when
+        /// the range holds nothing else.</summary>
         internal object Uniform(Func<int, object> at)
         {
             if (e <= s) return at(s);
-            object first = at(s);
-            for (int i = s + 1; i < e; i++) if (!Equals(at(i), first)) return null;
+            var idx = Enumerable.Range(s, e - s).Where(i => i < S.Length && !S.IsMark(i)).ToList();
+            if (idx.Count == 0) idx = Enumerable.Range(s, e - s).ToList();
+            object first = at(idx[0]);
+            foreach (int i in idx) if (!Equals(at(i), first)) return null;
             return first;
         }
 
