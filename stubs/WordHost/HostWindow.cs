@@ -1,0 +1,128 @@
+// Stand-in for Word's window: the add-in's ribbon (tabs, groups, menus, buttons with their
+// images) above the document's text, and the add-in's task panes docked on the right.
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+
+namespace WordHost
+{
+    public class HostWindow : Form
+    {
+        private readonly AddInHost _host;
+        private readonly dynamic _word;
+        private readonly TabControl _ribbon = new TabControl { Dock = DockStyle.Top, Height = 150 };
+        private readonly TextBox _text = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Font = new Font("Times New Roman", 12f) };
+        private readonly Panel _paneArea = new Panel { Dock = DockStyle.Right, Width = 0 };
+
+        public HostWindow(object wordApplication)
+        {
+            _word = wordApplication;
+            Text = "Word (stand-in)";
+            Size = new Size(1200, 800);
+            Controls.Add(_text);
+            Controls.Add(_paneArea);
+            Controls.Add(_ribbon);
+            _host = new AddInHost(wordApplication, ShowPane);
+            Load += delegate { _host.Connect(); BuildRibbon(); RefreshDocument(); };
+            FormClosed += delegate { _host.Disconnect(); };
+        }
+
+        private void BuildRibbon()
+        {
+            XNamespace ns = _host.Ribbon.Root.Name.Namespace;
+            foreach (XElement tab in _host.Ribbon.Descendants(ns + "tab"))
+            {
+                var page = new TabPage((string)tab.Attribute("label"));
+                var groups = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, AutoScroll = true };
+                foreach (XElement group in tab.Elements(ns + "group"))
+                {
+                    var box = new GroupBox { Text = (string)group.Attribute("label"), AutoSize = true, Height = 120 };
+                    var items = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = true, Height = 100 };
+                    foreach (XElement item in group.Elements()) items.Controls.Add(MakeControl(item, ns));
+                    box.Controls.Add(items);
+                    groups.Controls.Add(box);
+                }
+                page.Controls.Add(groups);
+                _ribbon.TabPages.Add(page);
+            }
+        }
+
+        private Control MakeControl(XElement item, XNamespace ns)
+        {
+            bool large = (string)item.Attribute("size") == "large";
+            var button = new Button
+            {
+                Text = (string)item.Attribute("label"),
+                Image = GetImage(item, large ? 32 : 16),
+                TextImageRelation = large ? TextImageRelation.ImageAboveText : TextImageRelation.ImageBeforeText,
+                AutoSize = true,
+                Tag = (string)item.Attribute("id")
+            };
+            if (item.Name == ns + "menu")
+            {
+                var menu = new ContextMenuStrip();
+                foreach (XElement sub in item.Elements())
+                {
+                    if (sub.Name == ns + "menuSeparator") { menu.Items.Add(new ToolStripSeparator()); continue; }
+                    var entry = new ToolStripMenuItem((string)sub.Attribute("label"), GetImage(sub, 16));
+                    XElement target = sub;
+                    entry.Click += delegate { RunAction(target); };
+                    menu.Items.Add(entry);
+                }
+                button.Click += delegate { menu.Show(button, new Point(0, button.Height)); };
+            }
+            else
+            {
+                button.Click += delegate { RunAction(item); };
+            }
+            return button;
+        }
+
+        private Image GetImage(XElement item, int size)
+        {
+            string callback = (string)item.Attribute("getImage");
+            if (callback == null) return null;
+            object picture = _host.Invoke(callback, new RibbonControl((string)item.Attribute("id")));
+            Image image = picture as Image;
+            if (image == null)
+            {
+                // Mono has no COM pictures, so the add-in's IPictureDisp conversion yields nothing;
+                // the bitmap it would have converted is taken from its icon factory instead.
+                Type factory = _host.AddIn.GetType().Assembly.GetType("WordPRIRENIA0AddIn.RibbonIconFactory");
+                MethodInfo get = factory == null ? null : factory.GetMethod("GetIconBitmap", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                if (get != null) image = get.Invoke(null, new object[] { (string)item.Attribute("id") }) as Image;
+            }
+            return image == null ? null : new Bitmap(image, new Size(size, size));
+        }
+
+        private void RunAction(XElement item)
+        {
+            string callback = (string)item.Attribute("onAction");
+            if (callback == null) return;
+            _host.Invoke(callback, new RibbonControl((string)item.Attribute("id")));
+            RefreshDocument();
+        }
+
+        private void RefreshDocument()
+        {
+            try
+            {
+                _text.Text = (int)_word.Documents.Count > 0 ? ((string)_word.ActiveDocument.Content.Text).Replace("\r", "\r\n") : "";
+            }
+            catch (Exception ex) { _text.Text = ex.Message; }
+        }
+
+        private void ShowPane(TaskPane pane)
+        {
+            if (pane.ContentControl.Parent != _paneArea)
+            {
+                pane.ContentControl.Dock = DockStyle.Fill;
+                _paneArea.Controls.Add(pane.ContentControl);
+            }
+            _paneArea.Width = _paneArea.Controls.Cast<Control>().Any(c => c.Visible) ? pane.Width : 0;
+        }
+    }
+}
