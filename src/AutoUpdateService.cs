@@ -168,7 +168,7 @@ namespace WordPRIRENIA0AddIn
 
             try
             {
-                string raw = HttpGetString(DefaultGithubManifestUrl, 6500);
+                string raw = HttpGetString(Environment.GetEnvironmentVariable("WORDPRIRENIA0_UPDATE_MANIFEST_URL") ?? DefaultGithubManifestUrl, 6500);
                 UpdateManifestInfo info = ParseManifestJson(raw, current);
                 SaveCheckTimestamp(null);
                 return info;

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace WordPRIRENIA0AddIn.Tests
 {
+    [Collection("AppData")]
     public class AddInConfigTests
     {
         [Fact]

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AiStub;
+using WordPRIRENIA0AddIn;
+using Xunit;
+
+namespace WordPRIRENIA0AddIn.Tests
+{
+    [Collection("AppData")]
+    public class AiAndUpdateTests
+    {
+        private static AddInConfig LocalAi(AiServer server)
+        {
+            return new AddInConfig { AiProviderType = AiProvider.OpenAiCompatible, AiEndpointUrl = server.BaseUrl + "v1/chat/completions", AiModelName = "qwen2.5:7b" };
+        }
+
+        [Fact]
+        public void Review_ThroughStandIn_GivesSuggestionsOnWordsOfTheText()
+        {
+            string text = "Ủy ban nhân dân tỉnh yêu cầu các sở sử lý dứt điểm hồ sơ tồn đọng. báo cáo gửi về Sở Nội vụ .";
+            var server = new AiServer();
+            try
+            {
+                List<AiSuggestion> list = AiReviewerService.ReviewDocument(text, AiReviewMode.ComprehensiveProofread, LocalAi(server), null);
+                Assert.All(list, s => Assert.Contains(s.Original, text));
+                Assert.Contains(list, s => s.Original == "sử lý" && s.Suggested == "xử lý");
+                Assert.Contains(list, s => s.Original == "đọng. báo" && s.Suggested == "đọng. Báo");
+                Assert.Contains(list, s => s.Original == "vụ ." && s.Suggested == "vụ.");
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void Draft_ThroughStandIn_IsBuiltFromTheRequest()
+        {
+            var server = new AiServer();
+            try
+            {
+                var profile = new AgencyProfile { ProfileName = "Sở", IssuingAgency = "SỞ NỘI VỤ", SignerTitle = "GIÁM ĐỐC" };
+                AiDraftResult draft = AiReviewerService.DraftAdministrativeDocument(TemplateKind.CongVan,
+                    "Đôn đốc nộp báo cáo cải cách hành chính quý III gửi các phòng chuyên môn. Hạn nộp trước ngày 15/9", profile, LocalAi(server));
+                Assert.Equal("V/v đôn đốc nộp báo cáo cải cách hành chính quý III gửi các phòng chuyên môn", draft.Summary);
+                Assert.Equal("Kính gửi: Các phòng chuyên môn.", draft.RecipientOrBasis);
+                Assert.Contains("Hạn nộp trước ngày 15/9.", draft.BodyParagraphs);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void SettingsForm_Save_IsReadBackByLoad()
+        {
+            using (var form = new SettingsForm(new AddInConfig(), 3))
+            {
+                Func<string, object> field = n => typeof(SettingsForm).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                ((NumericUpDown)field("_numLeft")).Value = 32.5m;
+                ((NumericUpDown)field("_numIndent")).Value = 1.0m;
+                ((ComboBox)field("_cmbToneStyle")).SelectedIndex = 1;
+                ((TextBox)field("_txtIssuingAgency")).Text = "UBND XÃ AN BÌNH";
+                ((ComboBox)field("_cmbAiProvider")).SelectedIndex = 1;
+                ((TextBox)field("_txtAiEndpoint")).Text = "http://localhost:11434/v1/chat/completions";
+                ((TextBox)field("_txtAiKey")).Text = "khoa-thu";
+                typeof(SettingsForm).GetMethod("OnSaveClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            AddInConfig back = AddInConfig.Load();
+            Assert.Equal(32.5f, back.MarginLeftMm);
+            Assert.Equal(1.0f, back.FirstLineIndentCm);
+            Assert.Equal(ToneStyle.Modern, back.PreferredToneStyle);
+            Assert.Equal("UBND XÃ AN BÌNH", back.GetActiveProfile().IssuingAgency);
+            Assert.Equal(AiProvider.OpenAiCompatible, back.AiProviderType);
+            Assert.Equal("http://localhost:11434/v1/chat/completions", back.AiEndpointUrl);
+            Assert.Equal("khoa-thu", back.AiApiKey);
+        }
+
+        [Fact]
+        public void SplitTextIntoChunks_GroupsLinesAndCutsLongOnes()
+        {
+            Assert.Empty(AiReviewerService.SplitTextIntoChunks("  \n ", 4500));
+            string line = new string('a', 300);
+            List<string> chunks = AiReviewerService.SplitTextIntoChunks(line + "\n" + line + "\n" + line, 700);
+            Assert.Equal(2, chunks.Count);
+            Assert.Equal(line + Environment.NewLine + line, chunks[0]);
+            Assert.Equal(new[] { 500, 500, 200 }, AiReviewerService.SplitTextIntoChunks(new string('b', 1200), 10).Select(c => c.Length));
+        }
+
+        [Fact]
+        public void ModelReplies_BothShapesAndLooseJsonAreParsed()
+        {
+            var server = new AiServer();
+            try
+            {
+                var gemini = new AddInConfig { AiProviderType = AiProvider.GoogleGemini, AiApiKey = "khoa-thu", AiEndpointUrl = server.BaseUrl + "v1beta/models/{model}:generateContent" };
+                Assert.Equal("xử lý", AiReviewerService.ReviewDocument("Đề nghị sử lý ngay.", AiReviewMode.FormalizeStyle, gemini, null).Single().Suggested);
+                // A key may be left out only for an endpoint named "localhost".
+                var ip = new AddInConfig { AiProviderType = AiProvider.OpenAiCompatible, AiEndpointUrl = "http://127.0.0.1:1/v1/chat/completions" };
+                Assert.Throws<InvalidOperationException>(() => AiReviewerService.TestAiConnection(ip));
+                Assert.Equal("Kết nối AI thành công!", AiReviewerService.TestAiConnection(LocalAi(server)));
+            }
+            finally { server.Stop(); }
+
+            List<AiSuggestion> parsed = AiReviewerService.ParseSuggestionsFromModelOutput("```json\n[" +
+                "{\"original\":\"a\",\"suggested\":\"b\",\"reason\":\"r\"}," +
+                "{\"original\":\"c\",\"suggested\":\"d\"}," +
+                "{\"original\":\"e\",\"suggested\":\"e\",\"reason\":\"r\"}," +
+                "{\"original\":\"\",\"suggested\":\"\",\"reason\":\"Số hiệu lệch\",\"category\":\"Nhất quán\"}]\n```");
+            Assert.Equal(new[] { "a", "" }, parsed.Select(s => s.Original));
+            Assert.Equal("Ngữ cảnh", parsed[0].Category);
+            Assert.Empty(AiReviewerService.ParseSuggestionsFromModelOutput("Không có lỗi."));
+            AiDraftResult draft = AiReviewerService.ParseDraftFromModelOutput("Đây là bản nháp: {\"summary\":\"V/v x\",\"bodyParagraphs\":[\"Một\",\" \",\"Hai\"]} xong");
+            Assert.Equal("V/v x", draft.Summary);
+            Assert.Equal(new[] { "Một", "Hai" }, draft.BodyParagraphs);
+        }
+
+        /// <summary>The stand-in plus two answers a model may give: the same text in other case, and text not in the chunk.</summary>
+        private class LooseAiServer : AiServer
+        {
+            public override List<Dictionary<string, object>> ReviewChunk(string chunk)
+            {
+                var list = base.ReviewChunk(chunk);
+                list.Add(new Dictionary<string, object> { { "original", "ĐỀ NGHỊ" }, { "suggested", "Kính đề nghị" }, { "reason", "Văn phong" } });
+                list.Add(new Dictionary<string, object> { { "original", "không có trong đoạn" }, { "suggested", "x" }, { "reason", "bịa" } });
+                return list;
+            }
+        }
+
+        [Fact]
+        public void Review_DropsTextNotInChunkAndMergesRepeatsAcrossChunks()
+        {
+            string part = new string('x', 4400) + "\n" + "Đề nghị sử lý hồ sơ.";
+            var server = new LooseAiServer();
+            try
+            {
+                var progress = new List<int>();
+                List<AiSuggestion> list = AiReviewerService.ReviewDocument(part + "\n" + part, AiReviewMode.ComprehensiveProofread, LocalAi(server), (i, n) => progress.Add(n));
+                Assert.Equal(new[] { 2, 2 }, progress);
+                Assert.Equal(new[] { "sử lý", "ĐỀ NGHỊ" }, list.Select(s => s.Original));
+            }
+            finally { server.Stop(); }
+        }
+    }
+}
