@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using AiStub;
+using UpdateStub;
 using WordPRIRENIA0AddIn;
 using Xunit;
 
@@ -138,6 +140,61 @@ namespace WordPRIRENIA0AddIn.Tests
                 Assert.Equal(new[] { "sử lý", "ĐỀ NGHỊ" }, list.Select(s => s.Original));
             }
             finally { server.Stop(); }
+        }
+    
+        private static bool UpdateOffered(string serverVersion, string package)
+        {
+            var server = new UpdateServer(serverVersion, package);
+            Environment.SetEnvironmentVariable("WORDPRIRENIA0_UPDATE_MANIFEST_URL", server.ManifestUrl);
+            try
+            {
+                // btnCheckUpdate: the form runs the check when it is built without a manifest.
+                using (var form = new UpdateNotificationForm(null))
+                    return ((Button)typeof(UpdateNotificationForm).GetField("_btnUpdateNow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Enabled;
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WORDPRIRENIA0_UPDATE_MANIFEST_URL", null);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void UpdateCheck_OffersANewerVersionButNotAnEqualOne()
+        {
+            string package = Path.GetTempFileName();
+            File.WriteAllText(package, new string('u', 20000));
+            Version current = Version.Parse(AutoUpdateService.GetCurrentVersion());
+            Assert.True(UpdateOffered(new Version(current.Major, current.Minor + 1, 0).ToString(), package));
+            Assert.False(UpdateOffered(current.ToString(), package));
+
+            // The package is fetched from the stand-in and its SHA-256 checked; a package that is no installer stops there.
+            var server = new UpdateServer("99.0", package);
+            try
+            {
+                UpdateManifestInfo info = AutoUpdateService.ParseManifestJson(new System.Net.WebClient().DownloadString(server.ManifestUrl), null);
+                string staged, err;
+                bool hot;
+                Assert.False(AutoUpdateService.DownloadAndStageUpdate(info, out staged, out hot, out err));
+                Assert.Contains("không phải bộ cài", err);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void Versions_CompareByNumberAndManifestsAreRead()
+        {
+            Assert.True(AutoUpdateService.CompareVersions("v4.10.0", "4.9.9") > 0);
+            Assert.Equal(0, AutoUpdateService.CompareVersions("4.1.0-beta", "4.1"));
+            Assert.True(AutoUpdateService.CompareVersions("4.1.0.1", "4.1") > 0);
+
+            Assert.False(AutoUpdateService.ParseManifestJson("{\"ok\":false,\"latestVersion\":\"9.0\"}", "4.1").IsUpdateAvailable);
+            Assert.False(AutoUpdateService.ParseManifestJson("<html>404</html>", "4.1").IsUpdateAvailable);
+            UpdateManifestInfo plain = AutoUpdateService.ParseManifestJson("{\"version\":\"9.0\"}", "4.1");
+            Assert.True(plain.IsUpdateAvailable);
+            Assert.Equal(AutoUpdateService.DefaultGithubSetupUrl, plain.DownloadUrl);
+            Assert.Equal("https://drive.google.com/uc?export=download&id=AB_c-1",
+                AutoUpdateService.ParseManifestJson("{\"latestVersion\":\"9.0\",\"downloadUrl\":\"https://drive.google.com/file/d/AB_c-1/view\"}", "4.1").DownloadUrl);
         }
     }
 }
