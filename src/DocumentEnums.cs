@@ -92,6 +92,8 @@ namespace WordPRIRENIA0AddIn
     {
         None,
         Tcvn3,
+        /// <summary>TCVN3 capitals-only fonts (".VnTimeH"): the small-letter codes show capitals.</summary>
+        Tcvn3Upper,
         Vni
     }
 }

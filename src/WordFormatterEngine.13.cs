@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace WordPRIRENIA0AddIn
@@ -12,7 +13,7 @@ namespace WordPRIRENIA0AddIn
     public static partial class WordFormatterEngine
     {
         /// <summary>
-        /// Gắn Word Comments cho danh sách gợi ý AI tham chiếu trực tiếp đến Anchor trên Document.
+        /// Gắn Word Comments cho danh sách gợi ý AI tại đoạn gốc (Original) trên Document.
         /// </summary>
         public static int AddAiCommentsToWord(object wordAppObj, IList<AiSuggestion> suggestions)
         {
@@ -29,25 +30,13 @@ namespace WordPRIRENIA0AddIn
                 {
                     try
                     {
-                        float pos = FindTextPositionInWord(doc, sugg.Anchor);
-                        if (pos < 0) continue; // Anchor không tồn tại trên tài liệu
+                        dynamic range = FindSnippetRangeInDoc(doc, sugg.Original);
+                        if (range == null) continue; // Đoạn gốc không tồn tại trên tài liệu
 
-                        dynamic range = doc.Content;
-                        // Collapsing first leaves an empty range, so the span is set entirely by
-                        // the Start and End assignments below.
-                        range.Collapse(0);
-                        range.Start = pos;
-                        range.End = pos + sugg.Anchor.Length;
-
-                        // A null Severity throws here. The catch below then drops this suggestion
-                        // without counting it, so the returned count can be lower than the list
-                        // length.
                         string commentText = "[AI Review]\n" +
-                                             "Mức độ nghiêm trọng: " + sugg.Severity.ToUpper() + "\n" +
-                                             "Phân loại: " + GetViolationTypeLabelVi(sugg.ViolationType) + "\n" +
-                                             "Giải thích: " + sugg.Explanation + "\n\n" +
-                                             "Đề xuất sửa: " + sugg.SuggestedText + "\n" +
-                                             "(Điều luật tham chiếu: " + sugg.RelatedLawArticle + ")";
+                                             "Phân loại: " + sugg.Category + "\n" +
+                                             "Giải thích: " + sugg.Reason + "\n\n" +
+                                             "Đề xuất sửa: " + sugg.Suggested;
 
                         doc.Comments.Add(range, commentText);
                         added++;
@@ -75,22 +64,17 @@ namespace WordPRIRENIA0AddIn
                 {
                     try
                     {
-                        float pos = FindTextPositionInWord(doc, sugg.Anchor);
-                        if (pos < 0) continue;
-
-                        dynamic range = doc.Content;
-                        range.Start = pos;
-                        range.End = pos + sugg.Anchor.Length;
+                        dynamic range = FindSnippetRangeInDoc(doc, sugg.Original);
+                        if (range == null) continue;
 
                         // The highlight is set before the comment is added. If Comments.Add fails,
                         // the yellow mark stays on the text but the suggestion is not counted.
                         range.HighlightColorIndex = 7; // wdYellow
 
                         string commentText = "[AI Đề xuất]\n" +
-                                             "Phân loại: " + GetViolationTypeLabelVi(sugg.ViolationType) + "\n" +
-                                             "Giải thích: " + sugg.Explanation + "\n\n" +
-                                             "Đề xuất sửa: " + sugg.SuggestedText + "\n" +
-                                             "(Điều luật: " + sugg.RelatedLawArticle + ")";
+                                             "Phân loại: " + sugg.Category + "\n" +
+                                             "Giải thích: " + sugg.Reason + "\n\n" +
+                                             "Đề xuất sửa: " + sugg.Suggested;
 
                         doc.Comments.Add(range, commentText);
                         highlighted++;
@@ -103,7 +87,7 @@ namespace WordPRIRENIA0AddIn
         }
 
         /// <summary>
-        /// Gắn Word Comments tham chiếu Anchor chính xác cho các vi phạm Local TextFinding.
+        /// Gắn Word Comments đúng vị trí (đoạn, vị trí, độ dài) cho các vi phạm Local TextFinding.
         /// </summary>
         public static int AddAuditCommentsToWord(object wordAppObj, List<TextFinding> findings)
         {
@@ -118,20 +102,16 @@ namespace WordPRIRENIA0AddIn
                 {
                     try
                     {
-                        float pos = FindTextPositionInWord(doc, f.Anchor);
-                        // A finding whose anchor text is no longer found is skipped silently and
-                        // not counted.
-                        if (pos < 0) continue; // Anchor không còn trên tài liệu hoặc đã được tự động sửa
+                        // Whole-document findings (paragraph 0) have no place and are skipped
+                        // without being counted; a finding without a span marks its paragraph.
+                        if (f.ParagraphIndex <= 0 || f.ParagraphIndex > (int)doc.Paragraphs.Count) continue;
+                        dynamic range = doc.Paragraphs[f.ParagraphIndex].Range;
+                        if (f.Length > 0) range = doc.Range((int)range.Start + f.StartOffset, (int)range.Start + f.StartOffset + f.Length);
 
-                        dynamic range = doc.Content;
-                        range.Collapse(0);
-                        range.Start = pos;
-                        range.End = pos + f.Anchor.Length;
-
-                        string commentText = "[NĐ 30 Audit - " + GetViolationTypeLabelVi(f.ViolationType) + "]\n" +
-                                             "Quy định: " + f.Title + "\n" +
-                                             "Vị trí thực tế: " + f.Anchor + "\n" +
-                                             (string.IsNullOrEmpty(f.Suggestion) ? "" : "Hành động sửa: " + f.Suggestion);
+                        string commentText = "[NĐ 30 Audit - " + f.RuleCode + "]\n" +
+                                             "Quy định: " + f.Description + "\n" +
+                                             "Vị trí thực tế: " + f.OriginalText + "\n" +
+                                             (string.IsNullOrEmpty(f.SuggestedText) ? "" : "Hành động sửa: " + f.SuggestedText);
 
                         doc.Comments.Add(range, commentText);
                         added++;
@@ -141,6 +121,12 @@ namespace WordPRIRENIA0AddIn
             });
 
             return added;
+        }
+
+        /// <summary>Form code BM-02-CĐ-02 in any spacing ("BM 02-CĐ-02", "BM02-CĐ-02").</summary>
+        private static bool ContainsForm02Mark(string text)
+        {
+            return Regex.Replace(TextUtilities.NormalizeForKey(text), @"[\s\-]", "").Contains("bm02cd02");
         }
 
         /// <summary>

@@ -6,6 +6,12 @@ namespace WordPRIRENIA0AddIn
 {
     public static partial class WordFormatterEngine
     {
+        /// <summary>The bare template of the kind: placeholders in place of the content.</summary>
+        public static void InsertFullTemplate(object wordAppObj, TemplateKind kind, AddInConfig config)
+        {
+            InsertFullTemplateWithContent(wordAppObj, kind, config, null, null, null);
+        }
+
         /// <summary>
         /// Inserts a whole letter or decision at the document end inside one undo step. Order
         /// matters: each paragraph after the header is appended at the range just before the final

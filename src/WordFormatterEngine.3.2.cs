@@ -19,43 +19,11 @@ namespace WordPRIRENIA0AddIn
             if (doc == null) return 0;
 
             int convertedCount = 0;
-            // The whole scan runs inside one undo step.
+            // The whole conversion runs inside one undo step; the count is one per whole
+            // paragraph or per word in a paragraph of mixed fonts.
             ExecuteWithUndo(wordAppObj, "Chuyển mã TCVN3/VNI sang Unicode Times New Roman", () =>
             {
-                foreach (dynamic r in doc.Words)
-                {
-                    // Words tagged with LCID 1066 (Vietnamese) or 1033 (US English) are skipped
-                    // without a font check.
-                    if (r.LanguageID == 1066 || r.LanguageID == 1033) continue;
-
-                    string internalFontName = (string)r.Font.Name;
-                    int asciiCodedValue = (int)r.Font.Name.ASCII;
-                    if (r.Font.Name.East_Asian != null)
-                        asciiCodedValue = (int)r.Font.Name.East_Asian;
-                    else if (r.Font.Name.Complex != null)
-                        asciiCodedValue = (int)r.Font.Name.Complex;
-
-                    // The name and numeric value are joined and matched as a case-insensitive
-                    // substring, so any name containing a listed tag counts.
-                    string oldFontInfo = internalFontName + asciiCodedValue.ToString();
-                    string[] legacyFonts = { "VNI", "VIQR", "VPS", "TCV", "ABC", "VITA", "VUT", "NASA", "VFI", "VAV", "VNA", "VNArial", "VNTime" };
-
-                    bool isLegacyFont = false;
-                    foreach (string legFont in legacyFonts)
-                    {
-                        if (oldFontInfo.ToUpper().Contains(legFont.ToUpper()))
-                        {
-                            isLegacyFont = true;
-                            break;
-                        }
-                    }
-
-                    if (isLegacyFont)
-                    {
-                        // Legacy words are only counted; their text and font are left unchanged.
-                        convertedCount++;
-                    }
-                }
+                convertedCount = convertLegacyFontsToTimesNewRoman(doc);
             });
             return convertedCount;
         }
@@ -96,6 +64,63 @@ namespace WordPRIRENIA0AddIn
                     // holds.
                     pageSetup.HeaderDistance = MmToPoints(12);
                     pageSetup.FooterDistance = MmToPoints(12);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Times New Roman in black for the whole text; outside tables the body size, first-line
+        /// indent (none on centred or right-aligned lines), spacing before/after and line spacing
+        /// from the settings. The "Nơi nhận:" block (Phụ lục I NĐ 30) gets its own form: the
+        /// heading 12 pt bold italic, its "-" lines 11 pt upright, no indent or spacing, single
+        /// lines.
+        /// </summary>
+        public static void FormatFontsAndParagraphs(object wordAppObj, AddInConfig config)
+        {
+            dynamic wordApp = wordAppObj;
+            dynamic doc = GetActiveDocument(wordApp);
+            if (doc == null) return;
+
+            ExecuteWithUndo(wordAppObj, "Chuẩn hóa phông chữ & đoạn văn NĐ 30", () =>
+            {
+                bool isRecipientBlock = false;
+                int paraCount = (int)doc.Paragraphs.Count;
+                for (int i = 1; i <= paraCount; i++)
+                {
+                    dynamic para = doc.Paragraphs[i];
+                    dynamic r = para.Range;
+                    string trimmed = ((string)r.Text ?? "").Trim('\r', '\n', '\x07', ' ', '\t');
+                    r.Font.Name = "Times New Roman";
+                    r.Font.Color = 0;
+
+                    // The block runs from "Nơi nhận:" over its "-" lines, as in AuditDocument.
+                    bool isRecipientHeader = RecipientHeaderRegex.IsMatch(trimmed);
+                    if (isRecipientHeader) isRecipientBlock = true;
+                    else if (isRecipientBlock && !trimmed.StartsWith("-") && !trimmed.StartsWith("•")) isRecipientBlock = false;
+                    if (isRecipientBlock)
+                    {
+                        r.Font.Size = isRecipientHeader ? 12f : 11f;
+                        r.Font.Bold = isRecipientHeader ? -1 : 0;
+                        r.Font.Italic = isRecipientHeader ? -1 : 0;
+                        para.FirstLineIndent = 0f;
+                        para.SpaceBefore = 0f;
+                        para.SpaceAfter = 0f;
+                        para.LineSpacingRule = 0; // wdLineSpaceSingle
+                        continue;
+                    }
+
+                    bool isInTable = false;
+                    try { isInTable = (bool)r.Information[wdWithInTable]; } catch { }
+                    if (isInTable) continue;
+
+                    r.Font.Size = config.BodyFontSizePt;
+                    int align = (int)para.Alignment;
+                    para.FirstLineIndent = (align == wdAlignParagraphCenter || align == wdAlignParagraphRight) ? 0f : CmToPoints(config.FirstLineIndentCm);
+                    para.SpaceBefore = config.SpaceBeforePt;
+                    para.SpaceAfter = config.SpaceAfterPt;
+                    para.LineSpacingRule = wdLineSpaceMultiple;
+                    // In multiple mode Word counts LineSpacing in points, 12 to a line.
+                    para.LineSpacing = config.LineSpacingMultiple * 12f;
                 }
             });
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 
@@ -9,7 +10,7 @@ namespace WordPRIRENIA0AddIn
         public static void ClearHighlightsInWord(object wordAppObj)
         {
             dynamic app = wordAppObj;
-            dynamic doc = app.GetActiveDocument();
+            dynamic doc = GetActiveDocument(app);
             if (doc == null) return;
 
             // The whole document's highlighting is cleared as one undo step; setting the colour
@@ -61,6 +62,24 @@ namespace WordPRIRENIA0AddIn
             }
             );
             return fixedParagraphs;
+        }
+
+        /// <summary>
+        /// Applies the spelling, spacing and capitalisation fixes to the paragraph of range;
+        /// returns 1 when its text changed, else 0. The previous non-empty paragraph (read from
+        /// the 400 characters before) decides whether the paragraph starts with a capital.
+        /// </summary>
+        private static int CorrectGovSpellingAndCase(object wordAppObj, dynamic range, AddInConfig config, bool skipAllCapsHeading)
+        {
+            dynamic doc = GetActiveDocument(wordAppObj);
+            dynamic para = range.Paragraphs[1];
+            int start = (int)para.Range.Start;
+            string before = start > 0 ? (string)doc.Range(Math.Max(0, start - 400), start).Text ?? "" : "";
+            string prev = before.Split('\r', '\a').Select(t => t.Trim('\n', ' ', '\t')).LastOrDefault(t => t.Length > 0) ?? "";
+
+            List<TextFinding> findings = VietnameseSpellAndCaseChecker.AnalyzeParagraph((string)para.Range.Text ?? "", 0, prev, config.PreferredToneStyle, skipAllCapsHeading);
+            if (findings.Count == 0) return 0;
+            return ApplyFindingsToParagraphRange(doc, para, findings, prev, config.PreferredToneStyle) ? 1 : 0;
         }
     }
 }
