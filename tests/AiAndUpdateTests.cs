@@ -20,33 +20,47 @@ namespace WordPRIRENIA0AddIn.Tests
         }
 
         [Fact]
-        public void Review_ThroughStandIn_GivesSuggestionsOnWordsOfTheText()
+        public void Review_ThroughStandIn_PointsAtWordsOfTheText_AndApplyingOneChangesTheDocument()
         {
-            string text = "Ủy ban nhân dân tỉnh yêu cầu các sở sử lý dứt điểm hồ sơ tồn đọng. báo cáo gửi về Sở Nội vụ .";
+            dynamic app = new WordStub.Application();
+            dynamic doc = app.Documents.Add();
+            doc.Content.Text = "Ủy ban nhân dân tỉnh yêu cầu các sở sử lý dứt điểm hồ sơ tồn đọng. báo cáo gửi về Sở Nội vụ .";
             var server = new AiServer();
             try
             {
+                bool isSelection;
+                string text = WordFormatterEngine.GetSelectedOrBodyText(app, out isSelection);
                 List<AiSuggestion> list = AiReviewerService.ReviewDocument(text, AiReviewMode.ComprehensiveProofread, LocalAi(server), null);
                 Assert.All(list, s => Assert.Contains(s.Original, text));
-                Assert.Contains(list, s => s.Original == "sử lý" && s.Suggested == "xử lý");
                 Assert.Contains(list, s => s.Original == "đọng. báo" && s.Suggested == "đọng. Báo");
                 Assert.Contains(list, s => s.Original == "vụ ." && s.Suggested == "vụ.");
+                AiSuggestion fix = list.Single(s => s.Original == "sử lý");
+                Assert.True(WordFormatterEngine.ReplaceTextInDocument(app, fix.Original, fix.Suggested));
+                Assert.Contains("các sở xử lý dứt điểm", (string)doc.Content.Text);
             }
             finally { server.Stop(); }
         }
 
         [Fact]
-        public void Draft_ThroughStandIn_IsBuiltFromTheRequest()
+        public void Draft_ThroughStandIn_FillsANewDocument()
         {
             var server = new AiServer();
             try
             {
-                var profile = new AgencyProfile { ProfileName = "Sở", IssuingAgency = "SỞ NỘI VỤ", SignerTitle = "GIÁM ĐỐC" };
+                AddInConfig cfg = LocalAi(server);
+                cfg.Profiles.Add(new AgencyProfile { ProfileName = "Sở", IssuingAgency = "SỞ NỘI VỤ", AgencyShortCode = "SNV", SignerTitle = "GIÁM ĐỐC" });
                 AiDraftResult draft = AiReviewerService.DraftAdministrativeDocument(TemplateKind.CongVan,
-                    "Đôn đốc nộp báo cáo cải cách hành chính quý III gửi các phòng chuyên môn. Hạn nộp trước ngày 15/9", profile, LocalAi(server));
+                    "Đôn đốc nộp báo cáo cải cách hành chính quý III gửi các phòng chuyên môn. Hạn nộp trước ngày 15/9", cfg.GetActiveProfile(), cfg);
                 Assert.Equal("V/v đôn đốc nộp báo cáo cải cách hành chính quý III gửi các phòng chuyên môn", draft.Summary);
                 Assert.Equal("Kính gửi: Các phòng chuyên môn.", draft.RecipientOrBasis);
-                Assert.Contains("Hạn nộp trước ngày 15/9.", draft.BodyParagraphs);
+
+                dynamic app = new WordStub.Application();
+                dynamic doc = app.Documents.Add();
+                WordFormatterEngine.InsertFullTemplateWithContent(app, TemplateKind.CongVan, cfg, draft.Summary, draft.RecipientOrBasis, draft.BodyParagraphs);
+                string filled = doc.Content.Text;
+                Assert.Contains(draft.Summary, filled);
+                Assert.Contains("Kính gửi: Các phòng chuyên môn.", filled);
+                Assert.Contains("Hạn nộp trước ngày 15/9.", filled);
             }
             finally { server.Stop(); }
         }
