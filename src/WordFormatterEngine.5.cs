@@ -9,7 +9,7 @@ namespace WordPRIRENIA0AddIn
         /// Builds a borderless 2x2 heading table at charPos. Column widths are percentages of the
         /// page (type 2), split 42/58.
         /// </summary>
-        private static object InsertHeaderTableAt(dynamic doc, int charPos, AgencyProfile profile, string numberLine, StandardSpec spec = null)
+        internal static object InsertHeaderTableAt(dynamic doc, int charPos, AgencyProfile profile, string numberLine, StandardSpec spec = null)
         {
             if (spec == null) spec = DocumentStandards.GetSpec(DocumentStandardType.PRIRENIA0_HanhChinh);
             var rngAnchor = doc.Range(charPos, charPos);

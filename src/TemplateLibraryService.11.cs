@@ -1,0 +1,115 @@
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace WordPRIRENIA0AddIn
+{
+    public static partial class TemplateLibraryService
+    {
+        private static readonly Regex RomanHeadingRegex = new Regex(@"^[IVX]+\.\s");
+
+        /// <summary>
+        /// Writes a catalogue entry as a whole document in one undo step: personal petitions get
+        /// their centred motto layout; every other entry gets the header table of its standard
+        /// (with its own number line), type title, summary, body and the signer block. With
+        /// openAsNewDocument, or when nothing is open, a new blank document is added first.
+        /// </summary>
+        public static void CreateDocumentFromStandardTemplate(object wordAppObj, StandardTemplateEntry entry, AddInConfig config, bool openAsNewDocument)
+        {
+            if (entry == null) throw new ArgumentNullException("entry");
+            dynamic app = wordAppObj;
+            if (app == null) throw new InvalidOperationException("Không kết nối được tới Microsoft Word.");
+            if (config == null) config = AddInConfig.Load();
+
+            dynamic doc = (openAsNewDocument || (int)app.Documents.Count == 0) ? app.Documents.Add() : app.ActiveDocument;
+            AgencyProfile profile = config.GetActiveProfile();
+            StandardSpec spec = DocumentStandards.GetSpec(entry.Standard);
+            CultureInfo vi = CultureInfo.GetCultureInfo("vi-VN");
+
+            WordFormatterEngine.RunWithUndo(wordAppObj, "Tạo văn bản từ mẫu: " + entry.Title, () =>
+            {
+                WordFormatterEngine.FormatPageAndMargins(wordAppObj, config);
+                if (entry.IsPersonalPetition)
+                {
+                    BuildPersonalPetitionDocument(doc, entry, config, profile, vi);
+                    return;
+                }
+
+                WordFormatterEngine.InsertHeaderTableAt(doc, 0, profile, BuildNumberLineForEntry(entry, profile.AgencyShortCode, spec), spec);
+                float size = config.BodyFontSizePt;
+                float indent = WordFormatterEngine.CmToPoints(config.FirstLineIndentCm);
+                if (entry.IsCongVan)
+                {
+                    // A công văn has no type title; its "V/v" summary sits left under the header.
+                    AppendPara(doc, string.IsNullOrWhiteSpace(entry.SummaryPlaceholder) ? "V/v ..." : entry.SummaryPlaceholder, 12.5f, false, false, wdAlignParagraphLeft, 0f, 6f, 6f);
+                }
+                else
+                {
+                    AppendPara(doc, entry.DocTypeUpper, size, true, false, wdAlignParagraphCenter, 0f, 6f, 2f);
+                    if (!string.IsNullOrWhiteSpace(entry.SummaryPlaceholder))
+                        AppendPara(doc, entry.SummaryPlaceholder, size, true, false, wdAlignParagraphCenter, 0f, 2f, 8f);
+                }
+
+                if (entry.BodyParagraphs != null)
+                {
+                    foreach (string b in entry.BodyParagraphs)
+                    {
+                        if (string.IsNullOrWhiteSpace(b)) continue;
+                        if (RomanHeadingRegex.IsMatch(b))
+                            AppendPara(doc, b, size, true, false, wdAlignParagraphJustify, indent, 6f, config.SpaceAfterPt);
+                        // "Kính gửi" and all-capital lines (the authority, "QUYẾT ĐỊNH:") are centred.
+                        else if (b.StartsWith("Kính gửi", StringComparison.OrdinalIgnoreCase))
+                            AppendPara(doc, b, size, false, false, wdAlignParagraphCenter, 0f, 6f, 8f);
+                        else if (b == b.ToUpper(vi))
+                            AppendPara(doc, b, size, true, false, wdAlignParagraphCenter, 0f, 6f, 6f);
+                        else
+                            AppendPara(doc, b, size, false, false, wdAlignParagraphJustify, indent, 0f, config.SpaceAfterPt);
+                    }
+                }
+
+                AppendSignerBlock(doc, profile, size, vi);
+            });
+        }
+
+        /// <summary>
+        /// Borderless 1x2 table at the end: recipients on the left, signer title and name on the
+        /// right (48/52 percent).
+        /// </summary>
+        private static void AppendSignerBlock(dynamic doc, AgencyProfile profile, float size, CultureInfo vi)
+        {
+            dynamic pos = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
+            pos.Collapse(wdCollapseEnd);
+            dynamic t = doc.Tables.Add(pos, 1, 2);
+            t.Borders.Enable = 0;
+            t.AllowAutoFit = false;
+            t.PreferredWidthType = wdPreferredWidthPercent;
+            t.PreferredWidth = 100f;
+            t.Columns[1].PreferredWidthType = wdPreferredWidthPercent;
+            t.Columns[1].PreferredWidth = 48f;
+            t.Columns[2].PreferredWidthType = wdPreferredWidthPercent;
+            t.Columns[2].PreferredWidth = 52f;
+
+            dynamic left = t.Cell(1, 1).Range;
+            left.Text = "Nơi nhận:\r- Như trên;\r- Lưu: VT, ...";
+            left.Font.Name = "Times New Roman";
+            left.Font.Size = 11f;
+            left.Font.Color = 0;
+            left.ParagraphFormat.Alignment = wdAlignParagraphLeft;
+            left.ParagraphFormat.FirstLineIndent = 0f;
+            left.Paragraphs[1].Range.Font.Size = 12f;
+            left.Paragraphs[1].Range.Font.Bold = -1;
+            left.Paragraphs[1].Range.Font.Italic = -1;
+
+            dynamic right = t.Cell(1, 2).Range;
+            string title = string.IsNullOrWhiteSpace(profile.SignerTitle) ? "THỦ TRƯỞNG CƠ QUAN" : profile.SignerTitle.ToUpper(vi);
+            string name = string.IsNullOrWhiteSpace(profile.SignerName) ? "Nguyễn Văn A" : profile.SignerName;
+            right.Text = title + "\r\r\r\r" + name;
+            right.Font.Name = "Times New Roman";
+            right.Font.Size = size;
+            right.Font.Color = 0;
+            right.Font.Bold = -1;
+            right.ParagraphFormat.Alignment = wdAlignParagraphCenter;
+            right.ParagraphFormat.FirstLineIndent = 0f;
+        }
+    }
+}
