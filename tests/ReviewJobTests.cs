@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using WordPRIRENIA0AddIn;
+using Xunit;
+
+namespace WordPRIRENIA0AddIn.Tests
+{
+    // The review jobs (review pane, spelling preview, comments, cross-check, legal bases, draft
+    // comparison) through the calls the ribbon and the pane make, on documents of the Word stand-in.
+    [Collection("AppData")]
+    public class ReviewJobTests
+    {
+        static dynamic NewDoc(dynamic app, string text)
+        {
+            dynamic doc = app.Documents.Add();
+            doc.Content.Text = text;
+            return doc;
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        static void Call(object o, string name, params object[] args)
+        {
+            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        [Fact]
+        public void ReviewPane_MisspeltWord_ListedSelectedFixedAndReported_PickersSaveSettings()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Phòng chuyên môn sử lý hồ sơ đúng hạn.");
+            var cfg = new AddInConfig();
+            cfg.Profiles.Add(new AgencyProfile { ProfileName = "Sở A" });
+            cfg.Profiles.Add(new AgencyProfile { ProfileName = "Phòng B" });
+            var pane = new ReviewControl();
+            pane.InitializeContext(app, cfg);
+            pane.CreateControl();
+
+            ListView lv = Field<ListView>(pane, "_lvFindings");
+            ListViewItem item = lv.Items.Cast<ListViewItem>().First(i => ((TextFinding)i.Tag).RuleCode == "SPELL_DICT");
+            Assert.Equal("xử lý", item.SubItems[3].Text);
+            string html = Path.GetTempFileName();
+            WordFormatterEngine.ExportAuditReportHtml(Field<AuditReport>(pane, "_report"), (string)doc.Name, html);
+            Assert.Contains("Lỗi chính tả: \"sử lý\" → \"xử lý\"", System.Net.WebUtility.HtmlDecode(File.ReadAllText(html)));
+
+            item.Selected = true;
+            Call(pane, "OnFindingSelected", null, EventArgs.Empty);
+            Assert.Equal("sử lý", (string)app.Selection.Text);
+            Call(pane, "FixSelectedFinding");
+            Assert.Equal("Phòng chuyên môn xử lý hồ sơ đúng hạn.\r", (string)doc.Content.Text);
+            Assert.DoesNotContain(lv.Items.Cast<ListViewItem>(), i => ((TextFinding)i.Tag).RuleCode == "SPELL_DICT");
+
+            Field<ComboBox>(pane, "_cmbProfiles").SelectedIndex = 1;
+            Field<ComboBox>(pane, "_cmbStandard").SelectedItem = DocumentStandards.GetSpec(DocumentStandardType.HD05_Dang).DisplayName;
+            AddInConfig saved = AddInConfig.Load();
+            Assert.Equal("Phòng B", saved.ActiveProfileName);
+            Assert.Equal(DocumentStandardType.HD05_Dang, saved.ActiveStandard);
+            Assert.Contains(lv.Items.Cast<ListViewItem>(), i => i.SubItems[4].Text.Contains("HD 05"));
+        }
+    }
+}
