@@ -104,9 +104,9 @@ namespace WordPRIRENIA0AddIn
                         {
                             continue;
                         }
-                        // Assigning Text replaces the whole range including its paragraph mark, so
-                        // a mark is added back unless the proposed text already ends with one.
-                        range.Text = item.ProposedText + (item.ProposedText.EndsWith("\r") || item.ProposedText.EndsWith("\n") ? "" : "\r");
+                        // The text goes in before the paragraph mark, so the mark (and the
+                        // document's final one) stays.
+                        doc.Range((int)range.Start, (int)range.End - 1).Text = item.ProposedText;
                         applied++;
                     }
                     catch { }

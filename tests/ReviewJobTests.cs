@@ -64,5 +64,22 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(DocumentStandardType.HD05_Dang, saved.ActiveStandard);
             Assert.Contains(lv.Items.Cast<ListViewItem>(), i => i.SubItems[4].Text.Contains("HD 05"));
         }
+
+        [Fact]
+        public void DiffPreview_AppliesOnlyTheParagraphsLeftChecked()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Đơn vị sử lý hồ sơ.\rCần bổ xung giấy tờ.");
+            List<DiffPreviewItem> items = WordFormatterEngine.BuildSpellingDiffPreview(app, new AddInConfig());
+            Assert.Equal(new[] { "Đơn vị xử lý hồ sơ.", "Cần bổ sung giấy tờ." }, items.Select(i => i.ProposedText));
+
+            using (var form = new DiffPreviewForm(items))
+            {
+                form.CreateControl();
+                Field<ListView>(form, "_listView").Items[0].Checked = false;
+            }
+            Assert.Equal(1, WordFormatterEngine.ApplyDiffPreviewItems(app, items));
+            Assert.Equal("Đơn vị sử lý hồ sơ.\rCần bổ sung giấy tờ.\r", (string)doc.Content.Text);
+        }
     }
 }
