@@ -81,5 +81,25 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(1, WordFormatterEngine.ApplyDiffPreviewItems(app, items));
             Assert.Equal("Đơn vị sử lý hồ sơ.\rCần bổ sung giấy tờ.\r", (string)doc.Content.Text);
         }
+
+        [Fact]
+        public void Comments_LandOnTheFindingsWords_AndClearingRemovesCommentsAndHighlights()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Đơn vị sử lý hồ sơ đúng hạn.");
+            AuditReport report = WordFormatterEngine.AuditDocument(app, new AddInConfig());
+            int placed = WordFormatterEngine.AddAuditCommentsToWord(app, report.Findings);
+
+            Assert.Equal(report.Findings.Count(f => f.ParagraphIndex > 0), placed);
+            dynamic spell = ((System.Collections.IEnumerable)doc.Comments).Cast<dynamic>().Single(c => ((string)c.Range.Text).Contains("SPELL_DICT"));
+            Assert.Equal("sử lý", (string)spell.Scope.Text);
+            Assert.Contains("Hành động sửa: xử lý", (string)spell.Range.Text);
+
+            doc.Range(0, 6).HighlightColorIndex = 7;
+            WordFormatterEngine.ClearAllComments(app);
+            WordFormatterEngine.ClearHighlightsInWord(app);
+            Assert.Equal(0, (int)doc.Comments.Count);
+            Assert.Equal(0, (int)doc.Range(0, 6).HighlightColorIndex);
+        }
     }
 }
