@@ -101,5 +101,55 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(0, (int)doc.Comments.Count);
             Assert.Equal(0, (int)doc.Range(0, 6).HighlightColorIndex);
         }
+
+        [Fact]
+        public void CrossCheck_MoneyWordsThatDisagree_AreReportedSelectedAndFixed()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu ba trăm nghìn đồng).");
+            using (var form = new CrossCheckForm(app))
+            {
+                ListView lv = Field<ListView>(form, "_lvIssues");
+                Assert.NotEqual(IntPtr.Zero, lv.Handle);
+                ListViewItem row = Assert.Single(lv.Items.Cast<ListViewItem>());
+                Assert.Equal("hai triệu năm trăm nghìn đồng", row.SubItems[3].Text);
+                row.Selected = true;
+                Call(form, "OnSelectIssue", null, EventArgs.Empty);
+                Assert.Equal("hai triệu ba trăm nghìn đồng", (string)app.Selection.Text);
+                Call(form, "FixSelected");
+                Assert.Empty(lv.Items);
+            }
+            Assert.Equal("Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu năm trăm nghìn đồng).\r", (string)doc.Content.Text);
+        }
+
+        [Fact]
+        public void LegalBasis_OutdatedCitationReplaced_EditedGroupSavedAndInserted()
+        {
+            File.Delete(LegalBasisService.GetLibraryPath());
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Căn cứ Nghị định số 47/2014/NĐ-CP ngày 15 tháng 5 năm 2014 của Chính phủ;\rĐiều 1.");
+            using (var form = new LegalBasisForm(app, new AddInConfig()))
+            {
+                ListView lv = Field<ListView>(form, "_lvOutdated");
+                Assert.NotEqual(IntPtr.Zero, lv.Handle);
+                ListViewItem row = Assert.Single(lv.Items.Cast<ListViewItem>());
+                Assert.Equal("Nghị định số 47/2014/NĐ-CP", row.SubItems[1].Text);
+                row.Selected = true;
+                Call(form, "OnReplaceOutdatedClick", null, EventArgs.Empty);
+                Assert.Empty(lv.Items);
+                Assert.StartsWith("Căn cứ Nghị định số 88/2024/NĐ-CP ngày 15 tháng 5 năm 2014", (string)doc.Content.Text);
+
+                // The edited group is kept in legal_basis_library.json and inserted at the cursor.
+                Field<ListBox>(form, "_lstGroups").SelectedIndex = 4;
+                Field<TextBox>(form, "_txtGroupLines").Text = "Căn cứ Luật Tổ chức chính quyền địa phương;\r\nCăn cứ Nghị định số 30/2020/NĐ-CP;";
+                doc.Range(doc.Paragraphs[2].Range.Start, doc.Paragraphs[2].Range.Start).Select();
+                Call(form, "OnInsertBlockClick", null, EventArgs.Empty);
+            }
+            Assert.Equal(2, LegalBasisService.LoadLibrary().Groups[4].Lines.Count);
+            Assert.Equal("Căn cứ Luật Tổ chức chính quyền địa phương;", (string)doc.Paragraphs[2].Range.Text.TrimEnd('\r'));
+            Assert.Equal("Căn cứ Nghị định số 30/2020/NĐ-CP;", (string)doc.Paragraphs[3].Range.Text.TrimEnd('\r'));
+            Assert.Equal("Điều 1.\r", (string)doc.Paragraphs[4].Range.Text);
+            Assert.Equal(-1, (int)doc.Paragraphs[2].Range.Font.Italic);
+        }
     }
 }
