@@ -151,5 +151,54 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal("Điều 1.\r", (string)doc.Paragraphs[4].Range.Text);
             Assert.Equal(-1, (int)doc.Paragraphs[2].Range.Font.Italic);
         }
+
+        static string SaveDraft(dynamic app, string text)
+        {
+            dynamic doc = NewDoc(app, text);
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".docx");
+            doc.SaveAs2(FileName: path, FileFormat: 16);
+            doc.Close(SaveChanges: 0);
+            return path;
+        }
+
+        [Fact]
+        public void DraftCompare_TwoDraftFiles_GiveRows_AndTheExportedTableHoldsThem()
+        {
+            dynamic app = new WordStub.Application();
+            string oldPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung cũ của điều 1.\rĐoạn bị bỏ.\rĐiều 2. Hiệu lực");
+            string newPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung mới của điều 1.\rĐiều 2. Hiệu lực\rĐoạn thêm mới.");
+            using (var form = new DraftCompareForm(app))
+            {
+                Field<TextBox>(form, "_txtOldPath").Text = oldPath;
+                ListView lv = Field<ListView>(form, "_lvDiffs");
+                Func<string[]> shown = () => lv.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text))).ToArray();
+
+                // The new draft as the active document, then as a file: the same rows.
+                app.Documents.Open(newPath);
+                Call(form, "OnCompareClick", null, EventArgs.Empty);
+                string[] fromActive = shown();
+                app.ActiveDocument.Close();
+                Field<CheckBox>(form, "_chkNewUseActive").Checked = false;
+                Field<TextBox>(form, "_txtNewPath").Text = newPath;
+                Call(form, "OnCompareClick", null, EventArgs.Empty);
+                Assert.Equal(new[]
+                {
+                    "1|Điều 1. Phạm vi|Sửa đổi|Nội dung cũ của điều 1.|Nội dung mới của điều 1.",
+                    "2|Điều 1. Phạm vi|Lược bỏ|Đoạn bị bỏ.|(Đã lược bỏ)",
+                    "3|Điều 2. Hiệu lực|Bổ sung|(Không có)|Đoạn thêm mới.",
+                }, shown());
+                Assert.Equal(fromActive, shown());
+
+                Call(form, "OnExportWordClick", null, EventArgs.Empty);
+            }
+            dynamic table = app.ActiveDocument.Tables[1];
+            Assert.Equal(4, (int)table.Rows.Count);
+            Func<int, int, string> cell = (r, c) => ((string)table.Cell(r, c).Range.Text).TrimEnd('\r', '\a');
+            Assert.Equal("Nội dung Dự thảo trước", cell(1, 3));
+            Assert.Equal(new[] { "Nội dung cũ của điều 1.", "Nội dung mới của điều 1.", "[Sửa đổi] Chỉnh sửa nội dung" }, new[] { cell(2, 3), cell(2, 4), cell(2, 5) });
+            Assert.Equal("Đoạn bị bỏ.", cell(3, 3));
+            Assert.Equal("Đoạn thêm mới.", cell(4, 4));
+            Assert.Contains(Path.GetFileName(oldPath), (string)app.ActiveDocument.Paragraphs[2].Range.Text);
+        }
     }
 }
