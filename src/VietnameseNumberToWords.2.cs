@@ -11,18 +11,23 @@ namespace WordPRIRENIA0AddIn
 
         /// <summary>
         /// The decimal separator of a number written with '.', ',' or ' ' between digits, or null
-        /// when every separator groups thousands. The last separator is decimal when it differs
-        /// from an earlier one ("1.234,5") or is not followed by exactly three digits ("12,5");
-        /// "2.345.000" and "2 345 000" have none.
+        /// when every separator groups thousands. Only a mark with a digit on each side counts.
+        /// The last one is decimal when it differs from an earlier one ("1.234,5") or is not
+        /// followed by exactly three digits ("12,5"); "2.345.000" and "2 345 000" have none.
         /// </summary>
         private static char? FindDecimalSeparator(string raw)
         {
-            int last = raw.LastIndexOfAny(Separators);
-            if (last < 0) return null;
-            char sep = raw[last];
-            foreach (char c in raw.Substring(0, last))
-                if (c != sep && Array.IndexOf(Separators, c) >= 0) return sep;
-            return raw.Length - last - 1 == 3 ? (char?)null : sep;
+            char? sep = null;
+            bool mixed = false;
+            int run = 0;
+            for (int i = 1; i + 1 < raw.Length; i++)
+            {
+                if (Array.IndexOf(Separators, raw[i]) < 0 || !char.IsDigit(raw[i - 1]) || !char.IsDigit(raw[i + 1])) continue;
+                if (sep.HasValue && sep.Value != raw[i]) mixed = true;
+                sep = raw[i];
+                for (run = 0; i + 1 + run < raw.Length && char.IsDigit(raw[i + 1 + run]); run++) { }
+            }
+            return sep.HasValue && (mixed || run != 3) ? sep : null;
         }
 
         private static readonly char[] Separators = { '.', ',', ' ' };
