@@ -107,5 +107,32 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal("sử lý", (string)comment.Scope.Text);
             Assert.Contains("xử lý", (string)comment.Range.Text);
         }
+    
+        [Fact]
+        public void FixAllSpellingAndCase_CorrectsEachParagraph()
+        {
+            dynamic app;
+            dynamic doc = Open(out app, Para(Run("Kính gửi: Sở Nội vụ", "Times New Roman", 28)),
+                Para(Run("các đơn vị khẩn trương sử lý  hồ sơ .", "Times New Roman", 28)));
+
+            Assert.Equal(1, WordFormatterEngine.FixAllSpellingAndCase(app, new AddInConfig()));
+            Assert.Equal("Các đơn vị khẩn trương xử lý hồ sơ.", SavedParagraphs(doc)[1].InnerText);
+        }
+
+        [Fact]
+        public void InsertFullTemplate_WritesHeaderTitleAndRecipientBlock()
+        {
+            dynamic app;
+            dynamic doc = Open(out app, Para());
+            var cfg = new AddInConfig();
+            cfg.Profiles.Add(new AgencyProfile { ProfileName = "A", IssuingAgency = "SỞ NỘI VỤ", AgencyShortCode = "SNV" });
+
+            WordFormatterEngine.InsertFullTemplate(app, TemplateKind.QuyetDinh, cfg);
+
+            string text = (string)doc.Content.Text;
+            Assert.Contains("SỞ NỘI VỤ", text);
+            Assert.Contains("QUYẾT ĐỊNH", text);
+            Assert.Contains("Nơi nhận:", text);
+        }
     }
 }
