@@ -13,7 +13,7 @@ namespace WordHost
     {
         private readonly AddInHost _host;
         private readonly dynamic _word;
-        private readonly TabControl _ribbon = new TabControl { Dock = DockStyle.Top, Height = 150 };
+        private readonly TabControl _ribbon = new TabControl { Dock = DockStyle.Top, Height = 175 };
         private readonly TextBox _text = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Font = new Font("Times New Roman", 12f) };
         private readonly Panel _paneArea = new Panel { Dock = DockStyle.Right, Width = 0 };
 
@@ -39,10 +39,21 @@ namespace WordHost
                 var groups = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, AutoScroll = true };
                 foreach (XElement group in tab.Elements(ns + "group"))
                 {
-                    var box = new GroupBox { Text = (string)group.Attribute("label"), AutoSize = true, Height = 120 };
-                    var items = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = true, Height = 100 };
-                    foreach (XElement item in group.Elements()) items.Controls.Add(MakeControl(item, ns));
-                    box.Controls.Add(items);
+                    var box = new GroupBox { Text = Plain(group) };
+                    // Controls stand in columns, as on Word's ribbon.
+                    int x = 4, y = 18, columnWidth = 0;
+                    foreach (XElement item in group.Elements())
+                    {
+                        Control c = MakeControl(item, ns);
+                        Size size = c.GetPreferredSize(Size.Empty);
+                        if (y > 18 && y + size.Height > 140) { x += columnWidth + 2; y = 18; columnWidth = 0; }
+                        c.Location = new Point(x, y);
+                        c.Size = size;
+                        box.Controls.Add(c);
+                        y += size.Height + 2;
+                        columnWidth = Math.Max(columnWidth, size.Width);
+                    }
+                    box.Size = new Size(Math.Max(x + columnWidth + 4, TextRenderer.MeasureText(box.Text, box.Font).Width + 12), 145);
                     groups.Controls.Add(box);
                 }
                 page.Controls.Add(groups);
@@ -55,7 +66,8 @@ namespace WordHost
             bool large = (string)item.Attribute("size") == "large";
             var button = new Button
             {
-                Text = (string)item.Attribute("label"),
+                Text = Plain(item),
+                Margin = new Padding(1),
                 Image = GetImage(item, large ? 32 : 16),
                 TextImageRelation = large ? TextImageRelation.ImageAboveText : TextImageRelation.ImageBeforeText,
                 AutoSize = true,
@@ -67,7 +79,7 @@ namespace WordHost
                 foreach (XElement sub in item.Elements())
                 {
                     if (sub.Name == ns + "menuSeparator") { menu.Items.Add(new ToolStripSeparator()); continue; }
-                    var entry = new ToolStripMenuItem((string)sub.Attribute("label"), GetImage(sub, 16));
+                    var entry = new ToolStripMenuItem(Plain(sub), GetImage(sub, 16));
                     XElement target = sub;
                     entry.Click += delegate { RunAction(target); };
                     menu.Items.Add(entry);
@@ -79,6 +91,12 @@ namespace WordHost
                 button.Click += delegate { RunAction(item); };
             }
             return button;
+        }
+
+        // Ribbon labels have no mnemonics, so an ampersand stays as it is.
+        private static string Plain(XElement e)
+        {
+            return ((string)e.Attribute("label") ?? "").Replace("&", "&&");
         }
 
         private Image GetImage(XElement item, int size)
