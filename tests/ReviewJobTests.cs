@@ -83,17 +83,14 @@ namespace WordPRIRENIA0AddIn.Tests
         }
 
         [Fact]
-        public void Comments_LandOnTheFindingsWords_AndClearingRemovesCommentsAndHighlights()
+        public void ClearComments_RemovesTheAuditCommentsAndHighlights()
         {
+            // Placing the comments on their words is EngineJobTests' job; here they are cleared.
             dynamic app = new WordStub.Application();
             dynamic doc = NewDoc(app, "Đơn vị sử lý hồ sơ đúng hạn.");
             AuditReport report = WordFormatterEngine.AuditDocument(app, new AddInConfig());
-            int placed = WordFormatterEngine.AddAuditCommentsToWord(app, report.Findings);
-
-            Assert.Equal(report.Findings.Count(f => f.ParagraphIndex > 0), placed);
-            dynamic spell = ((System.Collections.IEnumerable)doc.Comments).Cast<dynamic>().Single(c => ((string)c.Range.Text).Contains("SPELL_DICT"));
-            Assert.Equal("sử lý", (string)spell.Scope.Text);
-            Assert.Contains("Hành động sửa: xử lý", (string)spell.Range.Text);
+            Assert.Equal(report.Findings.Count(f => f.ParagraphIndex > 0), WordFormatterEngine.AddAuditCommentsToWord(app, report.Findings));
+            Assert.NotEqual(0, (int)doc.Comments.Count);
 
             doc.Range(0, 6).HighlightColorIndex = 7;
             WordFormatterEngine.ClearAllComments(app);
