@@ -100,23 +100,29 @@ namespace WordPRIRENIA0AddIn.Tests
         }
 
         [Fact]
-        public void CrossCheck_MoneyWordsThatDisagree_AreReportedSelectedAndFixed()
+        public void CrossCheck_MoneyWordsAndTableTotalThatDisagree_AreReportedSelectedAndFixed()
         {
             dynamic app = new WordStub.Application();
-            dynamic doc = NewDoc(app, "Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu ba trăm nghìn đồng).");
+            dynamic doc = NewDoc(app, "Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu ba trăm nghìn đồng).\r");
+            dynamic table = doc.Tables.Add(doc.Range(doc.Content.End - 1, doc.Content.End - 1), 4, 2);
+            string[] cells = { "Nội dung", "Kinh phí", "Hạng mục A", "1.000.000", "Hạng mục B", "1.500.000", "Tổng cộng", "2.600.000" };
+            for (int i = 0; i < cells.Length; i++) table.Cell(i / 2 + 1, i % 2 + 1).Range.Text = cells[i];
             using (var form = new CrossCheckForm(app))
             {
                 ListView lv = Field<ListView>(form, "_lvIssues");
                 Assert.NotEqual(IntPtr.Zero, lv.Handle);
-                ListViewItem row = Assert.Single(lv.Items.Cast<ListViewItem>());
-                Assert.Equal("hai triệu năm trăm nghìn đồng", row.SubItems[3].Text);
-                row.Selected = true;
+                Assert.Equal(new[] { "hai triệu năm trăm nghìn đồng", "2.500.000" }, lv.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text));
+                lv.Items[0].Selected = true;
                 Call(form, "OnSelectIssue", null, EventArgs.Empty);
                 Assert.Equal("hai triệu ba trăm nghìn đồng", (string)app.Selection.Text);
                 Call(form, "FixSelected");
+                lv.Items[0].Selected = true;
+                Assert.Equal("Bảng 1 (Dòng 4, Cột 2)", lv.Items[0].SubItems[1].Text);
+                Call(form, "FixSelected");
                 Assert.Empty(lv.Items);
             }
-            Assert.Equal("Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu năm trăm nghìn đồng).\r", (string)doc.Content.Text);
+            Assert.Equal("Kinh phí thực hiện là 2.500.000 đồng (Bằng chữ: hai triệu năm trăm nghìn đồng).\r", (string)doc.Paragraphs[1].Range.Text);
+            Assert.Equal("2.500.000\r\a", (string)table.Cell(4, 2).Range.Text);
         }
 
         [Fact]
