@@ -146,11 +146,12 @@ namespace WordPRIRENIA0AddIn
             });
         }
 
+        // The ribbon's table job is FormatAdministrativeTables (.25.cs); this BM-02 form variant is unused.
         /// <summary>
         /// Tự động nhận diện bảng biểu hành chính và chuẩn hóa định dạng
         /// (Style Normal, căn lề, in đậm nhãn, chèn dòng tiêu đề).
         /// </summary>
-        public static int FormatAdministrativeTables(object wordAppObj, AddInConfig config)
+        public static int FormatForm02AdministrativeTables(object wordAppObj, AddInConfig config)
         {
             dynamic app = wordAppObj;
             dynamic doc = GetActiveDocument(app);

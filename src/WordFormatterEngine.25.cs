@@ -7,7 +7,21 @@ namespace WordPRIRENIA0AddIn
 {
     public static partial class WordFormatterEngine
     {
-        public static void FormatTables(dynamic doc, CherryEditor.WordFormatConfig config, ref int formattedCount)
+        /// <summary>
+        /// Ribbon job "Chuẩn hóa bảng": FormatTables on the active document as one undo step;
+        /// returns the number of content tables formatted.
+        /// </summary>
+        public static int FormatAdministrativeTables(object wordAppObj, AddInConfig config)
+        {
+            dynamic doc = GetActiveDocument(wordAppObj);
+            if (doc == null) return 0;
+            if (config == null) config = AddInConfig.Load();
+            int formattedCount = 0;
+            ExecuteWithUndo(wordAppObj, "Chuẩn hóa Bảng biểu Hành chính (NĐ 30)", delegate { FormatTables(doc, config, ref formattedCount); });
+            return formattedCount;
+        }
+
+        public static void FormatTables(dynamic doc, AddInConfig config, ref int formattedCount)
         {
             int tablesCount = (int)doc.Tables.Count;
             var markerRegex = new Regex(@"^(STT|TT|Stt|Ngày|Tháng|Năm|ĐVT|Đơn\s*vị\s*tính|Tờ|Thửa|Số\s*tờ|Số\s*thửa|Mã|Ký\s*hiệu)\b", RegexOptions.IgnoreCase);

@@ -236,6 +236,8 @@ namespace WordStub
                     tr.PreferredWidth = WidthFrom(ty, tw.Width?.Value);
                 }
                 if (tp?.TableLayout?.Type?.InnerText == "fixed") tr.AllowAutoFit = false;
+                string jc = tp?.TableJustification?.Val?.InnerText;
+                if (jc != null) tr.RowAlign = jc == "center" ? 1 : jc == "right" || jc == "end" ? 2 : 0;
                 var firstRow = t.Elements<W.TableRow>().FirstOrDefault();
                 if (firstRow != null)
                 {
@@ -598,6 +600,7 @@ namespace WordStub
                     tp.TableBorders = tb;
                 }
                 if (!V.On(t.AllowAutoFit)) tp.TableLayout = new W.TableLayout { Type = W.TableLayoutValues.Fixed };
+                if (t.RowAlign != 0) tp.TableJustification = new W.TableJustification { Val = t.RowAlign == 1 ? W.TableRowAlignmentValues.Center : W.TableRowAlignmentValues.Right };
                 tp.TableCellMarginDefault = new W.TableCellMarginDefault
                 {
                     TopMargin = new W.TopMargin { Width = ToTw(Convert.ToSingle(t.TopPadding)), Type = W.TableWidthUnitValues.Dxa },

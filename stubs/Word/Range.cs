@@ -94,6 +94,8 @@ namespace WordStub
                 // The new break ends the current section; what follows it is a new section with
                 // the same page setup whose headers and footers link to the previous ones.
                 int at = S.Replace(s, e, "\f");
+                // A cell holds no section break: one put at a table's start goes before the table.
+                foreach (var t in S.Tables) if (t.R.s == at && t.R.e > at + 1) t.R.s = at + 1;
                 var cur = S.Doc.SectionAt(at);
                 var sec = new Section(S.Doc, cur) { Break = cur.Break, Start = type };
                 cur.Break = new Range(S, at, at + 1);

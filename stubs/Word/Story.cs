@@ -53,7 +53,7 @@ namespace WordStub
 
         internal void Append(string text, CharFmt cf, ParaFmt pf)
         {
-            foreach (char ch in text) { T.Append(ch); CF.Add(cf); PF.Add(IsMarkChar(ch) ? pf.Clone() : null); }
+            foreach (char ch in text) { T.Append(ch); CF.Add(cf); PF.Add(IsMarkChar(ch) ? pf?.Clone() : null); }
             version++;
         }
 

@@ -35,6 +35,7 @@ namespace WordStub
     {
         internal readonly Range R;
         internal readonly Dictionary<int, int[]> BorderSet = new Dictionary<int, int[]>();
+        internal int RowAlign; // wdAlignRowLeft 0, Center 1, Right 2
         internal readonly List<float[]> ColPrefs = new List<float[]>(); // {PreferredWidthType, PreferredWidth}
         internal readonly Dictionary<Range, Dictionary<string, object>> MarkProps = new Dictionary<Range, Dictionary<string, object>>();
         internal Table(Range r) { R = r; }
@@ -150,6 +151,7 @@ namespace WordStub
             return new Row(t, idx);
         }
 
+        public object Alignment { get { return t.RowAlign; } set { t.RowAlign = V.I(value); } }
         public object AllowBreakAcrossPages
         {
             get { return this.Cast<Row>().All(r => V.On(r.AllowBreakAcrossPages)) ? -1 : 0; }
