@@ -34,6 +34,11 @@ namespace WordPRIRENIA0AddIn.Tests
                 Assert.All(list, s => Assert.Contains(s.Original, text));
                 Assert.Contains(list, s => s.Original == "đọng. báo" && s.Suggested == "đọng. Báo");
                 Assert.Contains(list, s => s.Original == "vụ ." && s.Suggested == "vụ.");
+                // Highlighting marks each suggestion's words and comments on them.
+                Assert.Equal(list.Count, WordFormatterEngine.HighlightAiSuggestionsInWord(app, list));
+                dynamic comment = ((System.Collections.IEnumerable)doc.Comments).Cast<dynamic>().Single(c => (string)c.Scope.Text == "sử lý");
+                Assert.Equal(7, (int)comment.Scope.HighlightColorIndex);
+                Assert.Contains("xử lý", (string)comment.Range.Text);
                 AiSuggestion fix = list.Single(s => s.Original == "sử lý");
                 Assert.True(WordFormatterEngine.ReplaceTextInDocument(app, fix.Original, fix.Suggested));
                 Assert.Contains("các sở xử lý dứt điểm", (string)doc.Content.Text);
