@@ -67,49 +67,8 @@ namespace WordPRIRENIA0AddIn
                     }
                 }
 
-                AppendSignerBlock(doc, profile, size, vi);
+                WordFormatterEngine.AppendSignerTable(doc, profile, size, vi);
             });
-        }
-
-        /// <summary>
-        /// Borderless 1x2 table at the end: recipients on the left, signer title and name on the
-        /// right (48/52 percent).
-        /// </summary>
-        private static void AppendSignerBlock(dynamic doc, AgencyProfile profile, float size, CultureInfo vi)
-        {
-            dynamic pos = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-            pos.Collapse(wdCollapseEnd);
-            dynamic t = doc.Tables.Add(pos, 1, 2);
-            t.Borders.Enable = 0;
-            t.AllowAutoFit = false;
-            t.PreferredWidthType = wdPreferredWidthPercent;
-            t.PreferredWidth = 100f;
-            t.Columns[1].PreferredWidthType = wdPreferredWidthPercent;
-            t.Columns[1].PreferredWidth = 48f;
-            t.Columns[2].PreferredWidthType = wdPreferredWidthPercent;
-            t.Columns[2].PreferredWidth = 52f;
-
-            dynamic left = t.Cell(1, 1).Range;
-            left.Text = "Nơi nhận:\r- Như trên;\r- Lưu: VT, ...";
-            left.Font.Name = "Times New Roman";
-            left.Font.Size = 11f;
-            left.Font.Color = 0;
-            left.ParagraphFormat.Alignment = wdAlignParagraphLeft;
-            left.ParagraphFormat.FirstLineIndent = 0f;
-            left.Paragraphs[1].Range.Font.Size = 12f;
-            left.Paragraphs[1].Range.Font.Bold = -1;
-            left.Paragraphs[1].Range.Font.Italic = -1;
-
-            dynamic right = t.Cell(1, 2).Range;
-            string title = string.IsNullOrWhiteSpace(profile.SignerTitle) ? "THỦ TRƯỞNG CƠ QUAN" : profile.SignerTitle.ToUpper(vi);
-            string name = string.IsNullOrWhiteSpace(profile.SignerName) ? "Nguyễn Văn A" : profile.SignerName;
-            right.Text = title + "\r\r\r\r" + name;
-            right.Font.Name = "Times New Roman";
-            right.Font.Size = size;
-            right.Font.Color = 0;
-            right.Font.Bold = -1;
-            right.ParagraphFormat.Alignment = wdAlignParagraphCenter;
-            right.ParagraphFormat.FirstLineIndent = 0f;
         }
     }
 }

@@ -90,50 +90,59 @@ namespace WordPRIRENIA0AddIn
                     }
                 }
 
-                dynamic signerRange = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-                signerRange.Collapse(0); // collapse to end
-
-                // A 1x2 borderless table lays the distribution list and the signer block side by
-                // side, 48% and 52% of the width.
-                dynamic signerTbl = doc.Tables.Add(signerRange, 1, 2);
-                signerTbl.Borders.Enable = 0;
-                signerTbl.AllowAutoFit = false;
-                signerTbl.PreferredWidthType = 2; // PERCENT
-                signerTbl.PreferredWidth = 100.0f;
-                signerTbl.Columns[1].PreferredWidthType = 2;
-                signerTbl.Columns[1].PreferredWidth = 48.0f;
-                signerTbl.Columns[2].PreferredWidthType = 2;
-                signerTbl.Columns[2].PreferredWidth = 52.0f;
-
-                dynamic recipientsCell = signerTbl.Cell(1, 1).Range;
-                // "\r" separates paragraphs in Word, so Paragraphs[1..3] below refer to the three
-                // lines written here.
-                recipientsCell.Text = "Nơi nhận:\r- Như trên;\r- Lưu: VT, ...";
-                recipientsCell.Font.Name = "Times New Roman";
-                recipientsCell.Font.Color = 0;
-                recipientsCell.ParagraphFormat.Alignment = 0;
-                recipientsCell.ParagraphFormat.FirstLineIndent = 0.0f;
-                recipientsCell.Paragraphs[1].Range.Font.Size = 12;
-                // Word COM booleans use -1 for true.
-                recipientsCell.Paragraphs[1].Range.Font.Bold = -1;
-                recipientsCell.Paragraphs[1].Range.Font.Italic = -1;
-                recipientsCell.Paragraphs[2].Range.Font.Size = 11;
-                recipientsCell.Paragraphs[3].Range.Font.Size = 11;
-
-                dynamic signerCell = signerTbl.Cell(1, 2).Range;
-
-                string signerTitle = string.IsNullOrWhiteSpace(profile.SignerTitle) ? "THỦ TRƯỞNG CƠ QUAN" : profile.SignerTitle.ToUpper(cultureVi);
-                string signerName = string.IsNullOrWhiteSpace(profile.SignerName) ? "Nguyễn Văn A" : profile.SignerName;
-
-                // Three blank paragraphs between title and name leave room for a signature.
-                signerCell.Text = signerTitle + "\r\r\r\r" + signerName;
-                signerCell.Font.Name = "Times New Roman";
-                signerCell.Font.Size = config.BodyFontSizePt;
-                signerCell.Font.Color = 0;
-                signerCell.Font.Bold = -1;
-                signerCell.ParagraphFormat.Alignment = 1;
-                signerCell.ParagraphFormat.FirstLineIndent = 0.0f;
+                AppendSignerTable(doc, profile, config.BodyFontSizePt, cultureVi);
             });
+        }
+
+        /// <summary>
+        /// Appends the borderless 1x2 table that closes a document: "Nơi nhận" on the left, the
+        /// signer title and name on the right.
+        /// </summary>
+        internal static void AppendSignerTable(dynamic doc, AgencyProfile profile, float bodySizePt, CultureInfo cultureVi)
+        {
+            dynamic signerRange = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
+            signerRange.Collapse(0); // collapse to end
+
+            // A 1x2 borderless table lays the distribution list and the signer block side by
+            // side, 48% and 52% of the width.
+            dynamic signerTbl = doc.Tables.Add(signerRange, 1, 2);
+            signerTbl.Borders.Enable = 0;
+            signerTbl.AllowAutoFit = false;
+            signerTbl.PreferredWidthType = 2; // PERCENT
+            signerTbl.PreferredWidth = 100.0f;
+            signerTbl.Columns[1].PreferredWidthType = 2;
+            signerTbl.Columns[1].PreferredWidth = 48.0f;
+            signerTbl.Columns[2].PreferredWidthType = 2;
+            signerTbl.Columns[2].PreferredWidth = 52.0f;
+
+            dynamic recipientsCell = signerTbl.Cell(1, 1).Range;
+            // "\r" separates paragraphs in Word, so Paragraphs[1..3] below refer to the three
+            // lines written here.
+            recipientsCell.Text = "Nơi nhận:\r- Như trên;\r- Lưu: VT, ...";
+            recipientsCell.Font.Name = "Times New Roman";
+            recipientsCell.Font.Color = 0;
+            recipientsCell.ParagraphFormat.Alignment = 0;
+            recipientsCell.ParagraphFormat.FirstLineIndent = 0.0f;
+            recipientsCell.Paragraphs[1].Range.Font.Size = 12;
+            // Word COM booleans use -1 for true.
+            recipientsCell.Paragraphs[1].Range.Font.Bold = -1;
+            recipientsCell.Paragraphs[1].Range.Font.Italic = -1;
+            recipientsCell.Paragraphs[2].Range.Font.Size = 11;
+            recipientsCell.Paragraphs[3].Range.Font.Size = 11;
+
+            dynamic signerCell = signerTbl.Cell(1, 2).Range;
+
+            string signerTitle = string.IsNullOrWhiteSpace(profile.SignerTitle) ? "THỦ TRƯỞNG CƠ QUAN" : profile.SignerTitle.ToUpper(cultureVi);
+            string signerName = string.IsNullOrWhiteSpace(profile.SignerName) ? "Nguyễn Văn A" : profile.SignerName;
+
+            // Three blank paragraphs between title and name leave room for a signature.
+            signerCell.Text = signerTitle + "\r\r\r\r" + signerName;
+            signerCell.Font.Name = "Times New Roman";
+            signerCell.Font.Size = bodySizePt;
+            signerCell.Font.Color = 0;
+            signerCell.Font.Bold = -1;
+            signerCell.ParagraphFormat.Alignment = 1;
+            signerCell.ParagraphFormat.FirstLineIndent = 0.0f;
         }
     }
 }
