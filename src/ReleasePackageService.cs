@@ -454,7 +454,7 @@ namespace WordPRIRENIA0AddIn
             return s;
         }
 
-        private static string FoldVietnameseAccents(string s)
+        internal static string FoldVietnameseAccents(string s)
         {
             if (string.IsNullOrEmpty(s)) return "";
             // FormD splits accented letters into a base letter plus combining marks, and the marks

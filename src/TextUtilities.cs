@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -16,14 +15,7 @@ namespace WordPRIRENIA0AddIn
         /// </summary>
         public static string NormalizeForKey(string s)
         {
-            if (string.IsNullOrEmpty(s)) return "";
-            var sb = new StringBuilder(s.Length);
-            foreach (char c in s.Normalize(NormalizationForm.FormD))
-            {
-                if (CharUnicodeInfo.GetUnicodeCategory(c) == UnicodeCategory.NonSpacingMark) continue;
-                sb.Append(c == 'đ' ? 'd' : c == 'Đ' ? 'D' : c);
-            }
-            return Regex.Replace(sb.ToString().ToLowerInvariant(), @"\s+", " ").Trim();
+            return Regex.Replace(ReleasePackageService.FoldVietnameseAccents(s).ToLowerInvariant(), @"\s+", " ").Trim();
         }
 
         /// <summary>Vietnamese text in precomposed Unicode and capitals (national title, table heads).</summary>
