@@ -8,11 +8,33 @@ namespace WordPRIRENIA0AddIn
     {
         private static readonly Regex RomanHeadingRegex = new Regex(@"^[IVX]+\.\s");
 
+        // The parts of a lesson plan (CV 5512), under the headings SmartRestructureEngine recognises.
+        private static readonly string[] LessonPlan5512Parts =
+        {
+            "Tên bài dạy: ...; Môn học: ...; Lớp: ...; Thời gian thực hiện: ... tiết",
+            "I. MỤC TIÊU",
+            "1. Về kiến thức: ...",
+            "2. Về năng lực: ...",
+            "3. Về phẩm chất: ...",
+            "II. THIẾT BỊ DẠY HỌC VÀ HỌC LIỆU",
+            "Giáo viên: ...; Học sinh: ...",
+            "III. TIẾN TRÌNH DẠY HỌC",
+            "Hoạt động 1: Mở đầu (Khởi động)",
+            "a) Mục tiêu: ...; b) Nội dung: ...; c) Sản phẩm: ...; d) Tổ chức thực hiện: ...",
+            "Hoạt động 2: Hình thành kiến thức mới",
+            "a) Mục tiêu: ...; b) Nội dung: ...; c) Sản phẩm: ...; d) Tổ chức thực hiện: ...",
+            "Hoạt động 3: Luyện tập",
+            "a) Mục tiêu: ...; b) Nội dung: ...; c) Sản phẩm: ...; d) Tổ chức thực hiện: ...",
+            "Hoạt động 4: Vận dụng",
+            "a) Mục tiêu: ...; b) Nội dung: ...; c) Sản phẩm: ...; d) Tổ chức thực hiện: ..."
+        };
+
         /// <summary>
         /// Writes a catalogue entry as a whole document in one undo step: personal petitions get
         /// their centred motto layout; every other entry gets the header table of its standard
-        /// (with its own number line), type title, summary, body and the signer block. With
-        /// openAsNewDocument, or when nothing is open, a new blank document is added first.
+        /// (with its own number line), type title, summary, body and the signer block; a lesson
+        /// plan (CV 5512) gets its parts as the body, an empty number line and no signer block.
+        /// With openAsNewDocument, or when nothing is open, a new blank document is added first.
         /// </summary>
         public static void CreateDocumentFromStandardTemplate(object wordAppObj, StandardTemplateEntry entry, AddInConfig config, bool openAsNewDocument)
         {
@@ -35,7 +57,7 @@ namespace WordPRIRENIA0AddIn
                     return;
                 }
 
-                WordFormatterEngine.InsertHeaderTableAt(doc, 0, profile, BuildNumberLineForEntry(entry, profile.AgencyShortCode, spec), spec);
+                WordFormatterEngine.InsertHeaderTableAt(doc, 0, profile, entry.IsLessonPlan5512 ? "" : BuildNumberLineForEntry(entry, profile.AgencyShortCode, spec), spec);
                 float size = config.BodyFontSizePt;
                 float indent = WordFormatterEngine.CmToPoints(config.FirstLineIndentCm);
                 if (entry.IsCongVan)
@@ -50,9 +72,10 @@ namespace WordPRIRENIA0AddIn
                         AppendPara(doc, entry.SummaryPlaceholder, size, true, false, wdAlignParagraphCenter, 0f, 2f, 8f);
                 }
 
-                if (entry.BodyParagraphs != null)
+                string[] body = entry.IsLessonPlan5512 ? LessonPlan5512Parts : entry.BodyParagraphs;
+                if (body != null)
                 {
-                    foreach (string b in entry.BodyParagraphs)
+                    foreach (string b in body)
                     {
                         if (string.IsNullOrWhiteSpace(b)) continue;
                         if (RomanHeadingRegex.IsMatch(b))
@@ -67,7 +90,8 @@ namespace WordPRIRENIA0AddIn
                     }
                 }
 
-                WordFormatterEngine.AppendSignerTable(doc, profile, size, vi);
+                if (!entry.IsLessonPlan5512)
+                    WordFormatterEngine.AppendSignerTable(doc, profile, size, vi);
             });
         }
     }

@@ -773,9 +773,9 @@ namespace WordPRIRENIA0AddIn
             // per entry, so a group's position or Id does not imply a single standard.
             List<StandardTemplateEntry> chuyenNganhList = new List<StandardTemplateEntry>();
             // This is the only entry with IsLessonPlan5512 set, and its BodyParagraphs is an empty
-            // array rather than null. Code that enumerates the paragraphs therefore gets zero
-            // items instead of a NullReferenceException. NumberAbbr is never assigned here, so it
-            // keeps the type's default.
+            // array rather than null. CreateDocumentFromStandardTemplate writes the lesson plan's
+            // parts from the flag instead. NumberAbbr is never assigned here, so it keeps the
+            // type's default.
             chuyenNganhList.Add(new StandardTemplateEntry
             {
                 Id = "GD_GIAOAN_5512",

@@ -171,12 +171,44 @@ namespace WordPRIRENIA0AddIn.Tests
         }
 
         [Fact]
-        public void AttachedTemplate_OpensAsANewDocument()
+        public void StandardTemplate_LessonPlanHasItsPartsAndNoNumberOrSigner()
         {
             dynamic app = new WordStub.Application();
-            DocumentTemplates.OpenAttachedTemplate(app, "CVTTPTQD");
-            Assert.Equal(1, (int)app.Documents.Count);
-            Assert.Contains("Mẫu Công văn của TTPTQĐ", Text(app.ActiveDocument));
+            var cfg = new AddInConfig();
+            cfg.Profiles.Add(new AgencyProfile { ProfileName = "Trường", IssuingAgency = "Trường THCS A", AgencyShortCode = "THCS", SignerTitle = "Hiệu trưởng" });
+            StandardTemplateEntry entry = TemplateLibraryService.GetStandardGroups().SelectMany(g => g.Templates).Single(t => t.Id == "GD_GIAOAN_5512");
+
+            TemplateLibraryService.CreateDocumentFromStandardTemplate(app, entry, cfg, true);
+
+            dynamic doc = app.ActiveDocument;
+            string text = Text(doc);
+            foreach (string part in new[] { "TRƯỜNG THCS A", "KẾ HOẠCH BÀI DẠY", "I. MỤC TIÊU", "II. THIẾT BỊ DẠY HỌC VÀ HỌC LIỆU", "III. TIẾN TRÌNH DẠY HỌC",
+                "Hoạt động 1: Mở đầu", "Hoạt động 2:", "Hoạt động 3:", "Hoạt động 4:" })
+                Assert.Contains(part, text);
+            foreach (string part in new[] { "Số", "Nơi nhận", "HIỆU TRƯỞNG" })
+                Assert.DoesNotContain(part, text);
+            Assert.Equal(1, (int)doc.Tables.Count);
+        }
+
+        [Fact]
+        public void AttachedTemplates_EachOpensWithThePartsOfItsKind()
+        {
+            dynamic app = new WordStub.Application();
+            foreach (AttachedTemplateInfo info in DocumentTemplates.GetAttachedTemplates().Where(t => !t.IsSpreadsheet))
+            {
+                DocumentTemplates.OpenAttachedTemplate(app, info.Id);
+                string text = Text(app.ActiveDocument);
+                string kind = info.Id.StartsWith("CV") ? "V/v ..." : info.Id.StartsWith("ToTrinh") ? "TỜ TRÌNH" : info.Id.StartsWith("BB") ? "BIÊN BẢN"
+                    : info.Id.StartsWith("B") ? "BÁO CÁO" : "PHIẾU Ý KIẾN CHỈ ĐẠO";
+                foreach (string part in new[] { "TRUNG TÂM PHÁT TRIỂN QUỸ ĐẤT", "CỘNG HÒA XÃ HỘI CHỦ NGHĨA VIỆT NAM", "Độc lập - Tự do - Hạnh phúc",
+                    "ngày ... tháng ... năm", kind, "Nơi nhận:", "Họ và tên" })
+                    Assert.True(text.Contains(part), info.Id + ": " + part);
+                // The header table and the signer table.
+                Assert.Equal(2, (int)app.ActiveDocument.Tables.Count);
+                Assert.Equal(info.Id != "BBTTPTQDKhongSo" && info.Id != "PhieuYKienChiDao", text.Contains("Số: .../"));
+                Assert.DoesNotContain(info.DisplayName, text);
+            }
+            Assert.Equal(12, (int)app.Documents.Count);
         }
 
         [Fact]
