@@ -36,7 +36,28 @@ namespace WordPRIRENIA0AddIn.Tests
             var host = new AddInHost(word, null);
             host.Connect();
 
-            // Answers "No" to the licence prompt, as a user would.
+            Assert.Equal("Quản lý Bản quyền", AnswerNo(() => host.Invoke("OnRibbonAction", new RibbonControl("btnRemoveExtraSpaces"))));
+            Assert.Equal("Căn cứ  Luật   Tổ chức.\r", (string)doc.Content.Text);
+            host.Disconnect();
+        }
+
+        [Fact]
+        public void HostWindow_QuickTemplateSubMenuEntryReachesConnect()
+        {
+            var window = new HostWindow(new WordStub.Application());
+            window.Show();
+            var templates = (Button)window.Controls.Find("mnuTemplates", true).Single();
+            var quick = (ToolStripMenuItem)templates.ContextMenuStrip.Items["mnuMyQuickTemplates"];
+            ToolStripItem entry = quick.DropDownItems["btnTpl_CVTTPTQD"];
+
+            Assert.Equal(13, quick.DropDownItems.Count);
+            Assert.Equal("Quản lý Bản quyền", AnswerNo(entry.PerformClick));
+            window.Close();
+        }
+
+        // Runs a command, answering "No" to the modal prompt it shows, as a user would; gives its title.
+        static string AnswerNo(Action run)
+        {
             string prompt = null;
             var timer = new Timer { Interval = 100 };
             timer.Tick += delegate
@@ -49,12 +70,9 @@ namespace WordPRIRENIA0AddIn.Tests
                 }
             };
             timer.Start();
-            host.Invoke("OnRibbonAction", new RibbonControl("btnRemoveExtraSpaces"));
+            run();
             timer.Stop();
-
-            Assert.Equal("Quản lý Bản quyền", prompt);
-            Assert.Equal("Căn cứ  Luật   Tổ chức.\r", (string)doc.Content.Text);
-            host.Disconnect();
+            return prompt;
         }
     }
 }

@@ -71,19 +71,13 @@ namespace WordHost
                 Image = GetImage(item, large ? 32 : 16),
                 TextImageRelation = large ? TextImageRelation.ImageAboveText : TextImageRelation.ImageBeforeText,
                 AutoSize = true,
+                Name = (string)item.Attribute("id"),
                 Tag = (string)item.Attribute("id")
             };
             if (item.Name == ns + "menu")
             {
-                var menu = new ContextMenuStrip();
-                foreach (XElement sub in item.Elements())
-                {
-                    if (sub.Name == ns + "menuSeparator") { menu.Items.Add(new ToolStripSeparator()); continue; }
-                    var entry = new ToolStripMenuItem(Plain(sub), GetImage(sub, 16));
-                    XElement target = sub;
-                    entry.Click += delegate { RunAction(target); };
-                    menu.Items.Add(entry);
-                }
+                var menu = button.ContextMenuStrip = new ContextMenuStrip();
+                AddMenuEntries(menu.Items, item, ns);
                 button.Click += delegate { menu.Show(button, new Point(0, button.Height)); };
             }
             else
@@ -91,6 +85,20 @@ namespace WordHost
                 button.Click += delegate { RunAction(item); };
             }
             return button;
+        }
+
+        // A menu inside a menu becomes a sub-menu, as Word shows it.
+        private void AddMenuEntries(ToolStripItemCollection items, XElement menu, XNamespace ns)
+        {
+            foreach (XElement sub in menu.Elements())
+            {
+                if (sub.Name == ns + "menuSeparator") { items.Add(new ToolStripSeparator()); continue; }
+                var entry = new ToolStripMenuItem(Plain(sub), GetImage(sub, 16)) { Name = (string)sub.Attribute("id") };
+                XElement target = sub;
+                entry.Click += delegate { RunAction(target); };
+                if (sub.Name == ns + "menu") AddMenuEntries(entry.DropDownItems, sub, ns);
+                items.Add(entry);
+            }
         }
 
         // Ribbon labels have no mnemonics, so an ampersand stays as it is.
