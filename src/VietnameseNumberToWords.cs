@@ -75,13 +75,19 @@ namespace WordPRIRENIA0AddIn
             {
                 result += DigitNames[hundreds] + " trăm";
             }
+            else if (showZeroHundreds && remainder > 0)
+            {
+                // A group after a higher one keeps its zero hundreds: 15.075.000 reads "mười lăm
+                // triệu không trăm bảy mươi lăm nghìn".
+                result = "không trăm";
+            }
 
             if (remainder > 0)
             {
                 if (remainder < 10)
                 {
-                    // "lẻ" is added only after a hundreds word. 105 reads "một trăm lẻ năm", while
-                    // a group of 005 reads just "năm".
+                    // "lẻ" is added only after a hundreds word. 105 reads "một trăm lẻ năm"; a group
+                    // of 005 reads "không trăm lẻ năm" where showZeroHundreds asks for it, else "năm".
                     if (result != "") result += " lẻ";
                     // When there are no hundreds, this leaves a leading space that the Trim at the
                     // end removes.

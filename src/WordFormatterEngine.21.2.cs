@@ -23,32 +23,32 @@ namespace WordPRIRENIA0AddIn
             // All three passes run inside one undo entry, so a single undo reverts them together.
             ExecuteWithUndo(wordAppObj, "Xóa khoảng cách thừa", () =>
             {
-                // Find mode WdReplace.wdReplaceAll = 2
+                // Find mode WdReplace.wdReplaceOne = 1, WdCollapseDirection.wdCollapseEnd = 0
                 // WdFindWrap.wdFindStop = 0
 
                 // 1. Thay " +" bằng " " (nhiều space thành 1)
-                var find1 = doc.Content.Find;
+                var range1 = doc.Content;
+                var find1 = range1.Find;
                 if (find1.ClearFormatting != null) find1.ClearFormatting();
                 find1.MatchCase = true;
                 find1.Forward = true;
                 find1.Wrap = 0;
-                bool r1 = (bool)find1.Execute(FindText: @" {2,}", ReplaceWith: " ", Replace: 2, MatchWildcards: true);
-                // Execute reports only whether a pass matched anything, so changes counts matching
-                // passes from 0 to 3, not replacements.
-                if (r1) changes++;
+                // Execute reports only whether it matched, so each pass replaces one place at a
+                // time and goes on after it; changes counts the places replaced.
+                while ((bool)find1.Execute(FindText: @" {2,}", ReplaceWith: " ", Replace: 1, MatchWildcards: true)) { changes++; range1.Collapse(0); }
 
                 // 2. Xóa space trước dấu câu: " ," -> ","
-                var find2 = doc.Content.Find;
+                var range2 = doc.Content;
+                var find2 = range2.Find;
                 if (find2.ClearFormatting != null) find2.ClearFormatting();
                 // \1 writes back the captured punctuation run without the space before it.
-                bool r2 = (bool)find2.Execute(FindText: @" ([,.!?:;\)\]]{1,})", ReplaceWith: @"\1", Replace: 2, MatchWildcards: true);
-                if (r2) changes++;
+                while ((bool)find2.Execute(FindText: @" ([,.!?:;\)\]]{1,})", ReplaceWith: @"\1", Replace: 1, MatchWildcards: true)) { changes++; range2.Collapse(0); }
 
                 // 3. Xóa space sau dấu mở ngoặc: "( " -> "("
-                var find3 = doc.Content.Find;
+                var range3 = doc.Content;
+                var find3 = range3.Find;
                 if (find3.ClearFormatting != null) find3.ClearFormatting();
-                bool r3 = (bool)find3.Execute(FindText: @"([\(\[]{1,}) ", ReplaceWith: @"\1", Replace: 2, MatchWildcards: true);
-                if (r3) changes++;
+                while ((bool)find3.Execute(FindText: @"([\(\[]{1,}) ", ReplaceWith: @"\1", Replace: 1, MatchWildcards: true)) { changes++; range3.Collapse(0); }
             });
 
             return changes;

@@ -47,10 +47,14 @@ namespace WordPRIRENIA0AddIn
                     // Font name empty - check word by word
                     try
                     {
-                        int wordCount = (int)paraRange.Words.Count;
-                        for (int wi = 1; wi <= wordCount; wi++)
+                        // The words are taken once, before any edit, and walked from the last: a
+                        // converted mark joins two words and shrinks the live list, which skipped
+                        // a word when the list was walked forward by index.
+                        var words = new System.Collections.Generic.List<object>();
+                        foreach (object w in paraRange.Words) words.Add(w);
+                        for (int wi = words.Count - 1; wi >= 0; wi--)
                         {
-                            dynamic word = paraRange.Words[wi];
+                            dynamic word = words[wi];
                             string wordFont = (string)word.Font.Name ?? "";
                             LegacyEncodingType wordEncoding = VietnameseEncodingConverter.DetectEncodingFromFont(wordFont);
 

@@ -66,13 +66,15 @@ namespace WordPRIRENIA0AddIn.Tests
         {
             dynamic app;
             dynamic doc = Open(out app, Para(Run("Céng hoµ x· héi chñ nghÜa ViÖt Nam", ".VnTime")),
-                Para(Run("Kính gửi: "), Run("Sôû Noäi vuï", "VNI-Times")));
+                Para(Run("Kính gửi: "), Run("Sôû Noäi vuï", "VNI-Times")),
+                Para(Run("Kính gửi: ", "Times New Roman"), Run("Së Tµi chÝnh, Së KÕ ho¹ch vµ §Çu t\u00AD.", ".VnTime")));
 
             Assert.True(WordFormatterEngine.ConvertLegacyFonts(app) >= 2);
 
             W.Paragraph[] p = SavedParagraphs(doc);
             Assert.Equal("Cộng hoà xã hội chủ nghĩa Việt Nam", p[0].InnerText);
             Assert.Equal("Kính gửi: Sở Nội vụ", p[1].InnerText);
+            Assert.Equal("Kính gửi: Sở Tài chính, Sở Kế hoạch và Đầu tư.", p[2].InnerText);
             var fonts = p.SelectMany(x => x.Descendants<W.RunFonts>()).Select(f => f.Ascii.Value).Distinct().OrderBy(n => n);
             Assert.Equal(new[] { "Arial", "Times New Roman" }, fonts);
         }

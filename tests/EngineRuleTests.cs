@@ -34,6 +34,8 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(1500.5m, v);
             Assert.Equal("một nghìn năm trăm phẩy năm đồng", VietnameseNumberToWords.ConvertMoneyToWords(v, "đồng"));
             Assert.Equal("hai triệu ba trăm bốn mươi lăm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(2345000m, "đồng"));
+            Assert.Equal("mười lăm triệu không trăm bảy mươi lăm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(15075000m, "đồng"));
+            Assert.Equal("một triệu không trăm lẻ năm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(1005000m, "đồng"));
 
             // The selection reader turns commas into spaces before looking for a decimal part.
             string words;

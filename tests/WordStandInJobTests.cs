@@ -31,7 +31,8 @@ namespace WordPRIRENIA0AddIn.Tests
             dynamic app = new WordStub.Application();
             dynamic doc = app.Documents.Open(src);
 
-            Assert.Equal(3, WordFormatterEngine.RemoveExtraSpaces(app));
+            // Six places: two space runs, spaces before ")", "," and ".", and one after "(".
+            Assert.Equal(6, WordFormatterEngine.RemoveExtraSpaces(app));
             string saved = src + ".out.docx";
             doc.SaveAs2(FileName: saved, FileFormat: 16);
 
