@@ -62,6 +62,9 @@ namespace WordPRIRENIA0AddIn
             {
                 Text = "1. Chọn thư mục chứa văn bản Word (.docx, .doc) & thư mục lưu kết quả",
                 Dock = DockStyle.Top,
+                // Starts at the client width, so docking does not push the right-anchored
+                // children off the group.
+                Width = ClientSize.Width,
                 Height = 112,
                 BackColor = Color.White,
                 Padding = new Padding(12)
@@ -99,6 +102,9 @@ namespace WordPRIRENIA0AddIn
             {
                 Text = "Cả thư mục con",
                 Location = new Point(752, 27),
+                // Anchored Right, AutoSize keeps the right edge and grows leftwards; starting
+                // 140 wide puts that edge near the group's, clear of the source button.
+                Width = 140,
                 AutoSize = true,
                 Anchor = AnchorStyles.Top | AnchorStyles.Right
             };
@@ -166,13 +172,17 @@ namespace WordPRIRENIA0AddIn
                 Text = "Chế độ an toàn (Lề A4, Font, Số trang, Đổi mã TCVN3/VNI, Xóa khoảng trắng thừa)",
                 Location = new Point(38, 50),
                 AutoSize = true,
+                // A little smaller than the form's font, so the long mode texts end before the
+                // check boxes at x 555.
+                Font = new Font("Segoe UI", 8.8f),
                 Checked = true
             };
             _radFullRestructure = new RadioButton
             {
                 Text = "Tái cấu trúc 1-Click toàn diện (Dựng lại cả bảng Quốc hiệu / Nơi nhận + sửa chính tả)",
                 Location = new Point(38, 74),
-                AutoSize = true
+                AutoSize = true,
+                Font = new Font("Segoe UI", 8.8f)
             };
             // The two mode radios only matter when standard formatting is on, so they follow its
             // checkbox. Their Checked values are still read at start regardless.
@@ -252,6 +262,7 @@ namespace WordPRIRENIA0AddIn
             var footerPanel = new Panel
             {
                 Dock = DockStyle.Bottom,
+                Width = ClientSize.Width,
                 Height = 82,
                 BackColor = Color.White,
                 Padding = new Padding(14, 8, 14, 8)

@@ -48,12 +48,13 @@ namespace WordPRIRENIA0AddIn
             Font = new Font("Segoe UI", 9.2f);
             BackColor = Color.FromArgb(248, 250, 252);
 
-            var grpSource = new GroupBox { Text = "1. Chọn văn bản mẫu", Dock = DockStyle.Top, Height = 150, BackColor = Color.White };
+            // Containers with right-anchored children start at the client width, so docking does not push them off.
+            var grpSource = new GroupBox { Text = "1. Chọn văn bản mẫu", Dock = DockStyle.Top, Width = ClientSize.Width, Height = 150, BackColor = Color.White };
             _radOpenDoc = new RadioButton { Text = "Văn bản đang mở khác:", Location = new Point(16, 26), AutoSize = true, Checked = true };
             _cboOpenDocs = new ComboBox { Location = new Point(200, 24), Width = 520, DropDownStyle = ComboBoxStyle.DropDownList, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             foreach (string name in FormatCloneService.ListOtherOpenDocumentNames(_wordApp)) _cboOpenDocs.Items.Add(name);
             if (_cboOpenDocs.Items.Count > 0) _cboOpenDocs.SelectedIndex = 0;
-            else { _radOpenDoc.Enabled = false; _cboOpenDocs.Enabled = false; }
+            else { _radOpenDoc.Enabled = _radOpenDoc.Checked = false; _cboOpenDocs.Enabled = false; }
 
             _radFile = new RadioButton { Text = "Tệp mẫu trên máy:", Location = new Point(16, 58), AutoSize = true, Checked = _cboOpenDocs.Items.Count == 0 };
             _txtFile = new TextBox { Location = new Point(200, 56), Width = 410, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
@@ -90,7 +91,7 @@ namespace WordPRIRENIA0AddIn
             _chkClearHighlight = new CheckBox { Text = "Xóa tô sáng & nền màu", Location = new Point(380, 78), AutoSize = true, Checked = true };
             grpOptions.Controls.AddRange(new Control[] { _chkPageSetup, _chkBody, _chkHeadings, _chkPageNumbers, _chkTables, _chkClearHighlight });
 
-            var pnlButtons = new Panel { Dock = DockStyle.Bottom, Height = 48 };
+            var pnlButtons = new Panel { Dock = DockStyle.Bottom, Width = ClientSize.Width, Height = 48 };
             _btnApply = new Button { Text = "Áp dụng vào văn bản hiện tại", Size = new Size(230, 32), Location = new Point(380, 8), Anchor = AnchorStyles.Top | AnchorStyles.Right, BackColor = Color.FromArgb(3, 105, 161), ForeColor = Color.White };
             _btnApply.Click += (s, e) => ApplyProfile();
             var btnClose = new Button { Text = "Đóng", Size = new Size(100, 32), Location = new Point(620, 8), Anchor = AnchorStyles.Top | AnchorStyles.Right, DialogResult = DialogResult.Cancel };

@@ -50,7 +50,8 @@ namespace WordPRIRENIA0AddIn
             _chkMergeBreaks = new CheckBox { Text = "Nối các dòng bị ngắt giữa câu (văn bản chép từ PDF)", Location = new Point(16, 130), AutoSize = true };
             grpClean.Controls.AddRange(new Control[] { _chkComments, _chkRevisions, _chkHighlights, _chkMetadata, _chkMergeBreaks });
 
-            var grpExport = new GroupBox { Text = "2. Tên tệp lưu trữ (Phụ lục IV) & thư mục xuất", Dock = DockStyle.Fill, BackColor = Color.White };
+            // Containers with right-anchored children start at the client width, so docking does not push them off.
+            var grpExport = new GroupBox { Text = "2. Tên tệp lưu trữ (Phụ lục IV) & thư mục xuất", Dock = DockStyle.Fill, Width = ClientSize.Width, BackColor = Color.White };
             grpExport.Controls.Add(new Label { Text = "Tên tệp:", Location = new Point(16, 30), AutoSize = true, Font = new Font("Segoe UI", 9f, FontStyle.Bold) });
             _txtBaseName = new TextBox { Location = new Point(120, 27), Width = 440, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             var btnSuggest = new Button { Text = "Gợi ý lại", Location = new Point(570, 25), Size = new Size(100, 27), Anchor = AnchorStyles.Top | AnchorStyles.Right };
@@ -71,7 +72,7 @@ namespace WordPRIRENIA0AddIn
             _chkPdf = new CheckBox { Text = "Xuất bản PDF/A (.pdf) để ký số", Location = new Point(320, 100), AutoSize = true, Checked = true };
             grpExport.Controls.AddRange(new Control[] { _txtBaseName, btnSuggest, _txtFolder, btnFolder, _chkDocx, _chkPdf });
 
-            var pnlButtons = new Panel { Dock = DockStyle.Bottom, Height = 50 };
+            var pnlButtons = new Panel { Dock = DockStyle.Bottom, Width = ClientSize.Width, Height = 50 };
             var btnRun = new Button { Text = "Dọn sạch & Xuất bản", Size = new Size(200, 32), Location = new Point(380, 9), Anchor = AnchorStyles.Top | AnchorStyles.Right, BackColor = Color.FromArgb(29, 78, 216), ForeColor = Color.White };
             btnRun.Click += (s, e) => RunPackage();
             var btnClose = new Button { Text = "Đóng", Size = new Size(100, 32), Location = new Point(590, 9), Anchor = AnchorStyles.Top | AnchorStyles.Right, DialogResult = DialogResult.Cancel };
@@ -107,6 +108,8 @@ namespace WordPRIRENIA0AddIn
             }
             try
             {
+                // The service refuses an empty folder; refuse it here before anything is cleaned.
+                if (string.IsNullOrWhiteSpace(_txtFolder.Text)) throw new ArgumentException("Vui lòng chọn thư mục lưu tệp phát hành.");
                 SanitizeReport rep = ReleasePackageService.SanitizeActiveDocument(_wordApp,
                     _chkComments.Checked, _chkRevisions.Checked, _chkHighlights.Checked, _chkMetadata.Checked, _chkMergeBreaks.Checked);
                 string docxPath, pdfPath;

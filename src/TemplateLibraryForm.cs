@@ -109,9 +109,10 @@ namespace WordPRIRENIA0AddIn
             var split = new SplitContainer
             {
                 Dock = DockStyle.Fill,
-                SplitterDistance = 285,
                 FixedPanel = FixedPanel.Panel1
             };
+            // Set once the split has its size; on the 150-pixel new split it would be cut short.
+            Load += (s, e) => split.SplitterDistance = 285;
 
             // Left: 8 Groups
             var lblGroups = new Label

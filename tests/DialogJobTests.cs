@@ -2,15 +2,59 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using WordPRIRENIA0AddIn;
 using Xunit;
 
 namespace WordPRIRENIA0AddIn.Tests
 {
     // The dialogs' jobs (copy format, release package, template libraries, batch folder) through the
-    // services each dialog calls, on documents of the Word stand-in.
+    // services each dialog calls, and through each dialog's own buttons, on documents of the Word stand-in.
     public class DialogJobTests
     {
+        // Shows the dialog as built and checks that every control lies inside and uncovered.
+        static void Shown(Form form)
+        {
+            form.Show();
+            Application.DoEvents();
+            LayoutAssert.InsideAndUncovered(form);
+        }
+
+        static T Field<T>(Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        static Button Button(Control parent, string text)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                Button b = c.Text == text ? c as Button : Button(c, text);
+                if (b != null) return b;
+            }
+            return null;
+        }
+
+        // Clicks, answering every modal box with the given result; returns the boxes' captions.
+        static List<string> Click(Button button, DialogResult answer)
+        {
+            var captions = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    captions.Add(f.Text);
+                    f.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            button.PerformClick();
+            timer.Stop();
+            return captions.Distinct().ToList();
+        }
+
         static dynamic NewDoc(dynamic app, string text)
         {
             dynamic doc = app.Documents.Add();
@@ -245,6 +289,86 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(Body + "\r", (string)outDoc.Paragraphs[5].Range.Text);
             // Earlier output is not picked up as input again.
             Assert.Equal(2, BatchFolderProcessor.DiscoverWordFiles(input, true, output).Count);
+        }
+
+        [Fact]
+        public void CopyFormatForm_NoOtherDocument_ReadsTheSampleFileAndApplies()
+        {
+            dynamic app = new WordStub.Application();
+            string file = Path.Combine(TempDir(), "mau.docx");
+            dynamic sample = NewDoc(app, Body);
+            sample.PageSetup.LeftMargin = 65f;
+            sample.SaveAs2(FileName: file, FileFormat: 16);
+            sample.Close(SaveChanges: 0);
+            dynamic target = NewDoc(app, Body);
+
+            using (var form = new CopyFormatForm(app))
+            {
+                Shown(form);
+                Assert.False(Field<RadioButton>(form, "_radOpenDoc").Checked);
+                Assert.True(Field<RadioButton>(form, "_radFile").Checked);
+                Field<TextBox>(form, "_txtFile").Text = file;
+                Assert.Empty(Click(Button(form, "Đọc định dạng mẫu"), DialogResult.OK));
+                Assert.Contains("mau.docx", Field<TextBox>(form, "_txtPreview").Text);
+                Assert.Equal(new[] { "Copy định dạng" }, Click(Button(form, "Áp dụng vào văn bản hiện tại"), DialogResult.OK));
+            }
+            Assert.Equal(65f, (float)target.PageSetup.LeftMargin, 2);
+        }
+
+        [Fact]
+        public void ReleasePackageForm_EmptyFolderCleansNothing_ThenPackages()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Số: 178/CTr-UBND\rCHƯƠNG TRÌNH\r" + Body);
+            doc.Comments.Add(doc.Paragraphs[3].Range, "Sửa lại");
+            string folder = TempDir();
+
+            using (var form = new ReleasePackageForm(app))
+            {
+                Shown(form);
+                Button run = Button(form, "Dọn sạch & Xuất bản");
+                Field<TextBox>(form, "_txtFolder").Text = "";
+                Assert.Equal(new[] { "Lỗi" }, Click(run, DialogResult.OK));
+                Assert.Equal(1, (int)doc.Comments.Count);
+                Field<TextBox>(form, "_txtFolder").Text = folder;
+                Assert.Equal(new[] { "Đóng gói phát hành" }, Click(run, DialogResult.OK));
+            }
+            Assert.Equal(0, (int)doc.Comments.Count);
+            Assert.Equal(new[] { ".docx", ".pdf" }, Directory.GetFiles(folder).Select(Path.GetExtension).OrderBy(e => e).ToArray());
+        }
+
+        [Fact]
+        public void TemplateLibraryForm_GroupListKeepsItsWidth_CreateButtonMakesTheDocument()
+        {
+            dynamic app = new WordStub.Application();
+            using (var form = new TemplateLibraryForm(app, new AddInConfig(), 0))
+            {
+                Shown(form);
+                Assert.Equal(285, Field<ListBox>(form, "_lstGroups").Width);
+                Button(form, "Tạo văn bản từ mẫu này (1-Click)").PerformClick();
+            }
+            Assert.Equal(1, (int)app.Documents.Count);
+        }
+
+        [Fact]
+        public void BatchFolderForm_StartButtonProcessesTheFolder()
+        {
+            dynamic app = new WordStub.Application();
+            string input = TempDir();
+            string output = Path.Combine(input, "KetQua_ChuanHoa");
+            dynamic d = NewDoc(app, "THÔNG BÁO\r" + Body);
+            d.SaveAs2(FileName: Path.Combine(input, "a.docx"), FileFormat: 16);
+            d.Close(SaveChanges: 0);
+
+            using (var form = new BatchFolderForm(app, new AddInConfig()))
+            {
+                Shown(form);
+                // As the source picker does: the folder, then the output folder suggested beside it.
+                Field<TextBox>(form, "_txtInputFolder").Text = input;
+                Field<TextBox>(form, "_txtOutputFolder").Text = output;
+                Assert.Equal(new[] { "Xử lý hàng loạt hoàn tất" }, Click(Button(form, "Bắt đầu xử lý hàng loạt"), DialogResult.No));
+            }
+            Assert.Equal(new[] { "a.docx", "a.pdf" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(f => f).ToArray());
         }
     }
 }
