@@ -106,10 +106,14 @@ namespace WordPRIRENIA0AddIn
                 MessageBox.Show(this, "Vui lòng chọn ít nhất một định dạng xuất (.docx hoặc .pdf).", "Đóng gói phát hành", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
+            // The export refuses an empty folder, so it is asked for before anything is cleaned.
+            if (string.IsNullOrWhiteSpace(_txtFolder.Text))
+            {
+                MessageBox.Show(this, "Vui lòng chọn thư mục lưu tệp phát hành.", "Đóng gói phát hành", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
             try
             {
-                // The service refuses an empty folder; refuse it here before anything is cleaned.
-                if (string.IsNullOrWhiteSpace(_txtFolder.Text)) throw new ArgumentException("Vui lòng chọn thư mục lưu tệp phát hành.");
                 SanitizeReport rep = ReleasePackageService.SanitizeActiveDocument(_wordApp,
                     _chkComments.Checked, _chkRevisions.Checked, _chkHighlights.Checked, _chkMetadata.Checked, _chkMergeBreaks.Checked);
                 string docxPath, pdfPath;

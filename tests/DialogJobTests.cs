@@ -360,7 +360,7 @@ namespace WordPRIRENIA0AddIn.Tests
                 Shown(form);
                 Button run = Button(form, "Dọn sạch & Xuất bản");
                 Field<TextBox>(form, "_txtFolder").Text = "";
-                Assert.Equal(new[] { "Lỗi" }, Click(run, DialogResult.OK));
+                Assert.Equal(new[] { "Đóng gói phát hành" }, Click(run, DialogResult.OK));
                 Assert.Equal(1, (int)doc.Comments.Count);
                 Field<TextBox>(form, "_txtFolder").Text = folder;
                 Assert.Equal(new[] { "Đóng gói phát hành" }, Click(run, DialogResult.OK));
