@@ -68,8 +68,7 @@ namespace WordPRIRENIA0AddIn
             var splitPanel = new SplitContainer
             {
                 Dock = DockStyle.Fill,
-                Orientation = Orientation.Vertical,
-                SplitterDistance = 420
+                Orientation = Orientation.Vertical
             };
 
             var grpOrig = new GroupBox { Text = "Trước khi sửa", Dock = DockStyle.Fill, Padding = new Padding(6) };
@@ -84,6 +83,8 @@ namespace WordPRIRENIA0AddIn
 
             Controls.Add(splitPanel);
             splitPanel.BringToFront();
+            // Set once the split is docked and wide; set earlier it is cut to the default 150.
+            splitPanel.SplitterDistance = 420;
 
             var btnPanel = new Panel
             {
@@ -91,6 +92,8 @@ namespace WordPRIRENIA0AddIn
                 Height = 54,
                 BackColor = Color.FromArgb(248, 250, 252)
             };
+            // Docked before its right-anchored buttons are placed, so they keep their place.
+            Controls.Add(btnPanel);
 
             // Nút Chọn tất cả
             var btnSelectAll = new Button { Text = "Chọn tất cả", Location = new Point(12, 11), Size = new Size(100, 32) };
@@ -127,7 +130,6 @@ namespace WordPRIRENIA0AddIn
             };
             btnPanel.Controls.Add(btnCancel);
 
-            Controls.Add(btnPanel);
             AcceptButton = btnOk;
             CancelButton = btnCancel;
         }

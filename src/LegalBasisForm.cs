@@ -54,18 +54,20 @@ namespace WordPRIRENIA0AddIn
             BackColor = Color.FromArgb(248, 250, 252);
 
             TabControl tabs = new TabControl { Dock = DockStyle.Fill };
+            // Added before the pages, so they take the form's size instead of the default one.
+            Controls.Add(tabs);
             tabs.TabPages.Add(BuildClauseLibraryTab());
             tabs.TabPages.Add(BuildOutdatedCheckTab());
-            Controls.Add(tabs);
 
             // Panel Nút đáy
             Panel footer = new Panel { Dock = DockStyle.Bottom, Height = 46, BackColor = Color.White, Padding = new Padding(12, 7, 12, 7) };
+            // Docked before the right-anchored close button is placed, so it keeps its place.
+            Controls.Add(footer);
             Label lblHint = new Label { Text = "Mẹo: Căn cứ pháp lý được chèn tự động định dạng Times New Roman, chữ in nghiêng, thụt dòng chuẩn Phụ lục I NĐ 30.", Location = new Point(14, 13), AutoSize = true, ForeColor = Color.FromArgb(71, 85, 105) };
             footer.Controls.Add(lblHint);
             Button btnClose = new Button { Text = "Đóng", Size = new Size(92, 30), Location = new Point(800, 8), Anchor = AnchorStyles.Top | AnchorStyles.Right };
             btnClose.Click += (s, e) => Close();
             footer.Controls.Add(btnClose);
-            Controls.Add(footer);
             // The footer is added after the tabs, and docking is laid out in reverse z-order;
             // bringing the filled TabControl to the front lets the bottom-docked footer claim its
             // strip first, so it is not covered.
@@ -77,10 +79,14 @@ namespace WordPRIRENIA0AddIn
             TabPage page = new TabPage("Kho Căn cứ Pháp lý mẫu (1-Click)");
             page.BackColor = Color.FromArgb(248, 250, 252);
             page.Padding = new Padding(10);
+            // Its size inside the tabs, set before the split is docked in so the split is not squeezed.
+            page.Size = new Size(905, 461);
 
             SplitContainer split = new SplitContainer
             {
                 Dock = DockStyle.Fill,
+                // Sized first, so the splitter distance is not cut to the default 150 width.
+                Size = new Size(885, 441),
                 SplitterDistance = 320,
                 FixedPanel = FixedPanel.Panel1
             };
@@ -107,6 +113,8 @@ namespace WordPRIRENIA0AddIn
 
             // Form chỉnh sửa
             Panel editPanel = new Panel { Dock = DockStyle.Fill, Padding = new Padding(8, 0, 0, 0) };
+            // Docked before its anchored fields are placed, so they keep their places.
+            split.Panel2.Controls.Add(editPanel);
             editPanel.Controls.Add(new Label { Text = "Tên bộ căn cứ:", Location = new Point(8, 4), AutoSize = true });
             _txtGroupName = new TextBox { Location = new Point(8, 24), Width = 360, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             editPanel.Controls.Add(_txtGroupName);
@@ -146,7 +154,6 @@ namespace WordPRIRENIA0AddIn
             actionBar.Controls.Add(btnInsert);
 
             editPanel.Controls.Add(actionBar);
-            split.Panel2.Controls.Add(editPanel);
             page.Controls.Add(split);
 
             return page;

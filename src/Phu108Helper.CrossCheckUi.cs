@@ -69,6 +69,8 @@ namespace WordPRIRENIA0AddIn
 
             // Bottom actions
             var footerPanel = new Panel { Dock = DockStyle.Bottom, Height = 52, BackColor = Color.White, Padding = new Padding(12, 9, 12, 9) };
+            // Docked before the right-anchored close button is placed, so it keeps its place.
+            Controls.Add(footerPanel);
             
             Button btnRefresh = new Button { Text = "Quét lại tài liệu", Location = new Point(14, 10), Size = new Size(130, 32) };
             btnRefresh.Click += (s, e) => RunScan();
@@ -109,8 +111,6 @@ namespace WordPRIRENIA0AddIn
             Button btnClose = new Button { Text = "Đóng", Size = new Size(96, 32), Location = new Point(756, 10), Anchor = AnchorStyles.Top | AnchorStyles.Right };
             btnClose.Click += (s, e) => Close();
             footerPanel.Controls.Add(btnClose);
-
-            Controls.Add(footerPanel);
         }
 
         private void RunScan()

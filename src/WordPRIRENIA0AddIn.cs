@@ -46,6 +46,8 @@ namespace WordPRIRENIA0AddIn
                 BackColor = System.Drawing.Color.White,
                 Padding = new System.Windows.Forms.Padding(14, 10, 14, 8)
             };
+            // Docked before its right-anchored fields and buttons are placed, so they stay put.
+            this.Controls.Add(panelTop);
 
             System.Windows.Forms.Label lblOld = new System.Windows.Forms.Label
             {
@@ -58,8 +60,9 @@ namespace WordPRIRENIA0AddIn
 
             _txtOldPath = new System.Windows.Forms.TextBox
             {
-                Location = new System.Drawing.Point(245, 9),
-                Width = 530,
+                // Starts clear of the bold label, which is wider where Segoe UI is missing.
+                Location = new System.Drawing.Point(265, 9),
+                Width = 510,
                 ReadOnly = true,
                 Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right
             };
@@ -87,8 +90,9 @@ namespace WordPRIRENIA0AddIn
 
             _txtNewPath = new System.Windows.Forms.TextBox
             {
-                Location = new System.Drawing.Point(365, 42),
-                Width = 410,
+                // Likewise clear of the checkbox.
+                Location = new System.Drawing.Point(405, 42),
+                Width = 370,
                 ReadOnly = true,
                 Enabled = false,
                 Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right
@@ -138,8 +142,6 @@ namespace WordPRIRENIA0AddIn
             };
             panelTop.Controls.Add(_lblStatus);
 
-            this.Controls.Add(panelTop);
-
             _lvDiffs = new System.Windows.Forms.ListView
             {
                 Dock = System.Windows.Forms.DockStyle.Fill,
@@ -164,6 +166,8 @@ namespace WordPRIRENIA0AddIn
                 BackColor = System.Drawing.Color.White,
                 Padding = new System.Windows.Forms.Padding(14, 9, 14, 9)
             };
+            // Same for the bottom panel and its right-anchored close button.
+            this.Controls.Add(panelBottom);
 
             _btnExportWord = new System.Windows.Forms.Button
             {
@@ -189,8 +193,6 @@ namespace WordPRIRENIA0AddIn
             };
             btnClose.Click += (s, e) => this.Close();
             panelBottom.Controls.Add(btnClose);
-
-            this.Controls.Add(panelBottom);
         }
 
         private void PickWordFile(System.Windows.Forms.TextBox targetBox)

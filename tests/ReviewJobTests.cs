@@ -31,6 +31,41 @@ namespace WordPRIRENIA0AddIn.Tests
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
+        static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
+        }
+
+        static void Click(Control window, string text)
+        {
+            All(window).OfType<Button>().Single(b => b.Text == text).PerformClick();
+        }
+
+        static void ShowChecked(Form form)
+        {
+            form.Show();
+            Application.DoEvents();
+            LayoutAssert.InsideAndUncovered(form);
+        }
+
+        // Runs open; once a modal window is up, answer gets it; a fault in answer is raised here.
+        static void WithModal(Action open, Action<Form> answer)
+        {
+            Exception fault = null;
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (modal == null) return;
+                timer.Stop();
+                try { answer(modal); } catch (Exception e) { fault = e; modal.Close(); }
+            };
+            timer.Start();
+            open();
+            timer.Stop();
+            if (fault != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(fault).Throw();
+        }
+
         [Fact]
         public void ReviewPane_MisspeltWord_ListedSelectedFixedAndReported_PickersSaveSettings()
         {
@@ -80,6 +115,27 @@ namespace WordPRIRENIA0AddIn.Tests
             }
             Assert.Equal(1, WordFormatterEngine.ApplyDiffPreviewItems(app, items));
             Assert.Equal("Đơn vị sử lý hồ sơ.\rCần bổ sung giấy tờ.\r", (string)doc.Content.Text);
+        }
+
+        [Fact]
+        public void DiffPreview_Dialog_InsideItsWindow_AppliesFromItsButton()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Đơn vị sử lý hồ sơ.\rCần bổ xung giấy tờ.");
+            List<DiffPreviewItem> items = WordFormatterEngine.BuildSpellingDiffPreview(app, new AddInConfig());
+            using (var preview = new DiffPreviewForm(items))
+            {
+                DialogResult result = DialogResult.None;
+                WithModal(() => result = preview.ShowDialog(), f =>
+                {
+                    LayoutAssert.InsideAndUncovered(f);
+                    Assert.Equal(420, All(f).OfType<SplitContainer>().Single().SplitterDistance);
+                    Click(f, "Áp dụng các mục đã chọn");
+                });
+                Assert.Equal(DialogResult.OK, result);
+            }
+            Assert.Equal(2, WordFormatterEngine.ApplyDiffPreviewItems(app, items));
+            Assert.Equal("Đơn vị xử lý hồ sơ.\rCần bổ sung giấy tờ.\r", (string)doc.Content.Text);
         }
 
         [Fact]
@@ -155,6 +211,43 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(-1, (int)doc.Paragraphs[2].Range.Font.Italic);
         }
 
+        [Fact]
+        public void CrossCheck_Dialog_InsideItsWindow_FixesFromItsButtonAndCloses()
+        {
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Kinh phí là 2.500.000 đồng (Bằng chữ: hai triệu ba trăm nghìn đồng).");
+            var form = new CrossCheckForm(app);
+            ShowChecked(form);
+            Field<ListView>(form, "_lvIssues").Items[0].Selected = true;
+            Click(form, "Tự động sửa mục chọn");
+            Assert.Equal("Kinh phí là 2.500.000 đồng (Bằng chữ: hai triệu năm trăm nghìn đồng).\r", (string)doc.Content.Text);
+            Click(form, "Đóng");
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void LegalBasis_Dialog_InsideItsWindow_InsertsTheChosenGroup()
+        {
+            File.Delete(LegalBasisService.GetLibraryPath());
+            dynamic app = new WordStub.Application();
+            dynamic doc = NewDoc(app, "Điều 1.");
+            doc.Range(0, 0).Select();
+            using (var form = new LegalBasisForm(app, new AddInConfig()))
+            {
+                ShowChecked(form);
+                Assert.Equal(320, All(form).OfType<SplitContainer>().Single().SplitterDistance);
+                TabControl tabs = form.Controls.OfType<TabControl>().Single();
+                tabs.SelectedIndex = 1;
+                Application.DoEvents();
+                LayoutAssert.InsideAndUncovered(form);
+                tabs.SelectedIndex = 0;
+                Field<ListBox>(form, "_lstGroups").SelectedIndex = 4;
+                Click(form, "Chèn vào vị trí con trỏ Word");
+            }
+            Assert.Equal("Căn cứ Nghị định số 30/2020/NĐ-CP ngày 05 tháng 3 năm 2020 của Chính phủ về công tác văn thư;\r", (string)doc.Paragraphs[1].Range.Text);
+            Assert.Equal("Điều 1.\r", (string)doc.Paragraphs[2].Range.Text);
+        }
+
         static string SaveDraft(dynamic app, string text)
         {
             dynamic doc = NewDoc(app, text);
@@ -202,6 +295,32 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal("Đoạn bị bỏ.", cell(3, 3));
             Assert.Equal("Đoạn thêm mới.", cell(4, 4));
             Assert.Contains(Path.GetFileName(oldPath), (string)app.ActiveDocument.Paragraphs[2].Range.Text);
+        }
+
+        [Fact]
+        public void DraftCompare_Dialog_InsideItsWindow_PicksBothDraftsAndCompares()
+        {
+            dynamic app = new WordStub.Application();
+            string oldPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung cũ.");
+            string newPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung mới.");
+            using (var form = new DraftCompareForm(app))
+            {
+                ShowChecked(form);
+                // Each browse button's file dialog is answered by typing the path and pressing Open.
+                Action<string, string> pick = (button, path) => WithModal(() => Click(form, button), d =>
+                {
+                    Button open = d.Controls.OfType<Button>().Single(b => b.Text == "Open");
+                    d.Controls.OfType<ComboBox>().Single(c => c.Top == open.Top).Text = path;
+                    open.PerformClick();
+                });
+                pick("Chọn tệp...", oldPath);
+                Field<CheckBox>(form, "_chkNewUseActive").Checked = false;
+                pick("Chọn tệp mới...", newPath);
+                Assert.Equal(new[] { oldPath, newPath }, new[] { Field<TextBox>(form, "_txtOldPath").Text, Field<TextBox>(form, "_txtNewPath").Text });
+                Click(form, "Đối chiếu 2 Dự thảo");
+                ListViewItem row = Assert.Single(Field<ListView>(form, "_lvDiffs").Items.Cast<ListViewItem>());
+                Assert.Equal("Nội dung mới.", row.SubItems[4].Text);
+            }
         }
     }
 }
