@@ -172,17 +172,13 @@ namespace WordPRIRENIA0AddIn
                 Text = "Chế độ an toàn (Lề A4, Font, Số trang, Đổi mã TCVN3/VNI, Xóa khoảng trắng thừa)",
                 Location = new Point(38, 50),
                 AutoSize = true,
-                // A little smaller than the form's font, so the long mode texts end before the
-                // check boxes at x 555.
-                Font = new Font("Segoe UI", 8.8f),
                 Checked = true
             };
             _radFullRestructure = new RadioButton
             {
                 Text = "Tái cấu trúc 1-Click toàn diện (Dựng lại cả bảng Quốc hiệu / Nơi nhận + sửa chính tả)",
                 Location = new Point(38, 74),
-                AutoSize = true,
-                Font = new Font("Segoe UI", 8.8f)
+                AutoSize = true
             };
             // The two mode radios only matter when standard formatting is on, so they follow its
             // checkbox. Their Checked values are still read at start regardless.

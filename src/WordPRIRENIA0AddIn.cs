@@ -60,9 +60,8 @@ namespace WordPRIRENIA0AddIn
 
             _txtOldPath = new System.Windows.Forms.TextBox
             {
-                // Starts clear of the bold label, which is wider where Segoe UI is missing.
-                Location = new System.Drawing.Point(265, 9),
-                Width = 510,
+                Location = new System.Drawing.Point(245, 9),
+                Width = 530,
                 ReadOnly = true,
                 Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right
             };
@@ -90,9 +89,8 @@ namespace WordPRIRENIA0AddIn
 
             _txtNewPath = new System.Windows.Forms.TextBox
             {
-                // Likewise clear of the checkbox.
-                Location = new System.Drawing.Point(405, 42),
-                Width = 370,
+                Location = new System.Drawing.Point(365, 42),
+                Width = 410,
                 ReadOnly = true,
                 Enabled = false,
                 Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right

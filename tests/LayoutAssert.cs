@@ -27,7 +27,8 @@ namespace WordPRIRENIA0AddIn.Tests
                 // Lower indexes are higher in the z-order.
                 for (int j = 0; j < i; j++)
                     if (kids[j].Bounds.IntersectsWith(c.Bounds)) faults.Add(Describe(c) + " is covered by " + Describe(kids[j]));
-                Collect(c, faults);
+                // An up-down box's own text field and spinner overlap by design.
+                if (!(c is UpDownBase)) Collect(c, faults);
             }
         }
 
