@@ -13,14 +13,6 @@ namespace WordPRIRENIA0AddIn.Tests
     // services each dialog calls, and through each dialog's own buttons, on documents of the Word stand-in.
     public class DialogJobTests
     {
-        // Shows the dialog as built and checks that every control lies inside and uncovered.
-        static void Shown(Form form)
-        {
-            form.Show();
-            Application.DoEvents();
-            LayoutAssert.InsideAndUncovered(form);
-        }
-
         static T Field<T>(Form form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -336,7 +328,7 @@ namespace WordPRIRENIA0AddIn.Tests
 
             using (var form = new CopyFormatForm(app))
             {
-                Shown(form);
+                LayoutAssert.Shown(form);
                 Assert.False(Field<RadioButton>(form, "_radOpenDoc").Checked);
                 Assert.True(Field<RadioButton>(form, "_radFile").Checked);
                 Field<TextBox>(form, "_txtFile").Text = file;
@@ -357,7 +349,7 @@ namespace WordPRIRENIA0AddIn.Tests
 
             using (var form = new ReleasePackageForm(app))
             {
-                Shown(form);
+                LayoutAssert.Shown(form);
                 Button run = Button(form, "Dọn sạch & Xuất bản");
                 Field<TextBox>(form, "_txtFolder").Text = "";
                 Assert.Equal(new[] { "Đóng gói phát hành" }, Click(run, DialogResult.OK));
@@ -375,7 +367,7 @@ namespace WordPRIRENIA0AddIn.Tests
             dynamic app = new WordStub.Application();
             using (var form = new TemplateLibraryForm(app, new AddInConfig(), 0))
             {
-                Shown(form);
+                LayoutAssert.Shown(form);
                 Assert.Equal(285, Field<ListBox>(form, "_lstGroups").Width);
                 Button(form, "Tạo văn bản từ mẫu này (1-Click)").PerformClick();
             }
@@ -394,7 +386,7 @@ namespace WordPRIRENIA0AddIn.Tests
 
             using (var form = new BatchFolderForm(app, new AddInConfig()))
             {
-                Shown(form);
+                LayoutAssert.Shown(form);
                 // As the source picker does: the folder, then the output folder suggested beside it.
                 Field<TextBox>(form, "_txtInputFolder").Text = input;
                 Field<TextBox>(form, "_txtOutputFolder").Text = output;

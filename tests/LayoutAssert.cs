@@ -8,6 +8,14 @@ namespace WordPRIRENIA0AddIn.Tests
     // Checks a shown window: every visible control lies inside its parent and under no sibling.
     static class LayoutAssert
     {
+        // Shows a dialog as built, then checks it.
+        public static void Shown(Form form)
+        {
+            form.Show();
+            Application.DoEvents();
+            InsideAndUncovered(form);
+        }
+
         public static void InsideAndUncovered(Control window)
         {
             var faults = new List<string>();

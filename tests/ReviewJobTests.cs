@@ -41,13 +41,6 @@ namespace WordPRIRENIA0AddIn.Tests
             All(window).OfType<Button>().Single(b => b.Text == text).PerformClick();
         }
 
-        static void ShowChecked(Form form)
-        {
-            form.Show();
-            Application.DoEvents();
-            LayoutAssert.InsideAndUncovered(form);
-        }
-
         // Runs open; once a modal window is up, answer gets it; a fault in answer is raised here.
         static void WithModal(Action open, Action<Form> answer)
         {
@@ -217,7 +210,7 @@ namespace WordPRIRENIA0AddIn.Tests
             dynamic app = new WordStub.Application();
             dynamic doc = NewDoc(app, "Kinh phí là 2.500.000 đồng (Bằng chữ: hai triệu ba trăm nghìn đồng).");
             var form = new CrossCheckForm(app);
-            ShowChecked(form);
+            LayoutAssert.Shown(form);
             Field<ListView>(form, "_lvIssues").Items[0].Selected = true;
             Click(form, "Tự động sửa mục chọn");
             Assert.Equal("Kinh phí là 2.500.000 đồng (Bằng chữ: hai triệu năm trăm nghìn đồng).\r", (string)doc.Content.Text);
@@ -234,7 +227,7 @@ namespace WordPRIRENIA0AddIn.Tests
             doc.Range(0, 0).Select();
             using (var form = new LegalBasisForm(app, new AddInConfig()))
             {
-                ShowChecked(form);
+                LayoutAssert.Shown(form);
                 Assert.Equal(320, All(form).OfType<SplitContainer>().Single().SplitterDistance);
                 TabControl tabs = form.Controls.OfType<TabControl>().Single();
                 tabs.SelectedIndex = 1;
@@ -305,7 +298,7 @@ namespace WordPRIRENIA0AddIn.Tests
             string newPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung mới.");
             using (var form = new DraftCompareForm(app))
             {
-                ShowChecked(form);
+                LayoutAssert.Shown(form);
                 // Each browse button's file dialog is answered by typing the path and pressing Open.
                 Action<string, string> pick = (button, path) => WithModal(() => Click(form, button), d =>
                 {
