@@ -44,7 +44,7 @@ namespace WordPRIRENIA0AddIn
                 // triệu" with no "nghìn".
                 if (group > 0)
                 {
-                    string groupWords = ConvertGroup((int)group, groupIndex > 0 && (number / 1000) > 0);
+                    string groupWords = ConvertGroup((int)group, (number / 1000) > 0);
                     // long.MaxValue has seven three-digit groups, so groupIndex never goes past 6
                     // and stays inside the nine labels.
                     string groupLabel = GroupNames[groupIndex];

@@ -36,6 +36,7 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal("hai triệu ba trăm bốn mươi lăm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(2345000m, "đồng"));
             Assert.Equal("mười lăm triệu không trăm bảy mươi lăm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(15075000m, "đồng"));
             Assert.Equal("một triệu không trăm lẻ năm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(1005000m, "đồng"));
+            Assert.Equal("một triệu không trăm lẻ năm đồng", VietnameseNumberToWords.ConvertMoneyToWords(1000005m, "đồng"));
 
             // The selection reader turns commas into spaces before looking for a decimal part.
             string words;
