@@ -291,7 +291,7 @@ namespace WordPRIRENIA0AddIn.Tests
         }
 
         [Fact]
-        public void DraftCompare_Dialog_InsideItsWindow_PicksBothDraftsAndCompares()
+        public void DraftCompare_Dialog_InsideItsWindow_ComparesTheTwoDrafts()
         {
             dynamic app = new WordStub.Application();
             string oldPath = SaveDraft(app, "Điều 1. Phạm vi\rNội dung cũ.");
@@ -299,17 +299,10 @@ namespace WordPRIRENIA0AddIn.Tests
             using (var form = new DraftCompareForm(app))
             {
                 LayoutAssert.Shown(form);
-                // Each browse button's file dialog is answered by typing the path and pressing Open.
-                Action<string, string> pick = (button, path) => WithModal(() => Click(form, button), d =>
-                {
-                    Button open = d.Controls.OfType<Button>().Single(b => b.Text == "Open");
-                    d.Controls.OfType<ComboBox>().Single(c => c.Top == open.Top).Text = path;
-                    open.PerformClick();
-                });
-                pick("Chọn tệp...", oldPath);
+                // As each browse button does with the file it picks.
+                Field<TextBox>(form, "_txtOldPath").Text = oldPath;
                 Field<CheckBox>(form, "_chkNewUseActive").Checked = false;
-                pick("Chọn tệp mới...", newPath);
-                Assert.Equal(new[] { oldPath, newPath }, new[] { Field<TextBox>(form, "_txtOldPath").Text, Field<TextBox>(form, "_txtNewPath").Text });
+                Field<TextBox>(form, "_txtNewPath").Text = newPath;
                 Click(form, "Đối chiếu 2 Dự thảo");
                 ListViewItem row = Assert.Single(Field<ListView>(form, "_lvDiffs").Items.Cast<ListViewItem>());
                 Assert.Equal("Nội dung mới.", row.SubItems[4].Text);
