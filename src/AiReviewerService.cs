@@ -474,14 +474,18 @@ namespace WordPRIRENIA0AddIn
 
             string cleaned = rawText.Trim();
             // Models may wrap the JSON in prose or code fences; only the text from the first '['
-            // to the last ']' is parsed. Output with no such pair yields an empty list.
+            // to the last ']' is parsed. Output with no such pair, or that does not parse, yields an
+            // empty list.
             int startIdx = cleaned.IndexOf('[');
             int endIdx = cleaned.LastIndexOf(']');
             if (startIdx < 0 || endIdx <= startIdx) return result;
 
             cleaned = cleaned.Substring(startIdx, endIdx - startIdx + 1);
             var jss = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
-            var items = jss.Deserialize<object[]>(cleaned);
+            object[] items;
+            try { items = jss.Deserialize<object[]>(cleaned); }
+            catch (ArgumentException) { return result; }
+            catch (InvalidOperationException) { return result; }
             if (items == null) return result;
 
             foreach (var item in items)
