@@ -325,11 +325,10 @@ namespace WordPRIRENIA0AddIn
 
                 stagedSetupPath = finalSetupExe;
 
+                string liveDllPath = Path.Combine(baseDir, "WordPRIRENIA0AddIn.dll");
+                string oldDllPath = Path.Combine(baseDir, "WordPRIRENIA0AddIn.dll.old");
                 try
                 {
-                    string liveDllPath = Path.Combine(baseDir, "WordPRIRENIA0AddIn.dll");
-                    string oldDllPath = Path.Combine(baseDir, "WordPRIRENIA0AddIn.dll.old");
-
                     if (File.Exists(oldDllPath)) File.Delete(oldDllPath);
                     if (File.Exists(liveDllPath))
                     {
@@ -345,8 +344,7 @@ namespace WordPRIRENIA0AddIn
                     };
                     using (Process installProc = Process.Start(installSi))
                     {
-                        installProc.WaitForExit(15000);
-                        if (installProc.ExitCode == 0 && File.Exists(liveDllPath))
+                        if (installProc.WaitForExit(15000) && installProc.ExitCode == 0 && File.Exists(liveDllPath))
                         {
                             hotSwappedImmediate = true;
                         }
@@ -355,6 +353,15 @@ namespace WordPRIRENIA0AddIn
                 catch
                 {
                     hotSwappedImmediate = false;
+                }
+
+                if (!hotSwappedImmediate)
+                {
+                    try
+                    {
+                        if (!File.Exists(liveDllPath) && File.Exists(oldDllPath)) File.Move(oldDllPath, liveDllPath);
+                    }
+                    catch { }
                 }
 
                 return true;
