@@ -29,6 +29,7 @@ namespace WordPRIRENIA0AddIn
             int i;
             dynamic openDoc;
             string openName;
+            dynamic foundDoc = null;
             try
             {
                 count = (int)wordApp.Documents.Count;
@@ -47,12 +48,18 @@ namespace WordPRIRENIA0AddIn
                     // relative filePath still matches an open document.
                     if (string.Equals(openName, targetFullPath, StringComparison.OrdinalIgnoreCase))
                     {
-                        return ExtractProfileFromDocument(openDoc, System.IO.Path.GetFileName(filePath));
+                        foundDoc = openDoc;
+                        break;
                     }
                     i++;
                 }
             }
             catch { }
+
+            if (foundDoc != null)
+            {
+                return ExtractProfileFromDocument(foundDoc, System.IO.Path.GetFileName(filePath));
+            }
 
             dynamic openedDoc = null;
             try
