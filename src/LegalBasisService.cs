@@ -74,7 +74,7 @@ namespace WordPRIRENIA0AddIn {
             data.Groups.Add(hc);
             data.Rules.Add(new OutdatedLegalRule {
                 Id = "LUAT_DD_2013",
-                RegexPattern = @"(?:Luật\s+Đất\s+đai(?:\s+số\s+45/2013/QH13)?(?:\s+năm|\s+ngày[^;,\.\r\n]*)?\s*2013|45/2013/QH13)",
+                RegexPattern = @"(?:Luật\s+Đất\s+đai(?:\s+số\s+45/2013/QH13(?:(?:\s+năm|\s+ngày[^;,\.\r\n]*)?\s*2013)?|(?:\s+năm|\s+ngày[^;,\.\r\n]*)?\s*2013)|45/2013/QH13)",
                 OutdatedTitle = "Luật Đất đai năm 2013 (45/2013/QH13)",
                 ReplacedByTitle = "Luật Đất đai số 31/2024/QH15 ngày 18/01/2024 (và Luật số 43/2024/QH15)",
                 ExactReplaceTo = "Luật Đất đai ngày 18 tháng 01 năm 2024",
@@ -122,7 +122,7 @@ namespace WordPRIRENIA0AddIn {
             });
             data.Rules.Add(new OutdatedLegalRule {
                 Id = "LUAT_DT_2013",
-                RegexPattern = @"(?:Luật\s+Đấu\s+thầu(?:\s+số\s+43/2013/QH13)?(?:\s+năm)?\s*2013|43/2013/QH13)",
+                RegexPattern = @"(?:Luật\s+Đấu\s+thầu(?:\s+số\s+43/2013/QH13(?:(?:\s+năm|\s+ngày\s+\d{1,2}\s+tháng\s+\d{1,2}\s+năm)?\s*2013)?|(?:\s+năm|\s+ngày\s+\d{1,2}\s+tháng\s+\d{1,2}\s+năm)?\s*2013)|43/2013/QH13)",
                 OutdatedTitle = "Luật Đấu thầu năm 2013 (43/2013/QH13)",
                 ReplacedByTitle = "Luật Đấu thầu số 22/2023/QH15 ngày 23/6/2023",
                 ExactReplaceTo = "Luật Đấu thầu số 22/2023/QH15",
@@ -138,7 +138,7 @@ namespace WordPRIRENIA0AddIn {
             });
             data.Rules.Add(new OutdatedLegalRule {
                 Id = "LUAT_DTC_2019",
-                RegexPattern = @"(?:Luật\s+Đầu\s+tư\s+công(?:\s+số\s+39/2019/QH14)?(?:\s+năm)?\s*2019|39/2019/QH14)",
+                RegexPattern = @"(?:Luật\s+Đầu\s+tư\s+công(?:\s+số\s+39/2019/QH14(?:(?:\s+năm|\s+ngày\s+\d{1,2}\s+tháng\s+\d{1,2}\s+năm)?\s*2019)?|(?:\s+năm|\s+ngày\s+\d{1,2}\s+tháng\s+\d{1,2}\s+năm)?\s*2019)|39/2019/QH14)",
                 OutdatedTitle = "Luật Đầu tư công năm 2019 (39/2019/QH14)",
                 ReplacedByTitle = "Luật Đầu tư công số 58/2024/QH15",
                 ExactReplaceTo = "Luật Đầu tư công số 58/2024/QH15",
