@@ -1082,23 +1082,35 @@ namespace WordPRIRENIA0AddIn
                     {
                         // The document is written on the UI thread, the same thread that owns the
                         // Word calls made everywhere else.
-                        WordFormatterEngine.InsertFullTemplateWithContent(_wordApp, kind, cfgSnapshot,
-                            result.Summary, result.RecipientOrBasis, result.BodyParagraphs);
-
-                        _lblAiStatus.ForeColor = Color.FromArgb(21, 128, 61);
-                        _lblAiStatus.Text = "Đã soạn thảo và đổ nội dung vào khung chuẩn NĐ 30!";
                         SetAiButtonsEnabled(true);
-                        RefreshAudit();
+                        try
+                        {
+                            WordFormatterEngine.InsertFullTemplateWithContent(_wordApp, kind, cfgSnapshot,
+                                result.Summary, result.RecipientOrBasis, result.BodyParagraphs);
+
+                            _lblAiStatus.ForeColor = Color.FromArgb(21, 128, 61);
+                            _lblAiStatus.Text = "Đã soạn thảo và đổ nội dung vào khung chuẩn NĐ 30!";
+                            RefreshAudit();
+                        }
+                        catch (Exception insEx)
+                        {
+                            _lblAiStatus.ForeColor = Color.FromArgb(185, 28, 28);
+                            _lblAiStatus.Text = "Lỗi AI: " + insEx.Message;
+                        }
                     }));
                 }
                 catch (Exception ex)
                 {
-                    this.BeginInvoke(new Action(() =>
+                    try
                     {
-                        _lblAiStatus.ForeColor = Color.FromArgb(185, 28, 28);
-                        _lblAiStatus.Text = "Lỗi AI: " + ex.Message;
-                        SetAiButtonsEnabled(true);
-                    }));
+                        this.BeginInvoke(new Action(() =>
+                        {
+                            _lblAiStatus.ForeColor = Color.FromArgb(185, 28, 28);
+                            _lblAiStatus.Text = "Lỗi AI: " + ex.Message;
+                            SetAiButtonsEnabled(true);
+                        }));
+                    }
+                    catch (InvalidOperationException) { }
                 }
             });
         }
@@ -1111,6 +1123,11 @@ namespace WordPRIRENIA0AddIn
             // case applied.
             string text = WordFormatterEngine.GetSelectedOrBodyText(_wordApp, out hasSelection);
             AiReviewMode mode = (AiReviewMode)_cmbAiMode.SelectedIndex;
+            if (hasSelection && (!preferSelection || mode == AiReviewMode.ConsistencyCheck))
+            {
+                dynamic app = _wordApp;
+                text = (string)app.ActiveDocument.Content.Text;
+            }
 
             // A consistency check always covers the whole text, so it is not asked about a missing
             // selection.
@@ -1166,12 +1183,16 @@ namespace WordPRIRENIA0AddIn
                 }
                 catch (Exception ex)
                 {
-                    this.BeginInvoke(new Action(() =>
+                    try
                     {
-                        _lblAiStatus.ForeColor = Color.FromArgb(185, 28, 28);
-                        _lblAiStatus.Text = "Lỗi AI: " + ex.Message;
-                        SetAiButtonsEnabled(true);
-                    }));
+                        this.BeginInvoke(new Action(() =>
+                        {
+                            _lblAiStatus.ForeColor = Color.FromArgb(185, 28, 28);
+                            _lblAiStatus.Text = "Lỗi AI: " + ex.Message;
+                            SetAiButtonsEnabled(true);
+                        }));
+                    }
+                    catch (InvalidOperationException) { }
                 }
             });
         }
