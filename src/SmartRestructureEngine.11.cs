@@ -141,6 +141,10 @@ namespace WordPRIRENIA0AddIn
                     {
                         info.SignerLines.Add(trimmed);
                     }
+                    else
+                    {
+                        info.RecipientLines.Add(trimmed);
+                    }
                 }
             }
 
