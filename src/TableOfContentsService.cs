@@ -22,7 +22,7 @@ namespace WordPRIRENIA0AddIn
 
         private static readonly Regex PartOrChapterRegex = new Regex(@"^(PHẦN|CHƯƠNG)\s+(THỨ\s+[A-ZĐÁÀẢÃẠĂẮẰẲẴẶÂẤẦẨẪẬÉÈẺẼẸÊẾỀỂỄỆÍÌỈĨỊÓÒỎÕỌÔỐỒỔỖỘƠỚỜỞỠỢÚÙỦŨỤƯỨỪỬỮỰÝỲỶỸỴ]+|[IVXLCDM]+|\d+)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex AppendixHeadingRegex = new Regex(@"^PHỤ\s+LỤC(?:\s+(?:SỐ\s+)?([IVXLCDM]+|\d+))?\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-        private static readonly Regex RomanSectionRegex = new Regex(@"^[IVXLCDM]{1,6}\.\s+\S+", RegexOptions.Compiled);
+        private static readonly Regex RomanSectionRegex = new Regex(@"^(?![CDLM]\.)[IVXLCDM]{1,6}\.\s+\S+", RegexOptions.Compiled);
         private static readonly Regex MucOrArticleRegex = new Regex(@"^(?:MỤC\s+(?:[IVXLCDM]+|\d+)|Điều\s+\d+[\.:])\s*\S*", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex NumberedLevelRegex = new Regex(@"^\d{1,2}\.\s+\S+", RegexOptions.Compiled); // Đề mục số (1., 2.,... 99.)
         private static readonly Regex SubNumberedLevelRegex = new Regex(@"^\d{1,2}\.\d{1,2}\.?\s+\S+", RegexOptions.Compiled); // Đề mục số hai cấp (1.1., 2.3,...)
