@@ -79,26 +79,28 @@ namespace WordPRIRENIA0AddIn
         {
             try
             {
-                string path = GetMyTemplatesConfigPath();
-                if (!File.Exists(path))
-                {
-                    return new List<MyTemplateItem>();
-                }
-
-                string json = File.ReadAllText(path, System.Text.Encoding.UTF8);
-                if (string.IsNullOrWhiteSpace(json))
-                {
-                    return new List<MyTemplateItem>();
-                }
-
-                JavaScriptSerializer serializer = new JavaScriptSerializer();
-                List<MyTemplateItem> result = serializer.Deserialize<List<MyTemplateItem>>(json);
-                return result ?? new List<MyTemplateItem>();
+                return LoadCustomMyTemplatesForUpdate();
             }
             catch
             {
                 return new List<MyTemplateItem>();
             }
+        }
+
+        private static List<MyTemplateItem> LoadCustomMyTemplatesForUpdate()
+        {
+            string path = GetMyTemplatesConfigPath();
+            if (!File.Exists(path))
+            {
+                return new List<MyTemplateItem>();
+            }
+            string json = File.ReadAllText(path, System.Text.Encoding.UTF8);
+            if (string.IsNullOrWhiteSpace(json))
+            {
+                return new List<MyTemplateItem>();
+            }
+            List<MyTemplateItem> result = new JavaScriptSerializer().Deserialize<List<MyTemplateItem>>(json);
+            return result ?? new List<MyTemplateItem>();
         }
 
         public static void SaveCustomMyTemplates(List<MyTemplateItem> customs)
@@ -143,9 +145,9 @@ namespace WordPRIRENIA0AddIn
                 IsSpreadsheet = (ext == ".xlsx" || ext == ".xls")
             };
 
-            // A config that fails to load reads as empty here, so this save replaces it with a
+            // A config that fails to load throws here, so this save never replaces it with a
             // list holding only the new item.
-            List<MyTemplateItem> customs = LoadCustomMyTemplates();
+            List<MyTemplateItem> customs = LoadCustomMyTemplatesForUpdate();
             customs.Add(item);
             SaveCustomMyTemplates(customs);
 
