@@ -59,18 +59,23 @@ namespace WordPRIRENIA0AddIn
             return list;
         }
 
+        private static List<MyTemplateItem> ReadCustomMyTemplates()
+        {
+            string configPath = GetMyTemplatesConfigPath();
+            if (!File.Exists(configPath)) return new List<MyTemplateItem>();
+            string jsonContent = File.ReadAllText(configPath, System.Text.Encoding.UTF8);
+            if (string.IsNullOrWhiteSpace(jsonContent)) return new List<MyTemplateItem>();
+            JavaScriptSerializer js = new JavaScriptSerializer();
+            return js.Deserialize<List<MyTemplateItem>>(jsonContent) ?? new List<MyTemplateItem>();
+        }
+
         public static List<MyTemplateItem> LoadCustomMyTemplates()
         {
             try
             {
-                string configPath = GetMyTemplatesConfigPath();
-                if (!File.Exists(configPath)) return new List<MyTemplateItem>();
-                string jsonContent = File.ReadAllText(configPath, System.Text.Encoding.UTF8);
-                if (string.IsNullOrWhiteSpace(jsonContent)) return new List<MyTemplateItem>();
-                JavaScriptSerializer js = new JavaScriptSerializer();
                 // Any read or parse failure, a missing file or blank content yields an empty list,
                 // never null, so callers can always enumerate the result.
-                return js.Deserialize<List<MyTemplateItem>>(jsonContent) ?? new List<MyTemplateItem>();
+                return ReadCustomMyTemplates();
             }
             catch { return new List<MyTemplateItem>(); }
         }
@@ -96,6 +101,10 @@ namespace WordPRIRENIA0AddIn
             if (string.IsNullOrWhiteSpace(sourceFilePath) || !File.Exists(sourceFilePath))
                 throw new FileNotFoundException("Không tìm thấy tệp biểu mẫu.", sourceFilePath);
 
+            // This is a load, append and save on the whole list. The load runs before the copy
+            // and throws when the saved list cannot be read, so earlier imports are never dropped.
+            var customs = ReadCustomMyTemplates();
+
             string ext = (Path.GetExtension(sourceFilePath) ?? "").ToLowerInvariant();
             string originalFileName = Path.GetFileName(sourceFilePath);
             
@@ -117,9 +126,6 @@ namespace WordPRIRENIA0AddIn
                 IsSpreadsheet = (ext == ".xlsx" || ext == ".xls")
             };
 
-            // This is a load, append and save on the whole list. A failed load returns an empty
-            // list, and saving that would drop the earlier imports.
-            var customs = LoadCustomMyTemplates();
             customs.Add(newItem);
             SaveCustomMyTemplates(customs);
 
