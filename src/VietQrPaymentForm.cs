@@ -364,11 +364,14 @@ namespace WordPRIRENIA0AddIn
                         MessageBox.Show(this, "Đã ghi nhận mã chuyển khoản của bạn: " + _currentOrder.OrderCode + "\nMã máy tính (HWID): " + LicenseService.GetHardwareId() + "\n\nVui lòng gửi biên lai hoặc nhắn mã đơn qua Zalo 0900000000 (Phạm Hoàng Nam) để nhận mã kích hoạt ngay lập tức!", "Thông tin xác nhận thanh toán", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return;
                     }
+                    Interlocked.Increment(ref _orderRequestSeq);
+                    _btnCreateOrder.Enabled = true;
                     _serverOrderSynced = true;
                     // The new order replaces the displayed one, so its code can differ from the
                     // memo the user already saw. The QR is reset to the embedded image.
                     _currentOrder = ord;
                     BindOrderToUi(_currentOrder, _embeddedBidvQr);
+                    _pollTimer.Start();
                 }
             }
 
