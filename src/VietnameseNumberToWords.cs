@@ -41,7 +41,11 @@ namespace WordPRIRENIA0AddIn
                 // 000, 345 and 2, which read as "hai triệu ba trăm bốn mươi lăm nghìn".
                 long group = number % 1000;
                 // An all-zero group is skipped together with its label, so 1.000.000 reads "một
-                // triệu" with no "nghìn".
+                // triệu" with no "nghìn". A "tỷ" label is kept when higher groups follow.
+                if (group == 0 && GroupNames[groupIndex] == "tỷ" && (number / 1000) > 0)
+                {
+                    words.Insert(0, GroupNames[groupIndex]);
+                }
                 if (group > 0)
                 {
                     string groupWords = ConvertGroup((int)group, (number / 1000) > 0);
