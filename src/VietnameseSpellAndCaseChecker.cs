@@ -75,7 +75,7 @@ namespace WordPRIRENIA0AddIn
             new KeyValuePair<string, string>("trường họp", "trường hợp"),
             new KeyValuePair<string, string>("phối họp", "phối hợp"),
             new KeyValuePair<string, string>("chứng thưc", "chứng thực"),
-            new KeyValuePair<string, string>("sát thực", "xác thực"),
+            new KeyValuePair<string, string>("sát thực", "sát thực"),
             new KeyValuePair<string, string>("độc giả", "độc giả"),
             new KeyValuePair<string, string>("giãm", "giảm"),
             new KeyValuePair<string, string>("mục đính", "mục đích"),
@@ -140,7 +140,7 @@ namespace WordPRIRENIA0AddIn
             new KeyValuePair<string, string>("lịch sử", "lịch sử"),
             new KeyValuePair<string, string>("lịch sữ", "lịch sử"),
             new KeyValuePair<string, string>("văn hóa", "văn hóa"),
-            new KeyValuePair<string, string>("văn hoá", "văn hóa"),
+            new KeyValuePair<string, string>("văn hoá", "văn hoá"),
         };
 
         // Các cặp dấu thanh cũ -> mới (hiện đại)
@@ -541,10 +541,12 @@ namespace WordPRIRENIA0AddIn
                 {
                     string pattern = @"(?<![\p{L}])" + Regex.Escape(rule.Key) + @"(?![\p{L}])";
                     MatchCollection matches = Regex.Matches(text, pattern, RegexOptions.IgnoreCase);
+                    // The standard form takes the tone placement of the chosen style.
+                    string proper = NormalizeTonePlacementInText(rule.Value, toneStyle);
                     foreach (Match match in matches)
                     {
                         // Bỏ qua nếu đã viết đúng dạng chuẩn
-                        if (string.Equals(match.Value, rule.Value, StringComparison.Ordinal)) continue;
+                        if (string.Equals(match.Value, proper, StringComparison.Ordinal)) continue;
                         if (rule.Key == "chính phủ" && match.Value == "Chính phủ") continue;
                         if (rule.Key == "quốc hội" && match.Value == "Quốc hội") continue;
 
@@ -556,9 +558,9 @@ namespace WordPRIRENIA0AddIn
                             StartOffset = match.Index,
                             Length = match.Length,
                             OriginalText = match.Value,
-                            SuggestedText = rule.Value,
+                            SuggestedText = proper,
                             RuleCode = "PRIRENIA0_PROPER_NAME",
-                            Description = $"Phụ lục II NĐ 30: Chuẩn hóa viết hoa \"{match.Value}\" → \"{rule.Value}\".",
+                            Description = $"Phụ lục II NĐ 30: Chuẩn hóa viết hoa \"{match.Value}\" → \"{proper}\".",
                             CanAutoFix = true
                         });
                     }
@@ -702,7 +704,7 @@ namespace WordPRIRENIA0AddIn
                     // Matching ignores case but the replacement is the fixed form, so writer
                     // casing is not preserved. A phrase already in the correct form is replaced by
                     // itself, which leaves it unchanged.
-                    text = Regex.Replace(text, pattern, rule.Value, RegexOptions.IgnoreCase);
+                    text = Regex.Replace(text, pattern, NormalizeTonePlacementInText(rule.Value, toneStyle), RegexOptions.IgnoreCase);
                 }
 
                 // Viết hoa âm tiết đầu câu
@@ -930,6 +932,15 @@ namespace WordPRIRENIA0AddIn
 
             // URL có giao thức dạng "://"
             if (p == ':' && punctIndex + 2 < text.Length && text[punctIndex + 1] == '/' && text[punctIndex + 2] == '/')
+                return true;
+
+            // dấu chấm trong địa chỉ web hoặc thư điện tử
+            int tokStart = punctIndex;
+            while (tokStart > 0 && !char.IsWhiteSpace(text[tokStart - 1])) tokStart--;
+            int tokEnd = punctIndex;
+            while (tokEnd < text.Length && !char.IsWhiteSpace(text[tokEnd])) tokEnd++;
+            string tok = text.Substring(tokStart, tokEnd - tokStart);
+            if (p == '.' && (tok.Contains("@") || tok.Contains("://") || tok.StartsWith("www.", StringComparison.OrdinalIgnoreCase)))
                 return true;
 
             return false;
