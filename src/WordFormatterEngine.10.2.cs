@@ -13,7 +13,7 @@ namespace WordPRIRENIA0AddIn
         public static bool FixSingleFinding(object wordAppObj, TextFinding finding, AddInConfig config)
         {
             dynamic wordApp = wordAppObj;
-            dynamic doc = wordApp.GetActiveDocument();
+            dynamic doc = GetActiveDocument(wordAppObj);
             if (doc == null) return false;
 
             if (finding == null)
