@@ -295,7 +295,7 @@ namespace WordPRIRENIA0AddIn
                             dynamic secondRowNewCell2 = table.Cell(2, 2);
                             // A failed merge is ignored, and the table is still counted as
                             // formatted.
-                            try { secondRowNewCell1.Range.Merge(secondRowNewCell2.Range); } catch { }
+                            try { secondRowNewCell1.Merge(secondRowNewCell2); } catch { }
 
                             formattedCount++;
                             // Admin tables skip step 3, so each table gets at most one inserted
