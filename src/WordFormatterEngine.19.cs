@@ -41,7 +41,7 @@ namespace WordPRIRENIA0AddIn
 
                 // Pass 1:
                 // Remove empty paragraphs at the document tail.
-                // Scanning stops at the first table, text or inline picture.
+                // Scanning stops at the first table, text, inline picture or anchored floating shape.
                 for (int i = (int)doc.Paragraphs.Count; i >= 2; i--)
                 {
                     try
@@ -72,6 +72,9 @@ namespace WordPRIRENIA0AddIn
                             break;
 
                         if ((int)rr.InlineShapes.Count > 0)
+                            break;
+
+                        if ((int)rr.ShapeRange.Count > 0)
                             break;
 
                         // Re-read on each step because every deletion moves the document end.
