@@ -173,9 +173,8 @@ namespace WordPRIRENIA0AddIn
             }
             if (pageNumValid) passedChecks++;
 
-            // A null config falls back to the default standard. Further down,
-            // config.PreferredToneStyle is read without a null check, so a null config reaches
-            // that line once a paragraph without a legacy font exists.
+            // A null config falls back to the default standard. Further down, a null config
+            // also falls back to the default tone style.
             var spec = DocumentStandards.GetSpec(config != null ? config.ActiveStandard : default(DocumentStandardType));
 
             // KIỂM TRA QUỐC HIỆU, TIÊU NGỮ THEO CHUẨN ĐƯỢC CHỌN
@@ -397,7 +396,7 @@ namespace WordPRIRENIA0AddIn
                     // characters are not Unicode Vietnamese. The raw text is passed rather than
                     // the trimmed form, while prevParaText carries the trimmed text of the last
                     // non-blank paragraph, legacy or not.
-                    List<TextFinding> spellingFindings = VietnameseSpellAndCaseChecker.AnalyzeParagraph(text, i, prevParaText, config.PreferredToneStyle, true);
+                    List<TextFinding> spellingFindings = VietnameseSpellAndCaseChecker.AnalyzeParagraph(text, i, prevParaText, (config ?? new AddInConfig()).PreferredToneStyle, true);
                     foreach (TextFinding tf in spellingFindings)
                     {
                         report.Findings.Add(tf);
