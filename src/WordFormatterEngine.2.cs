@@ -412,7 +412,7 @@ namespace WordPRIRENIA0AddIn
                         rawText, 
                         i, 
                         prevText, 
-                        config.PreferredToneStyle,
+                        config?.PreferredToneStyle ?? default,
                         true);
                     foreach (var finding in paraFindings)
                     {
