@@ -138,7 +138,13 @@ namespace WordPRIRENIA0AddIn
             {
             // Stops before the final paragraph mark, which cannot be deleted.
             int deleteEnd = Math.Min(pageEnd, docEnd - 1);
-            if (deleteEnd > pageStart)
+            bool hasSectionBreak = false;
+            foreach (dynamic sec in doc.Sections)
+            {
+            int secEnd = (int)sec.Range.End;
+            if (secEnd > pageStart && secEnd <= deleteEnd) hasSectionBreak = true;
+            }
+            if (deleteEnd > pageStart && !hasSectionBreak)
             {
             doc.Range(pageStart, deleteEnd).Delete();
             }
