@@ -82,7 +82,7 @@ namespace WordPRIRENIA0AddIn
                     string target = editableText.Substring(offset, length);
                     // End minus one leaves the paragraph mark outside the search range, so the
                     // replacement cannot remove it.
-                    dynamic oldRange = doc.Range(paraStart, paraEnd - 1);
+                    dynamic oldRange = doc.Range(paraStart + offset, paraEnd - 1);
                     dynamic find = oldRange.Find;
                     find.ClearFormatting();
                     find.Replacement.ClearFormatting();
@@ -91,8 +91,8 @@ namespace WordPRIRENIA0AddIn
                     find.MatchCase = true;
                     find.Forward = true;
                     find.Wrap = 0;
-                    // Replace 1 replaces one match only: the first occurrence of target in the
-                    // paragraph.
+                    // Replace 1 replaces one match only: the first occurrence of target from the
+                    // offset onward, which is the text at the offset.
                     return (bool)find.Execute(Replace: 1);
                 }
             }
