@@ -46,7 +46,7 @@ namespace WordPRIRENIA0AddIn
                             // The cover style adds 7 to the count rather than 1.
                             formattedCount += 7;
                         }
-                        if (config.Settings.ApplyBodyFormatting)
+                        else if (config.Settings.ApplyBodyFormatting)
                             ApplyTypographyToParagraphs(style, config.Settings.BodyStyle);
                         // Matches the English name "heading 1" and the Vietnamese localized name
                         // "tiêu đề 1".
