@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace WordPRIRENIA0AddIn
 {
-    public static class WordFormatterEngine
+    public static partial class WordFormatterEngine
     {
         public static void ApplyAutoTableFormatting(dynamic doc, FormatConfig config)
         {
