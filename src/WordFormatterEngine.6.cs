@@ -152,7 +152,7 @@ namespace WordPRIRENIA0AddIn
 
                             dynamic targetRange = doc.Range(start, end);
                             targetRange.Font.Color = 255; // Red
-                            targetRange.Font.Highlight.Color = 11796480;
+                            targetRange.HighlightColorIndex = wdYellow;
                             highlighted++;
                         }
                         catch { }
