@@ -79,6 +79,7 @@ namespace WordPRIRENIA0AddIn
             {
                 foreach (DiffPreviewItem it in items)
                 {
+                    if (it == null || !it.Selected) continue;
                     try
                     {
                         dynamic paras = doc.Paragraphs;
@@ -87,11 +88,15 @@ namespace WordPRIRENIA0AddIn
                         // was built.
                         dynamic para = paras[it.ParagraphIndex];
                         dynamic rng = para.Range;
+                        string cur = (string)rng.Text ?? "";
+                        string original = it.OriginalText ?? "";
+                        if (!string.Equals(cur.TrimEnd('\r', '\n', (char)7), original, StringComparison.Ordinal)) continue;
+                        dynamic target = doc.Range(rng.Start, rng.Start + original.Length);
                         string replacement = it.ProposedText ?? "";
                         // A trailing carriage return is removed before writing, so the replacement
                         // does not add a paragraph mark.
                         if (replacement.EndsWith(((char)13).ToString())) replacement = replacement.Substring(0, replacement.Length - 1);
-                        rng.Text = replacement;
+                        target.Text = replacement;
                         applied++;
                     }
                     catch { }
