@@ -14,11 +14,11 @@ namespace WordPRIRENIA0AddIn
 
         /// <summary>
         /// Anchored at the start, case-insensitive; Roman items like "II. X" need a dot,
-        /// whitespace, then text.
+        /// whitespace, then text. A lone "C." or "D." letters a section like "A." and "B.".
         /// </summary>
         private static readonly System.Text.RegularExpressions.Regex HeadingCtxRegex =
             new System.Text.RegularExpressions.Regex(
-                @"^(?:PHẦN\s+[IVXLCDM\d]+|CHƯƠNG\s+[IVXLCDM\d]+|MỤC\s+[IVXLCDM\d]+|Điều\s+\d+|[IVXLCDM]+\.\s+\S)",
+                @"^(?:PHẦN\s+[IVXLCDM\d]+|CHƯƠNG\s+[IVXLCDM\d]+|MỤC\s+[IVXLCDM\d]+|Điều\s+\d+|(?![CDLM]\.)[IVXLCDM]+\.\s+\S)",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
     }
 }

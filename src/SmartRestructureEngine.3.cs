@@ -33,7 +33,7 @@ namespace WordPRIRENIA0AddIn
                     string kTrim = kt.Trim(new[] { '\r', '\n', '\x07', ' ', '\t' });
                     if (string.IsNullOrEmpty(kTrim)) continue;
                     examined++;
-                    if (Regex.IsMatch(kTrim, @"^(Căn cứ|Điều\s+1[\.:]|[IVXLCDM]+\.\s+|1\.\s+)", RegexOptions.IgnoreCase)) break;
+                    if (Regex.IsMatch(kTrim, @"^(Căn cứ|Điều\s+1[\.:]|(?![CDLM]\.)[IVXLCDM]+\.\s+|1\.\s+)", RegexOptions.IgnoreCase)) break;
                     softBreakPromoteIndices.Add(ki);
                 }
             }
