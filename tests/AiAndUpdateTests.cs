@@ -129,6 +129,7 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(new[] { "a", "" }, parsed.Select(s => s.Original));
             Assert.Equal("Ngữ cảnh", parsed[0].Category);
             Assert.Empty(AiReviewerService.ParseSuggestionsFromModelOutput("Không có lỗi."));
+            Assert.Empty(AiReviewerService.ParseSuggestionsFromModelOutput("[{\"original\":\"a\"}] Xem thêm [1]"));
             AiDraftResult draft = AiReviewerService.ParseDraftFromModelOutput("Đây là bản nháp: {\"summary\":\"V/v x\",\"bodyParagraphs\":[\"Một\",\" \",\"Hai\"]} xong");
             Assert.Equal("V/v x", draft.Summary);
             Assert.Equal(new[] { "Một", "Hai" }, draft.BodyParagraphs);

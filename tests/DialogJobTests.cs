@@ -273,6 +273,16 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.False(File.Exists(added.CustomFilePath));
             Assert.DoesNotContain(TemplateLibraryService.GetAllMyTemplates(), t => t.Id == added.Id);
             Assert.False(TemplateLibraryService.RemoveCustomMyTemplate(added.Id));
+
+            // A list that can't be read is not overwritten by the next import.
+            string list = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WordPRIRENIA0AddIn", "my_templates.json");
+            File.WriteAllText(list, "[{\"Id\":");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => TemplateLibraryService.AddCustomMyTemplate(src, null));
+                Assert.Equal("[{\"Id\":", File.ReadAllText(list));
+            }
+            finally { File.Delete(list); }
         }
 
         [Fact]

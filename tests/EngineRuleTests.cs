@@ -37,6 +37,7 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal("mười lăm triệu không trăm bảy mươi lăm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(15075000m, "đồng"));
             Assert.Equal("một triệu không trăm lẻ năm nghìn đồng", VietnameseNumberToWords.ConvertMoneyToWords(1005000m, "đồng"));
             Assert.Equal("một triệu không trăm lẻ năm đồng", VietnameseNumberToWords.ConvertMoneyToWords(1000005m, "đồng"));
+            Assert.Equal("một nghìn tỷ đồng", VietnameseNumberToWords.ConvertMoneyToWords(1000000000000m, "đồng"));
 
             // The selection reader turns commas into spaces before looking for a decimal part.
             string words;

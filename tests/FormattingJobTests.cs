@@ -101,6 +101,9 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(new[] { "TOC 1", "TOC 2", "TOC 1" }, paras.Skip(3).Take(3).Select(p => (string)p.Range.Style.NameLocal));
             dynamic heading = paras.First(p => (string)p.Range.Text == "1. Công tác tổ chức\r" && (int)p.OutlineLevel != 10);
             Assert.Equal(2, (int)heading.OutlineLevel);
+            // Sections lettered A. to D. are no Roman headings.
+            Assert.Empty(TableOfContentsService.ClassifyParagraphHeadings(new[] { "A. Kết quả", "B. Hạn chế", "C. Nguyên nhân", "D. Kiến nghị" }
+                .Select((s, i) => new KeyValuePair<int, string>(i + 1, s)).ToList()));
         }
 
         [Fact]
@@ -236,6 +239,8 @@ namespace WordPRIRENIA0AddIn.Tests
             ExtractedFooterInfo bare = SmartRestructureEngine.AnalyzeMessyFooterLines(lines(new[] { "Nội dung.", "TL. GIÁM ĐỐC", "CHÁNH VĂN PHÒNG", "Lê D" }));
             Assert.Equal(new[] { "TL. GIÁM ĐỐC", "CHÁNH VĂN PHÒNG", "Lê D" }, bare.SignerLines);
             Assert.Equal(new[] { 2, 3, 4 }, bare.ConsumedParagraphIndices);
+            // A recipient without a dash, before any signer line, is kept with the recipients.
+            Assert.Equal(new[] { "Nơi nhận:", "Sở Nội vụ;" }, SmartRestructureEngine.AnalyzeMessyFooterLines(lines(new[] { "Nơi nhận:", "Sở Nội vụ;", "GIÁM ĐỐC", "Lê E" })).RecipientLines);
         }
     }
 }

@@ -141,11 +141,12 @@ namespace WordPRIRENIA0AddIn.Tests
             Assert.Equal(report.Findings.Count(f => f.ParagraphIndex > 0), WordFormatterEngine.AddAuditCommentsToWord(app, report.Findings));
             Assert.NotEqual(0, (int)doc.Comments.Count);
 
-            doc.Range(0, 6).HighlightColorIndex = 7;
+            Assert.NotEqual(0, WordFormatterEngine.HighlightFindingsInWord(app, report.Findings));
+            Assert.Equal(7, (int)doc.Range(7, 12).HighlightColorIndex);
             WordFormatterEngine.ClearAllComments(app);
             WordFormatterEngine.ClearHighlightsInWord(app);
             Assert.Equal(0, (int)doc.Comments.Count);
-            Assert.Equal(0, (int)doc.Range(0, 6).HighlightColorIndex);
+            Assert.Equal(0, (int)doc.Range(7, 12).HighlightColorIndex);
         }
 
         [Fact]

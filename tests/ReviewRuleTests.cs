@@ -56,6 +56,10 @@ namespace WordPRIRENIA0AddIn.Tests
 
             Assert.Equal("Sở đã sử dụng kinh phí, theo Điều 5. Tháng sau Ủy ban nhân dân tỉnh họp ngày 05 tháng 3 năm 2024. Hồ sơ gửi TP. Hà Nội.\r",
                 VietnameseSpellAndCaseChecker.ApplyAllSafeFixes(text + "\r", "", ToneStyle.Classic));
+            // The modern tone style keeps its own tone places; a right phrase and a web address stay as typed.
+            const string modern = "Uỷ ban nhân dân tỉnh nắm sát thực tế về văn hoá, xem www.chinhphu.vn.\r";
+            Assert.Empty(VietnameseSpellAndCaseChecker.AnalyzeParagraph(modern, 1, "", ToneStyle.Modern));
+            Assert.Equal(modern, VietnameseSpellAndCaseChecker.ApplyAllSafeFixes(modern, "", ToneStyle.Modern));
 
             // Casing follows what was typed; all-caps headings skip the dictionary; list items after
             // ':' keep their lower-case start and a capital after a dash is only a hint.
@@ -65,6 +69,14 @@ namespace WordPRIRENIA0AddIn.Tests
             TextFinding hint = VietnameseSpellAndCaseChecker.AnalyzeParagraph("- Các phòng chuyên môn;", 2, "Kính gửi:", ToneStyle.Classic).Single();
             Assert.Equal("PRIRENIA0_AFTER_COLON_LOWER", hint.RuleCode);
             Assert.False(hint.CanAutoFix);
+        }
+
+        [Fact]
+        public void OutdatedLaws_CitedByNumberOrByDate_AreMatchedWhole()
+        {
+            List<OutdatedCitationFinding> found = LegalBasisService.ScanOutdatedCitations(Numbered(
+                "Căn cứ Luật Đất đai số 45/2013/QH13;", "Căn cứ Luật Đấu thầu ngày 26 tháng 11 năm 2013;"), null);
+            Assert.Equal(new[] { "Luật Đất đai số 45/2013/QH13", "Luật Đấu thầu ngày 26 tháng 11 năm 2013" }, found.Select(f => f.MatchedText));
         }
 
         [Fact]
