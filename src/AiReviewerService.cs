@@ -10,7 +10,7 @@ namespace WordPRIRENIA0AddIn
 {
     /// <summary>
     /// Dịch vụ kết nối AI (Google Gemini / OpenAI Compatible) phân tích văn bản hành chính Việt Nam.
-    /// Pha 4: Chunking tài liệu dài, consistency check, auto-draft từ khung mẫu.
+    /// Chunking tài liệu dài, consistency check, auto-draft từ khung mẫu.
     /// </summary>
     public static class AiReviewerService
     {
@@ -26,10 +26,10 @@ namespace WordPRIRENIA0AddIn
             catch { /* ignore */ }
         }
 
-        // ================== MODE-BASED REVIEW (Pha 4) ==================
+        // ================== MODE-BASED REVIEW ==================
 
         /// <summary>
-        /// Rà soát toàn văn bản với chế độ xác định (Pha 4 – Chunking + consistency check).
+        /// Rà soát toàn văn bản với chế độ xác định (chunking + consistency check).
         /// </summary>
         public static List<AiSuggestion> ReviewDocument(string text, AiReviewMode mode, AddInConfig config, Action<int, int> onProgress)
         {
@@ -86,7 +86,7 @@ namespace WordPRIRENIA0AddIn
             return ReviewDocument(text, AiReviewMode.ComprehensiveProofread, config, null);
         }
 
-        // ================== CHIẾN LƯỢC CHIA CHUNK (Pha 4) ==================
+        // ================== CHIẾN LƯỢC CHIA CHUNK ==================
 
         public static List<string> SplitTextIntoChunks(string text, int maxChunkChars)
         {
@@ -144,7 +144,7 @@ namespace WordPRIRENIA0AddIn
             return result;
         }
 
-        // ================== XÂY DỰNG PROMPT (Pha 4 – Comprehensive Proofread theo mẫu GDocs) ==================
+        // ================== XÂY DỰNG PROMPT (Comprehensive Proofread theo mẫu GDocs) ==================
 
         private static string BuildReviewPrompt(string chunk, AiReviewMode mode)
         {
@@ -183,7 +183,7 @@ namespace WordPRIRENIA0AddIn
                    "VĂN BẢN CẦN RÀ SOÁT:\n" + chunk;
         }
 
-        // ================== KIỂM TRA NHẤT QUÁN THỂ THỨC & NỘI DUNG (Pha 4) ==================
+        // ================== KIỂM TRA NHẤT QUÁN THỂ THỨC & NỘI DUNG ==================
 
         /// <summary>
         /// Kiểm tra sự khớp nhau giữa Số, Trích yếu, Nơi nhận, Chức danh người ký với nội dung văn bản.
@@ -207,7 +207,7 @@ namespace WordPRIRENIA0AddIn
             return ParseSuggestionsFromModelOutput(raw);
         }
 
-        // ================== SOẠN THẢO TỪ FORM MẪU (Pha 4 – Auto-draft) ==================
+        // ================== SOẠN THẢO TỪ FORM MẪU (Auto-draft) ==================
 
         /// <summary>
         /// Tự động soạn thảo nội dung văn bản dựa trên khung mẫu và yêu cầu ngắn gọn của người dùng.
@@ -518,7 +518,7 @@ namespace WordPRIRENIA0AddIn
         }
 
         /// <summary>
-        /// Parse kết quả drafting thành AiDraftResult (Pha 4).
+        /// Parse kết quả drafting thành AiDraftResult.
         /// </summary>
         public static AiDraftResult ParseDraftFromModelOutput(string rawText)
         {

@@ -4,13 +4,13 @@ using System.IO.Compression;
 namespace WordPRIRENIA0AddIn
 {
     // ═══════════════════════════════════════════════════════════
-    //  WordFormatterEngine — LAYER 1: Pre-formatting (v4.1 Plan 2.0)
+    //  WordFormatterEngine — LAYER 1: Pre-formatting
     //  Thực hiện tiền xử lý một lần trước khi chạy hàng loạt (SmartPipeline)
     // ═══════════════════════════════════════════════════════════
     public static partial class WordFormatterEngine
     {
         /// <summary>
-        /// GĐ1 P2.0: Vectorized RemoveExtraSpaces
+        /// Vectorized RemoveExtraSpaces
         /// Sử dụng Find & Replace bằng wildcard để dọn khoảng trắng thừa nhanh như chớp.
         /// </summary>
         public static int RemoveExtraSpaces(object wordAppObj)
