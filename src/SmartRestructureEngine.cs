@@ -20,24 +20,22 @@ namespace WordPRIRENIA0AddIn {
             if (paragraphs == null || paragraphs.Count == 0) {
                 return detectedGenreInfo;
             }
-            CultureInfo invariant = CultureInfo.GetCultureInfo("vi-VN");
-            int num = 0;
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
-            bool flag4 = false;
-            bool flag5 = false;
-            string text = "";
+            CultureInfo viCulture = CultureInfo.GetCultureInfo("vi-VN");
+            int lessonPlanScore = 0;
+            bool hasDecisionHeading = false;
+            bool hasArticleOne = false;
+            bool hasMinutesOpening = false;
+            string documentNumber = "";
             // The bound counts only non-empty paragraphs (i), while j walks the raw list. Blank
             // lines are skipped without using up the 40-paragraph budget, so a sparse document may
             // be read past its 40th raw entry.
             for (int i = 0, j = 0; j < paragraphs.Count && i < 40; j++) {
-                string text2 = (paragraphs[j] ?? "").Trim('\r', '\n', '\a', '\v', ' ', '\t');
-                if (string.IsNullOrEmpty(text2)) {
+                string line = (paragraphs[j] ?? "").Trim('\r', '\n', '\a', '\v', ' ', '\t');
+                if (string.IsNullOrEmpty(line)) {
                     continue;
                 }
                 i++;
-                string upperText = text2.ToUpper(invariant);
+                string upperText = line.ToUpper(viCulture);
                 // Standard is written only on the default object. Every genre-specific return
                 // below builds a new object with its own Standard, so this value survives only
                 // through the fallback at the end.
@@ -48,18 +46,18 @@ namespace WordPRIRENIA0AddIn {
                     detectedGenreInfo.Standard = DocumentStandardType.HD29_Doan;
                 }
                 if (upperText.Contains("KẾ HOẠCH BÀI DẠY") || upperText.Contains("CÔNG VĂN 5512")) {
-                    num += 2;
+                    lessonPlanScore += 2;
                 }
                 if (upperText.StartsWith("I. MỤC TIÊU") || upperText.StartsWith("II. THIẾT BỊ DẠY HỌC") || upperText.StartsWith("III. TIẾN TRÌNH DẠY HỌC")) {
-                    num++;
+                    lessonPlanScore++;
                 }
                 if (upperText.Contains("HOẠT ĐỘNG 1:") && (upperText.Contains("KHỞI ĐỘNG") || upperText.Contains("MỞ ĐẦU"))) {
-                    num++;
+                    lessonPlanScore++;
                 }
                 // The score accumulates across paragraphs and returns at once, so lesson-plan
                 // detection beats every later rule. One "KẾ HOẠCH BÀI DẠY" line (+2) is enough, as
                 // are two of the section or activity headings (+1 each).
-                if (num >= 2) {
+                if (lessonPlanScore >= 2) {
                     return new DetectedGenreInfo {
                         GenreCode = "GIAO_AN_5512",
                         GenreDisplayName = "Giáo án / Kế hoạch bài dạy (CV 5512)",
@@ -71,11 +69,11 @@ namespace WordPRIRENIA0AddIn {
                     };
                 }
                 // Only the first paragraph containing "Số" is captured. Later numbers are ignored
-                // once text is non-empty.
-                if (string.IsNullOrEmpty(text)) {
-                    Match match = Regex.Match(text2, "Số\\s*:?\\s*([^\\t\\r\\n]+)", RegexOptions.IgnoreCase);
+                // once documentNumber is non-empty.
+                if (string.IsNullOrEmpty(documentNumber)) {
+                    Match match = Regex.Match(line, "Số\\s*:?\\s*([^\\t\\r\\n]+)", RegexOptions.IgnoreCase);
                     if (match.Success) {
-                        text = match.Groups[1].Value.Trim();
+                        documentNumber = match.Groups[1].Value.Trim();
                     }
                 }
                 // Exact document-type lines count only within the first 15 non-empty paragraphs.
@@ -109,7 +107,7 @@ namespace WordPRIRENIA0AddIn {
                                 HasExplicitDocType = true
                             };
                         }
-                        if (i <= 10 && TryMatchJammedDocTypeLine(text2, genreDescriptor.DocTypeUpper)) {
+                        if (i <= 10 && TryMatchJammedDocTypeLine(line, genreDescriptor.DocTypeUpper)) {
                             return new DetectedGenreInfo {
                                 GenreCode = genreDescriptor.Code,
                                 GenreDisplayName = genreDescriptor.DisplayName,
@@ -123,29 +121,23 @@ namespace WordPRIRENIA0AddIn {
                     }
                 }
                 if (upperText == "QUYẾT ĐỊNH:" || upperText.StartsWith("QUYẾT ĐỊNH: ĐIỀU")) {
-                    flag = true;
+                    hasDecisionHeading = true;
                 }
-                if (Regex.IsMatch(text2, "^Điều\\s+1[\\.:]", RegexOptions.IgnoreCase)) {
-                    flag2 = true;
+                if (Regex.IsMatch(line, "^Điều\\s+1[\\.:]", RegexOptions.IgnoreCase)) {
+                    hasArticleOne = true;
                 }
-                if (text2.StartsWith("Kính gửi", StringComparison.OrdinalIgnoreCase)) {
-                    flag3 = true;
-                }
-                if (text2.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase)) {
-                    flag4 = true;
-                }
-                if (text2.StartsWith("Hôm nay, vào lúc", StringComparison.OrdinalIgnoreCase) || upperText.StartsWith("I. THÀNH PHẦN")) {
-                    flag5 = true;
+                if (line.StartsWith("Hôm nay, vào lúc", StringComparison.OrdinalIgnoreCase) || upperText.StartsWith("I. THÀNH PHẦN")) {
+                    hasMinutesOpening = true;
                 }
             }
             // The abbreviation check runs only after the scan and takes priority over the
             // QUYET_DINH and BIEN_BAN flag fallbacks. For example, a captured number "12/QĐ-UBND"
             // matches the abbreviation "QĐ" because it is bounded by '/' and '-'. KnownGenres
             // order decides which genre wins when several abbreviations match.
-            if (!string.IsNullOrEmpty(text)) {
+            if (!string.IsNullOrEmpty(documentNumber)) {
                 for (int l = 0; l < KnownGenres.Length; l++) {
                     GenreDescriptor genreDescriptor2 = KnownGenres[l];
-                    if (!string.IsNullOrEmpty(genreDescriptor2.Abbr) && Regex.IsMatch(text, "(?:^|/|-)" + Regex.Escape(genreDescriptor2.Abbr) + "(?:-|/|$)", RegexOptions.IgnoreCase)) {
+                    if (!string.IsNullOrEmpty(genreDescriptor2.Abbr) && Regex.IsMatch(documentNumber, "(?:^|/|-)" + Regex.Escape(genreDescriptor2.Abbr) + "(?:-|/|$)", RegexOptions.IgnoreCase)) {
                         return new DetectedGenreInfo {
                             GenreCode = genreDescriptor2.Code,
                             GenreDisplayName = genreDescriptor2.DisplayName,
@@ -158,7 +150,7 @@ namespace WordPRIRENIA0AddIn {
                     }
                 }
             }
-            if (flag || flag2) {
+            if (hasDecisionHeading || hasArticleOne) {
                 return new DetectedGenreInfo {
                     GenreCode = "QUYET_DINH",
                     GenreDisplayName = "Quyết định",
@@ -169,7 +161,7 @@ namespace WordPRIRENIA0AddIn {
                     HasExplicitDocType = false
                 };
             }
-            if (flag5) {
+            if (hasMinutesOpening) {
                 return new DetectedGenreInfo {
                     GenreCode = "BIEN_BAN",
                     GenreDisplayName = "Biên bản",
@@ -196,25 +188,25 @@ namespace WordPRIRENIA0AddIn {
             if (string.IsNullOrWhiteSpace(line)) {
                 return false;
             }
-            string text = line.Trim();
-            if (!text.StartsWith(docTypeUpper, StringComparison.OrdinalIgnoreCase) || text.Length <= docTypeUpper.Length + 3) {
+            string trimmed = line.Trim();
+            if (!trimmed.StartsWith(docTypeUpper, StringComparison.OrdinalIgnoreCase) || trimmed.Length <= docTypeUpper.Length + 3) {
                 return false;
             }
-            char c = text[docTypeUpper.Length];
-            if (c != ' ' && c != ':' && c != '\t') {
+            char separator = trimmed[docTypeUpper.Length];
+            if (separator != ' ' && separator != ':' && separator != '\t') {
                 return false;
             }
-            string text2 = text.Substring(docTypeUpper.Length).TrimStart(' ', '\t', ':', '-');
-            if (string.IsNullOrWhiteSpace(text2) || NonTitleContinuationRegex.IsMatch(text2)) {
+            string summary = trimmed.Substring(docTypeUpper.Length).TrimStart(' ', '\t', ':', '-');
+            if (string.IsNullOrWhiteSpace(summary) || NonTitleContinuationRegex.IsMatch(summary)) {
                 return false;
             }
-            string a = text.Substring(0, docTypeUpper.Length);
-            bool flag = string.Equals(a, docTypeUpper, StringComparison.Ordinal);
-            bool flag2 = text2.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase) || text2.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase);
+            string typeText = trimmed.Substring(0, docTypeUpper.Length);
+            bool typeIsUpper = string.Equals(typeText, docTypeUpper, StringComparison.Ordinal);
+            bool hasSubjectMarker = summary.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase) || summary.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase);
             // Any one of these is enough: the type written exactly in upper case, a summary
             // opening with "Về việc" or "V/v", or a colon separator. Mixed-case "Quyết định ..."
             // with no colon or summary marker is treated as body text.
-            return flag || flag2 || c == ':';
+            return typeIsUpper || hasSubjectMarker || separator == ':';
         }
 
         /// <summary>
@@ -230,90 +222,90 @@ namespace WordPRIRENIA0AddIn {
                 return result;
             }
             int paragraphIndex = 0;
-            bool flag = false;
+            bool bodyStarted = false;
             for (int i = 0; i < rawParagraphs.Count; i++) {
-                string text = (rawParagraphs[i] ?? "").Trim('\r', '\n', '\a');
-                if (string.IsNullOrWhiteSpace(text)) {
+                string paragraph = (rawParagraphs[i] ?? "").Trim('\r', '\n', '\a');
+                if (string.IsNullOrWhiteSpace(paragraph)) {
                     // Blank input lines are kept as "" markers so the second pass can see
                     // paragraph boundaries. A broken-line merge never crosses a blank.
                     result.Add("");
                     continue;
                 }
-                List<string> result2 = new List<string>();
-                if (text.IndexOf('\v') >= 0) {
-                    string[] array = text.Split(new char[1] { '\v' });
-                    string text2 = (array[0] ?? "").Trim();
-                    for (int j = 1; j < array.Length; j++) {
-                        string text3 = (array[j] ?? "").Trim();
-                        if (!string.IsNullOrEmpty(text3)) {
-                            // Leading empty segments are skipped, so text2 is never empty when
+                List<string> pieces = new List<string>();
+                if (paragraph.IndexOf('\v') >= 0) {
+                    string[] segments = paragraph.Split(new char[1] { '\v' });
+                    string current = (segments[0] ?? "").Trim();
+                    for (int j = 1; j < segments.Length; j++) {
+                        string segment = (segments[j] ?? "").Trim();
+                        if (!string.IsNullOrEmpty(segment)) {
+                            // Leading empty segments are skipped, so current is never empty when
                             // ShouldSplitSoftBreak is called.
-                            if (string.IsNullOrEmpty(text2)) {
-                                text2 = text3;
-                            } else if (ShouldSplitSoftBreak(text2, text3)) {
-                                result2.Add(text2);
-                                text2 = text3;
+                            if (string.IsNullOrEmpty(current)) {
+                                current = segment;
+                            } else if (ShouldSplitSoftBreak(current, segment)) {
+                                pieces.Add(current);
+                                current = segment;
                                 splitCount++;
                             } else {
-                                text2 = text2 + " " + text3;
+                                current = current + " " + segment;
                                 mergedCount++;
                             }
                         }
                     }
-                    if (!string.IsNullOrEmpty(text2)) {
-                        result2.Add(text2);
+                    if (!string.IsNullOrEmpty(current)) {
+                        pieces.Add(current);
                     }
                 }
                 else {
-                    result2.Add(text.Trim());
+                    pieces.Add(paragraph.Trim());
                 }
-                foreach (string item in result2) {
-                    if (string.IsNullOrWhiteSpace(item)) {
+                foreach (string piece in pieces) {
+                    if (string.IsNullOrWhiteSpace(piece)) {
                         continue;
                     }
-                    string item2 = NonStandardBulletPrefixRegex.Replace(item.Trim(), "- ");
+                    string normalized = NonStandardBulletPrefixRegex.Replace(piece.Trim(), "- ");
                     paragraphIndex++;
-                    // The flag latches once body-like content appears and is never reset. After
+                    // bodyStarted latches once body-like content appears and is never reset. After
                     // that, no paragraph is treated as being in the title zone, even among the
                     // first 10.
-                    if (Regex.IsMatch(item2, "^(Căn cứ|Điều\\s+1[\\.:]|[IVXLCDM]+\\.\\s+|1\\.\\s+)", RegexOptions.IgnoreCase)) {
-                        flag = true;
+                    if (Regex.IsMatch(normalized, "^(Căn cứ|Điều\\s+1[\\.:]|[IVXLCDM]+\\.\\s+|1\\.\\s+)", RegexOptions.IgnoreCase)) {
+                        bodyStarted = true;
                     }
                     // paragraphIndex counts emitted non-blank items, not raw paragraphs. The title
                     // zone is the first 10 items before the body starts.
-                    List<string> list = SplitJammedSingleParagraph(item2, !flag && paragraphIndex <= 10);
-                    if (list.Count > 1) {
-                        splitCount += list.Count - 1;
+                    List<string> parts = SplitJammedSingleParagraph(normalized, !bodyStarted && paragraphIndex <= 10);
+                    if (parts.Count > 1) {
+                        splitCount += parts.Count - 1;
                     }
-                    foreach (string item3 in list) {
+                    foreach (string part in parts) {
                         // The bullet replacement is applied again because pieces split out of a
                         // jammed paragraph can begin with their own non-standard bullet.
-                        string item4 = NonStandardBulletPrefixRegex.Replace(item3.Trim(), "- ");
-                        result.Add(item4);
+                        string normalizedPart = NonStandardBulletPrefixRegex.Replace(part.Trim(), "- ");
+                        result.Add(normalizedPart);
                     }
                 }
             }
-            List<string> list2 = new List<string>();
+            List<string> merged = new List<string>();
             for (int k = 0; k < result.Count; k++) {
-                string text4 = result[k];
-                if (string.IsNullOrWhiteSpace(text4)) {
+                string line = result[k];
+                if (string.IsNullOrWhiteSpace(line)) {
                     // A blank is added only after a non-blank entry. Leading blanks are dropped
                     // and runs of blanks collapse to one, but a single trailing blank can remain.
-                    if (list2.Count > 0 && !string.IsNullOrWhiteSpace(list2[list2.Count - 1])) {
-                        list2.Add("");
+                    if (merged.Count > 0 && !string.IsNullOrWhiteSpace(merged[merged.Count - 1])) {
+                        merged.Add("");
                     }
                     continue;
                 }
                 // Merging chains. Each absorbed line advances k so it is not emitted again, and
-                // the test always uses the growing text4 as the left side.
-                while (k + 1 < result.Count && !string.IsNullOrWhiteSpace(result[k + 1]) && ShouldMergeBrokenPdfLines(text4, result[k + 1])) {
-                    text4 = text4.TrimEnd() + " " + result[k + 1].TrimStart();
+                // the test always uses the growing line as the left side.
+                while (k + 1 < result.Count && !string.IsNullOrWhiteSpace(result[k + 1]) && ShouldMergeBrokenPdfLines(line, result[k + 1])) {
+                    line = line.TrimEnd() + " " + result[k + 1].TrimStart();
                     mergedCount++;
                     k++;
                 }
-                list2.Add(text4);
+                merged.Add(line);
             }
-            return list2;
+            return merged;
         }
 
         private static bool ShouldSplitSoftBreak(string prevChunk, string nextChunk) {
@@ -346,142 +338,142 @@ namespace WordPRIRENIA0AddIn {
         }
 
         public static List<string> SplitJammedSingleParagraph(string line, bool inTopTitleZone) {
-            List<string> list = new List<string>();
+            List<string> parts = new List<string>();
             if (string.IsNullOrWhiteSpace(line)) {
-                return list;
+                return parts;
             }
             string text = line.Trim();
-            CultureInfo invariant = CultureInfo.GetCultureInfo("vi-VN");
+            CultureInfo viCulture = CultureInfo.GetCultureInfo("vi-VN");
             // Title splitting is skipped for lines containing a tab, since those are usually
             // two-column header rows.
             if (inTopTitleZone && text.IndexOf('\t') < 0) {
                 if (text.StartsWith("CÔNG VĂN ", StringComparison.OrdinalIgnoreCase)) {
-                    string text2 = text.Substring("CÔNG VĂN".Length).TrimStart(' ', ':', '-');
-                    if (text2.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase) || text2.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase)) {
-                        if (text2.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase)) {
+                    string summary = text.Substring("CÔNG VĂN".Length).TrimStart(' ', ':', '-');
+                    if (summary.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase) || summary.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase)) {
+                        if (summary.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase)) {
                             // For "CÔNG VĂN" the summary is normalised to "V/v ...". The doc-type
                             // branch below goes the other way and turns "V/v" into "Về việc".
-                            text2 = "V/v " + text2.Substring("Về việc ".Length).TrimStart();
+                            summary = "V/v " + summary.Substring("Về việc ".Length).TrimStart();
                         }
-                        list.Add("CÔNG VĂN");
-                        list.Add(text2);
-                        return list;
+                        parts.Add("CÔNG VĂN");
+                        parts.Add(summary);
+                        return parts;
                     }
                 }
                 Match match = JammedDocTypeSummaryRegex.Match(text);
                 if (match.Success) {
-                    string text3 = match.Groups[1].Value.Trim();
-                    string text4 = text3.ToUpper(invariant);
-                    string text5 = match.Groups[2].Value.Trim();
-                    if (!NonTitleContinuationRegex.IsMatch(text5)) {
+                    string docType = match.Groups[1].Value.Trim();
+                    string docTypeUpperText = docType.ToUpper(viCulture);
+                    string summary = match.Groups[2].Value.Trim();
+                    if (!NonTitleContinuationRegex.IsMatch(summary)) {
                         // The same acceptance rule as TryMatchJammedDocTypeLine. The last test
                         // requires the first ':' of the line to sit directly after the matched
                         // type text, for example "QUYẾT ĐỊNH: ...".
-                        if (string.Equals(text3, text4, StringComparison.Ordinal) || text5.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase) || text5.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase) || text.IndexOf(':') == text3.Length) {
-                            if (text5.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase)) {
+                        if (string.Equals(docType, docTypeUpperText, StringComparison.Ordinal) || summary.StartsWith("Về việc ", StringComparison.OrdinalIgnoreCase) || summary.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase) || text.IndexOf(':') == docType.Length) {
+                            if (summary.StartsWith("V/v ", StringComparison.OrdinalIgnoreCase)) {
                                 // Substring(4) removes exactly "V/v " because StartsWith has just
                                 // confirmed that prefix.
-                                text5 = "Về việc " + text5.Substring(4).TrimStart();
+                                summary = "Về việc " + summary.Substring(4).TrimStart();
                             }
-                            else if (text5.Length > 0 && char.IsLower(text5[0])) {
-                                text5 = char.ToUpper(text5[0], invariant) + text5.Substring(1);
+                            else if (summary.Length > 0 && char.IsLower(summary[0])) {
+                                summary = char.ToUpper(summary[0], viCulture) + summary.Substring(1);
                             }
-                            list.Add(text4);
-                            list.Add(text5);
-                            return list;
+                            parts.Add(docTypeUpperText);
+                            parts.Add(summary);
+                            return parts;
                         }
                     }
                 }
             }
-            Match match2 = JammedCommandArticleRegex.Match(text);
-            if (match2.Success) {
-                list.Add(match2.Groups[1].Value.Trim().ToUpper(invariant));
+            Match articleMatch = JammedCommandArticleRegex.Match(text);
+            if (articleMatch.Success) {
+                parts.Add(articleMatch.Groups[1].Value.Trim().ToUpper(viCulture));
                 // The remainder after the heading is split again with the title zone off, so a run
                 // of several jammed articles or bullets is also broken up.
-                list.AddRange(SplitJammedSingleParagraph(match2.Groups[2].Value.Trim(), false));
-                return list;
+                parts.AddRange(SplitJammedSingleParagraph(articleMatch.Groups[2].Value.Trim(), false));
+                return parts;
             }
-            Match match3 = JammedKinhGuiBodyRegex.Match(text);
-            if (match3.Success) {
-                list.Add(match3.Groups[1].Value.Trim());
-                list.Add(match3.Groups[2].Value.Trim());
-                return list;
+            Match kinhGuiMatch = JammedKinhGuiBodyRegex.Match(text);
+            if (kinhGuiMatch.Success) {
+                parts.Add(kinhGuiMatch.Groups[1].Value.Trim());
+                parts.Add(kinhGuiMatch.Groups[2].Value.Trim());
+                return parts;
             }
             if (text.StartsWith("Căn cứ ", StringComparison.OrdinalIgnoreCase) && JammedCanCuSplitRegex.IsMatch(text)) {
-                string[] array = JammedCanCuSplitRegex.Split(text);
-                for (int i = 0; i < array.Length; i++) {
-                    string text6 = array[i].Trim();
-                    if (!string.IsNullOrEmpty(text6)) {
+                string[] clauses = JammedCanCuSplitRegex.Split(text);
+                for (int i = 0; i < clauses.Length; i++) {
+                    string clause = clauses[i].Trim();
+                    if (!string.IsNullOrEmpty(clause)) {
                         // Every piece except the last gets a ';' if it lacks ending punctuation,
                         // so each "Căn cứ" clause stands alone as a terminated line.
-                        if (i < array.Length - 1 && !text6.EndsWith(";") && !text6.EndsWith(".")) {
-                            text6 += ";";
+                        if (i < clauses.Length - 1 && !clause.EndsWith(";") && !clause.EndsWith(".")) {
+                            clause += ";";
                         }
-                        list.Add(text6);
+                        parts.Add(clause);
                     }
                 }
                 // If the regex matched but produced only one non-empty piece, the partial result
                 // is discarded and the later rules are tried.
-                if (list.Count > 1) {
-                    return list;
+                if (parts.Count > 1) {
+                    return parts;
                 }
-                list.Clear();
+                parts.Clear();
             }
             if (Regex.IsMatch(text, "^Điều\\s+\\d+[\\.:]\\s+", RegexOptions.IgnoreCase) && JammedMultiArticleRegex.IsMatch(text)) {
                 // Each match is replaced by ".\n", so the text between articles ends with a period
                 // before the split on '\n'.
                 string input = JammedMultiArticleRegex.Replace(text, ".\n");
-                string[] array2 = input.Split('\n');
-                foreach (string text7 in array2) {
-                    if (!string.IsNullOrWhiteSpace(text7)) {
-                        list.Add(text7.Trim());
+                string[] articles = input.Split('\n');
+                foreach (string article in articles) {
+                    if (!string.IsNullOrWhiteSpace(article)) {
+                        parts.Add(article.Trim());
                     }
                 }
-                if (list.Count > 1) {
-                    return list;
+                if (parts.Count > 1) {
+                    return parts;
                 }
-                list.Clear();
+                parts.Clear();
             }
             if (text.StartsWith("- ") && JammedBulletItemsRegex.IsMatch(text)) {
                 // Each matched bullet boundary keeps its text but ends in a newline. The split
                 // then yields one item per bullet.
                 string input2 = JammedBulletItemsRegex.Replace(text, (Match m) => m.Value.TrimEnd() + "\n");
-                string[] array3 = input2.Split('\n');
-                foreach (string text8 in array3) {
-                    if (!string.IsNullOrWhiteSpace(text8)) {
-                        list.Add(text8.Trim());
+                string[] bullets = input2.Split('\n');
+                foreach (string bullet in bullets) {
+                    if (!string.IsNullOrWhiteSpace(bullet)) {
+                        parts.Add(bullet.Trim());
                     }
                 }
-                if (list.Count > 1) {
-                    return list;
+                if (parts.Count > 1) {
+                    return parts;
                 }
-                list.Clear();
+                parts.Clear();
             }
             // When no rule applies, the single trimmed line is returned, so callers always get at
             // least one element for non-blank input.
-            list.Add(text);
-            return list;
+            parts.Add(text);
+            return parts;
         }
 
         public static bool ShouldMergeBrokenPdfLines(string lineA, string lineB) {
             if (string.IsNullOrWhiteSpace(lineA) || string.IsNullOrWhiteSpace(lineB)) {
                 return false;
             }
-            string text = lineA.Trim();
-            string text2 = lineB.Trim();
+            string first = lineA.Trim();
+            string next = lineB.Trim();
             // First lines shorter than 35 characters are never merged, because short lines are
             // more likely to be headings or signatures than wrapped text.
-            if (text.Length < 35) {
+            if (first.Length < 35) {
                 return false;
             }
             // Tabbed lines are treated as layout rows, such as header columns, and are never
             // joined.
-            if (text.IndexOf('\t') >= 0 || text2.IndexOf('\t') >= 0) {
+            if (first.IndexOf('\t') >= 0 || next.IndexOf('\t') >= 0) {
                 return false;
             }
             // A line ending in sentence or list punctuation, an ellipsis, '/' or ')' is taken as
             // complete.
-            switch (text[text.Length - 1]) {
+            switch (first[first.Length - 1]) {
                 case '.':
                 case ';':
                 case ':':
@@ -492,22 +484,22 @@ namespace WordPRIRENIA0AddIn {
                 case ')':
                     return false;
             }
-            if (IsLikelyAgencyLine(text) || DocTypeStopRegex.IsMatch(text.ToUpper(CultureInfo.GetCultureInfo("vi-VN")))) {
+            if (IsLikelyAgencyLine(first) || DocTypeStopRegex.IsMatch(first.ToUpper(CultureInfo.GetCultureInfo("vi-VN")))) {
                 return false;
             }
             // The continuation must start with a lowercase letter. Digits, bullets and capitals
             // all mark a new paragraph.
-            char c = text2[0];
-            if (!char.IsLetter(c) || !char.IsLower(c)) {
+            char firstChar = next[0];
+            if (!char.IsLetter(firstChar) || !char.IsLower(firstChar)) {
                 return false;
             }
             // Lowercase point markers are real list items, not wrapped text, even though they
             // start with a lowercase letter.
-            if (LowercasePointMarkerRegex.IsMatch(text2)) {
+            if (LowercasePointMarkerRegex.IsMatch(next)) {
                 return false;
             }
             // A "v/v" line starts a subject line, so it is kept separate.
-            if (text2.StartsWith("v/v ", StringComparison.OrdinalIgnoreCase)) {
+            if (next.StartsWith("v/v ", StringComparison.OrdinalIgnoreCase)) {
                 return false;
             }
             return true;
