@@ -268,7 +268,7 @@ namespace WordPRIRENIA0AddIn {
                     // bodyStarted latches once body-like content appears and is never reset. After
                     // that, no paragraph is treated as being in the title zone, even among the
                     // first 10.
-                    if (Regex.IsMatch(normalized, "^(Căn cứ|Điều\\s+1[\\.:]|[IVXLCDM]+\\.\\s+|1\\.\\s+)", RegexOptions.IgnoreCase)) {
+                    if (Regex.IsMatch(normalized, "^(Căn cứ|Điều\\s+1[\\.:]|(?![CDLM]\\.)[IVXLCDM]+\\.\\s+|1\\.\\s+)", RegexOptions.IgnoreCase)) {
                         bodyStarted = true;
                     }
                     // paragraphIndex counts emitted non-blank items, not raw paragraphs. The title
