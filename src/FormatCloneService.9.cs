@@ -45,7 +45,7 @@ namespace WordPRIRENIA0AddIn
         /// This pattern has no IgnoreCase, so only upper-case numerals match, and the numeral must
         /// be followed by a period, whitespace and text.
         /// </summary>
-        private static readonly Regex RomanHeadingRegex = new Regex(@"^[IVXLCDM]{1,5}\.\s+\S+");
+        private static readonly Regex RomanHeadingRegex = new Regex(@"^(?![CDLM]\.)[IVXLCDM]{1,5}\.\s+\S+");
         private static readonly Regex RecipientHeaderRegex = new Regex(@"^Nơi nhận\s*:\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     }
 }
