@@ -20,10 +20,10 @@ namespace WordPRIRENIA0AddIn
                     }
                     try
                     {
-                        dynamic val = FindSnippetRangeInDoc(doc, suggestion.Original);
-                        if (val != null)
+                        dynamic found = FindSnippetRangeInDoc(doc, suggestion.Original);
+                        if (found != null)
                         {
-                            val.HighlightColorIndex = 7;
+                            found.HighlightColorIndex = 7;
                             highlighted++;
                         }
                     }
@@ -48,18 +48,18 @@ namespace WordPRIRENIA0AddIn
 
             public void AddFindingComments()
             {
-                int num = (int)doc.Paragraphs.Count;
-                int num2 = 60;
+                int paragraphCount = (int)doc.Paragraphs.Count;
+                int maxComments = 60;
                 foreach (TextFinding finding in findings)
                 {
                     // At most 60 comments are added; only successful adds count toward this.
-                    if (added >= num2)
+                    if (added >= maxComments)
                     {
                         break;
                     }
                     // Paragraph indexes are 1-based; findings outside 1..count are skipped and do
                     // not count toward the cap.
-                    if (finding.ParagraphIndex <= 0 || finding.ParagraphIndex > num)
+                    if (finding.ParagraphIndex <= 0 || finding.ParagraphIndex > paragraphCount)
                     {
                         continue;
                     }
@@ -69,21 +69,21 @@ namespace WordPRIRENIA0AddIn
                     {
                         dynamic paragraph = doc.Paragraphs[finding.ParagraphIndex];
                         dynamic paragraphRange = paragraph.Range;
-                        int num3 = (int)paragraphRange.Start;
-                        int num4 = (int)paragraphRange.End;
+                        int paragraphStart = (int)paragraphRange.Start;
+                        int paragraphEnd = (int)paragraphRange.End;
                         string text = (string)paragraphRange.Text ?? "";
-                        string text2 = text.TrimEnd('\r', '\n', '\u0007');
+                        string textWithoutMark = text.TrimEnd('\r', '\n', '\u0007');
                         dynamic range = paragraphRange;
                         // Offsets are used only when the range's character span equals its text
                         // length, so they map one-to-one onto document positions. The end must
                         // also fit the text without the trailing paragraph or cell mark. Otherwise
                         // the comment covers the whole paragraph.
-                        if (finding.Length > 0 && num4 - num3 == text.Length && finding.StartOffset >= 0 && finding.StartOffset + finding.Length <= text2.Length)
+                        if (finding.Length > 0 && paragraphEnd - paragraphStart == text.Length && finding.StartOffset >= 0 && finding.StartOffset + finding.Length <= textWithoutMark.Length)
                         {
-                            range = doc.Range(num3 + finding.StartOffset, num3 + finding.StartOffset + finding.Length);
+                            range = doc.Range(paragraphStart + finding.StartOffset, paragraphStart + finding.StartOffset + finding.Length);
                         }
-                        string text3 = "[NĐ 30] " + finding.Description + (string.IsNullOrEmpty(finding.SuggestedText) ? "" : " → Đề xuất: " + finding.SuggestedText);
-                        doc.Comments.Add(range, text3);
+                        string commentText = "[NĐ 30] " + finding.Description + (string.IsNullOrEmpty(finding.SuggestedText) ? "" : " → Đề xuất: " + finding.SuggestedText);
+                        doc.Comments.Add(range, commentText);
                         added++;
                     }
                     catch

@@ -88,7 +88,7 @@ namespace WordPRIRENIA0AddIn
         }
 
         
-        private sealed partial class bv
+        private sealed partial class ParagraphFixState
         {
             public object doc;
             public int fixedParagraphs;
