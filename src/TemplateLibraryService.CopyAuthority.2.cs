@@ -30,7 +30,7 @@ namespace WordPRIRENIA0AddIn
             dynamic r = wordApp.Selection.Range;
             // Collapsing to the end of the selection keeps any selected text and puts the table
             // after it.
-            r.Collapse(0); // wdCollapseEnd
+            r.Collapse(wdCollapseEnd);
             dynamic t = doc.Tables.Add(r, 1, 2);
             // Type 2 is percent, so the 42 + 58 column widths fill the row exactly; with autofit
             // off Word keeps them.

@@ -27,7 +27,7 @@ namespace WordPRIRENIA0AddIn
             dynamic t = doc.Tables.Add(r, 1, 2);
             t.Borders.Enable = 0;
             t.AllowAutoFit = false;
-            t.PreferredWidthType = 2; // wdPreferredWidthPercent
+            t.PreferredWidthType = wdPreferredWidthPercent;
             t.PreferredWidth = 100f;
             t.Columns[1].PreferredWidthType = 2;
             t.Columns[1].PreferredWidth = 42f;

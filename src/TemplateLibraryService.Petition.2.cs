@@ -11,7 +11,7 @@ namespace WordPRIRENIA0AddIn
             // 0. Quốc hiệu, tiêu ngữ
             // -------------------------------------------------------------------
             dynamic startRange = doc.Range(0, 0);
-            startRange.Collapse(1); // wdCollapseStart
+            startRange.Collapse(wdCollapseStart);
             WordFormatterEngine.AppendPara(typeof(TemplateLibraryService), doc, "CỘNG HÒA XÃ HỘI CHỦ NGHĨA VIỆT NAM", 13.0f, true, false, 1, 0f, 0f, 2f);
             WordFormatterEngine.AppendPara(typeof(TemplateLibraryService), doc, "Độc lập - Tự do - Hạnh phúc", 13.5f, true, false, 1, 0f, 0f, 0f);
             WordFormatterEngine.AppendPara(typeof(TemplateLibraryService), doc, "", 2.0f, false, false, 1, 0f, 1f, 8f);
@@ -71,13 +71,13 @@ namespace WordPRIRENIA0AddIn
             // Anchoring one character before Content.End places the table ahead of the final
             // paragraph mark, after all body text.
             dynamic rStart = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-            rStart.Collapse(0); // wdCollapseEnd
+            rStart.Collapse(wdCollapseEnd);
 
             // Bảng chữ ký không viền, chữ ký nằm ở cột phải
             dynamic biTable = doc.Tables.Add(rStart, 1, 2);
             biTable.Borders.Enable = 0;
             biTable.AllowAutoFit = false;
-            biTable.PreferredWidthType = 2; // wdPreferredWidthPercent
+            biTable.PreferredWidthType = wdPreferredWidthPercent;
             biTable.PreferredWidth = 100.0f;
             biTable.Columns[1].PreferredWidth = 45f;
             biTable.Columns[2].PreferredWidth = 55f;

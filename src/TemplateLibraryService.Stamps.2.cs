@@ -57,7 +57,7 @@ namespace WordPRIRENIA0AddIn
                     // Word COM uses -1 for true.
                     cell.Font.Bold = -1; // True
                     cell.Font.Color = 0; // Black
-                    cell.ParagraphFormat.Alignment = 1; // wdAlignParagraphCenter
+                    cell.ParagraphFormat.Alignment = wdAlignParagraphCenter;
                     cell.ParagraphFormat.FirstLineIndent = 0f;
                     cell.ParagraphFormat.SpaceBefore = 0f;
                     cell.ParagraphFormat.SpaceAfter = 0f;

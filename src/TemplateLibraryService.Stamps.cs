@@ -45,14 +45,14 @@ namespace WordPRIRENIA0AddIn
                 dynamic range = wordApp.Selection.Range;
                 // Collapsing to the start puts the table at the cursor instead of replacing any
                 // selected text.
-                range.Collapse(1); // wdCollapseStart
+                range.Collapse(wdCollapseStart);
 
                 // Add a single table at the cursor
                 dynamic stampTable = doc.Tables.Add(range, 1, 1);
 
                 // Outside stamp border style: single weight solid black
                 stampTable.Borders.Enable = 1;
-                stampTable.Borders.OutsideLineStyle = 1; // wdLineStyleSingle
+                stampTable.Borders.OutsideLineStyle = wdLineStyleSingle;
                 stampTable.Borders.OutsideLineWidth = 8; // wdLineWidth100pt
                 stampTable.Borders.OutsideColor = 0; // Black
 
@@ -79,7 +79,7 @@ namespace WordPRIRENIA0AddIn
                 cell.Font.Color = 0; // Black
 
                 // Cell paragraph alignment
-                cell.ParagraphFormat.Alignment = 1; // wdAlignParagraphCenter
+                cell.ParagraphFormat.Alignment = wdAlignParagraphCenter;
                 cell.ParagraphFormat.FirstLineIndent = 0f;
                 cell.ParagraphFormat.SpaceBefore = 0f;
                 cell.ParagraphFormat.SpaceAfter = 0f;

@@ -26,7 +26,7 @@ namespace WordPRIRENIA0AddIn
                 dynamic endRange = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
                 // Collapsing to the end keeps the break before the final paragraph mark, which
                 // Word never lets content follow.
-                endRange.Collapse(0); // wdCollapseEnd
+                endRange.Collapse(wdCollapseEnd);
                 endRange.InsertBreak(2); // wdPageBreak
 
                 // 2. Lấy Section cuối cùng của tài liệu

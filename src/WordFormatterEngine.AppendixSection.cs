@@ -14,7 +14,7 @@ namespace WordPRIRENIA0AddIn
                 // Content.End - 1 is just before the final paragraph mark, the last place text can
                 // go.
                 dynamic range = doc.Range(doc.Content.End - 1, doc.Content.End - 1);
-                range.Collapse(0); // wdCollapseEnd
+                range.Collapse(wdCollapseEnd);
                 range.InsertBreak(2); // wdSectionBreakNextPage
                 // The break adds the newest section at the end, so the last section is the
                 // appendix page.

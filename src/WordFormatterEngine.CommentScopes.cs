@@ -23,7 +23,7 @@ namespace WordPRIRENIA0AddIn
                         dynamic found = FindSnippetRangeInDoc(doc, suggestion.Original);
                         if (found != null)
                         {
-                            found.HighlightColorIndex = 7;
+                            found.HighlightColorIndex = wdYellow;
                             highlighted++;
                         }
                     }

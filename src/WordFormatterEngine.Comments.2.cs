@@ -96,7 +96,7 @@ namespace WordPRIRENIA0AddIn
                                 continue;
                             // The highlight is counted here. A later failure does not roll back
                             // the count of passages already coloured.
-                            r.HighlightColorIndex = 7; // wdYellow
+                            r.HighlightColorIndex = wdYellow;
                             highlighted++;
                         }
                     }

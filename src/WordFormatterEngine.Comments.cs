@@ -69,7 +69,7 @@ namespace WordPRIRENIA0AddIn
 
                         // The highlight is set before the comment is added. If Comments.Add fails,
                         // the yellow mark stays on the text but the suggestion is not counted.
-                        range.HighlightColorIndex = 7; // wdYellow
+                        range.HighlightColorIndex = wdYellow;
 
                         string commentText = "[AI Đề xuất]\n" +
                                              "Phân loại: " + sugg.Category + "\n" +
@@ -236,11 +236,11 @@ namespace WordPRIRENIA0AddIn
                                                                         .Replace("BM 02-CĐ-02", "BM-02-CĐ-02-NĐ30");
                                         cellRange.Text = newCellText;
                                         cellRange.Bold = true;
-                                        cellRange.ParagraphFormat.Alignment = 3; // wdAlignParagraphJustify
+                                        cellRange.ParagraphFormat.Alignment = wdAlignParagraphJustify;
                                     }
                                     else
                                     {
-                                        cellRange.ParagraphFormat.Alignment = 0; // wdAlignParagraphLeft
+                                        cellRange.ParagraphFormat.Alignment = wdAlignParagraphLeft;
                                     }
 
                                     // In đậm nhãn ở cột đầu (kết thúc bằng `:` và có chữ in hoa)

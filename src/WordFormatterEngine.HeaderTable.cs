@@ -13,7 +13,7 @@ namespace WordPRIRENIA0AddIn
         {
             if (spec == null) spec = DocumentStandards.GetSpec(DocumentStandardType.PRIRENIA0_HanhChinh);
             var rngAnchor = doc.Range(charPos, charPos);
-            rngAnchor.Collapse(1); // wdCollapseStart
+            rngAnchor.Collapse(wdCollapseStart);
             var tbl = doc.Tables.Add(rngAnchor, 2, 2);
             tbl.Borders.Enable = 0; tbl.AllowAutoFit = false; tbl.PreferredWidthType = 2;
             tbl.PreferredWidth = 100.0f;
@@ -80,7 +80,7 @@ namespace WordPRIRENIA0AddIn
             rngDate.ParagraphFormat.FirstLineIndent = 0f;
             rngDate.Font.Name = "Times New Roman"; rngDate.Font.Size = 13.5f; rngDate.Font.Italic = -1; rngDate.Font.Color = 0;
             var rngAfter = doc.Range(tbl.Range.End, tbl.Range.End);
-            rngAfter.Collapse(0); // wdCollapseEnd
+            rngAfter.Collapse(wdCollapseEnd);
             rngAfter.InsertParagraphAfter();
             // Returns an empty range just before the document's final paragraph mark. This is not
             // the point after the table unless the table was inserted at the end.

@@ -74,7 +74,7 @@ namespace WordPRIRENIA0AddIn
                                     paragraphStart + finding.StartOffset,
                                     paragraphStart + finding.StartOffset + finding.Length);
                                 // 7 is yellow in the highlight colour index.
-                                textRange.HighlightColorIndex = 7;
+                                textRange.HighlightColorIndex = wdYellow;
                                 highlighted += 1;
                             }
                             else if (
@@ -82,7 +82,7 @@ namespace WordPRIRENIA0AddIn
                                 || finding.RuleCode == "FONT_SIZE"
                                 || finding.RuleCode == "LEGACY_FONT")
                             {
-                                paragraphRange.HighlightColorIndex = 7;
+                                paragraphRange.HighlightColorIndex = wdYellow;
                                 highlighted += 1;
                             }
                         }

@@ -70,12 +70,12 @@ namespace WordPRIRENIA0AddIn
                                 // For a paragraph starting at 100, offset 5 and length 3 select
                                 // positions 105 to 108.
                                 dynamic target = this.doc.Range(start + finding.StartOffset, start + finding.StartOffset + finding.Length);
-                                target.HighlightColorIndex = 7;
+                                target.HighlightColorIndex = wdYellow;
                                 this.highlighted++;
                             }
                             else if (finding.RuleCode == "FONT_NAME" || finding.RuleCode == "FONT_SIZE" || finding.RuleCode == "LEGACY_FONT")
                             {
-                                range.HighlightColorIndex = 7;
+                                range.HighlightColorIndex = wdYellow;
                                 this.highlighted++;
                             }
                         }

@@ -67,7 +67,7 @@ namespace WordPRIRENIA0AddIn
                 lastPara.SpaceAfter     = 0f;
                 lastPara.LineSpacingRule = 4; // wdLineSpaceExactly
                 lastPara.LineSpacing    = 2f;
-                lastPara.Alignment      = 1;  // wdAlignParagraphCenter
+                lastPara.Alignment      = wdAlignParagraphCenter;
                 lastPara.FirstLineIndent = 0f;
                 // Equal left and right indents shorten and centre the line; indentPt 20 on a 200pt
                 // cell leaves a 160pt rule.

@@ -11,8 +11,8 @@ namespace WordPRIRENIA0AddIn
 
             ExecuteWithUndo(wordAppObj, "Xóa tô màu kiểm tra lỗi", () =>
             {
-                // Set HighlightColorIndex to 0 (wdNoHighlight) on the entire document
-                doc.Content.HighlightColorIndex = 0;
+                // Clears the highlight on the entire document
+                doc.Content.HighlightColorIndex = wdNoHighlight;
             });
         }
 

@@ -14,10 +14,10 @@ namespace WordPRIRENIA0AddIn
             if (doc == null) return;
 
             // The whole document's highlighting is cleared as one undo step; setting the colour
-            // index to 0 removes highlights of every colour, not only those from error checks.
+            // index to wdNoHighlight removes highlights of every colour, not only those from error checks.
             ExecuteWithUndo(wordAppObj, "Xóa tô màu kiểm tra lỗi", () =>
             {
-                doc.Content.HighlightColorIndex = 0;
+                doc.Content.HighlightColorIndex = wdNoHighlight;
             });
         }
 

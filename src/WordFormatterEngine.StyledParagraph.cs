@@ -16,7 +16,7 @@ namespace WordPRIRENIA0AddIn
         {
             dynamic r = insertAtRange;
             // Collapsing first makes the text below get inserted instead of overwriting the range.
-            r.Collapse(0); // wdCollapseEnd
+            r.Collapse(wdCollapseEnd);
             // The trailing paragraph mark ends a paragraph of its own for the paragraph settings.
             r.Text = text + "\r";
             r.Font.Name = "Times New Roman";

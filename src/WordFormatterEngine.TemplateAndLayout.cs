@@ -122,7 +122,7 @@ namespace WordPRIRENIA0AddIn
                     if (found != null)
                     {
                         // 7 is the Word highlight index for yellow.
-                        found.HighlightColorIndex = 7; // wdYellow
+                        found.HighlightColorIndex = wdYellow;
                         highlighted++;
                     }
                 }
