@@ -11,8 +11,6 @@ namespace WordPRIRENIA0AddIn
         /// </summary>
         private static void BuildPersonalPetitionDocument(dynamic doc, StandardTemplateEntry entry, AddInConfig cfg, AgencyProfile profile, System.Globalization.CultureInfo vi)
         {
-            var range0 = doc.Range(0, 0);
-            range0.Collapse(1);
             AppendPara(doc, "CỘNG HÒA XÃ HỘI CHỦ NGHĨA VIỆT NAM", 13f, true, false, 1, 0f, 0f, 2f);
             AppendPara(doc, "Độc lập - Tự do - Hạnh phúc", 13.5f, true, false, 1, 0f, 0f, 10f);
             try

@@ -14,12 +14,12 @@ namespace WordPRIRENIA0AddIn
         {
             public dynamic doc;
             public int applied;
-            public global::System.Collections.Generic.List<WordPRIRENIA0AddIn.DiffPreviewItem> items;
+            public List<DiffPreviewItem> items;
 
             public void ApplySelectedItems()
             {
                 int paragraphCount = (int)this.doc.Paragraphs.Count;
-                foreach (WordPRIRENIA0AddIn.DiffPreviewItem item in this.items)
+                foreach (DiffPreviewItem item in this.items)
                 {
                     // Paragraph indices are 1-based, and out-of-range items are skipped.
                     if (item.Selected && item.ParagraphIndex > 0 && item.ParagraphIndex <= paragraphCount)
@@ -45,12 +45,12 @@ namespace WordPRIRENIA0AddIn
         {
             public dynamic doc;
             public int highlighted;
-            public global::System.Collections.Generic.List<WordPRIRENIA0AddIn.TextFinding> findings;
+            public List<TextFinding> findings;
 
             public void HighlightFindings()
             {
                 int paragraphCount = (int)this.doc.Paragraphs.Count;
-                foreach (WordPRIRENIA0AddIn.TextFinding finding in this.findings)
+                foreach (TextFinding finding in this.findings)
                 {
                     if (finding.ParagraphIndex > 0 && finding.ParagraphIndex <= paragraphCount)
                     {
@@ -92,7 +92,7 @@ namespace WordPRIRENIA0AddIn
         {
             public object doc;
             public int fixedParagraphs;
-            public WordPRIRENIA0AddIn.AddInConfig config;
+            public AddInConfig config;
         }
     }
 }
