@@ -1119,15 +1119,11 @@ namespace WordPRIRENIA0AddIn
         {
             if (_wordApp == null) return;
             bool hasSelection;
-            // Returns the selection when there is one, otherwise the whole body, and reports which
-            // case applied.
-            string text = WordFormatterEngine.GetSelectedOrBodyText(_wordApp, out hasSelection);
             AiReviewMode mode = (AiReviewMode)_cmbAiMode.SelectedIndex;
-            if (hasSelection && (!preferSelection || mode == AiReviewMode.ConsistencyCheck))
-            {
-                dynamic app = _wordApp;
-                text = (string)app.ActiveDocument.Content.Text;
-            }
+            // Returns the selection when there is one, otherwise the whole body, and reports which
+            // case applied. The whole-document button and a consistency check always take the body.
+            string text = WordFormatterEngine.GetSelectedOrBodyText(_wordApp, out hasSelection,
+                preferSelection && mode != AiReviewMode.ConsistencyCheck);
 
             // A consistency check always covers the whole text, so it is not asked about a missing
             // selection.

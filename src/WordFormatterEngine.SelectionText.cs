@@ -2,7 +2,7 @@ using System;
 
 namespace WordPRIRENIA0AddIn {
     public static partial class WordFormatterEngine {
-        public static string GetSelectedOrBodyText(dynamic wordAppObj, out bool isSelection) {
+        public static string GetSelectedOrBodyText(dynamic wordAppObj, out bool isSelection, bool useSelection = true) {
             dynamic doc = GetActiveDocument(wordAppObj);
             isSelection = false;
             // No document returns "" with isSelection false.
@@ -10,9 +10,9 @@ namespace WordPRIRENIA0AddIn {
             try {
                 // Trims CR, LF, bell and space characters so a bare caret or paragraph mark
                 // doesn't count; under 8 remaining characters, or an exception, falls back to the
-                // body.
+                // body. With useSelection false the body is always taken.
                 string selText = ((string)wordAppObj.Selection.Text ?? "").Trim(new char[] { '\r', '\n', '\a', ' ' });
-                if (selText.Length >= 8) {
+                if (useSelection && selText.Length >= 8) {
                     isSelection = true;
                     return selText;
                 }
