@@ -11,7 +11,7 @@ namespace WordPRIRENIA0AddIn
 {
     public static partial class WordFormatterEngine
     {
-        public static void ApplyAutoTableFormatting(dynamic doc, FormatConfig config)
+        public static void ApplyAutoTableFormatting(dynamic doc, AddInConfig config)
         {
             int formattedCount = 0;
             int tablesTotalCount = doc.Tables.Count;

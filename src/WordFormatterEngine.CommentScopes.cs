@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WordPRIRENIA0AddIn.Services;
-using WordPRIRENIA0AddIn.Data;
 
 namespace WordPRIRENIA0AddIn
 {
@@ -9,6 +7,12 @@ namespace WordPRIRENIA0AddIn
     {
         private sealed partial class SuggestionHighlightScope
         {
+            public dynamic doc;
+
+            public int highlighted;
+
+            public List<AiSuggestion> suggestions;
+
             public void HighlightSuggestions()
             {
                 foreach (AiSuggestion suggestion in suggestions)

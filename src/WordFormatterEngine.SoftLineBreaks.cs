@@ -186,8 +186,5 @@ namespace WordPRIRENIA0AddIn
 
             return changes;
         }
-
-        // Word constants
-        private const int wdWithInTable = 12;
     }
 }

@@ -34,7 +34,7 @@ namespace WordPRIRENIA0AddIn
                 {
                 }
 
-                if (VietnameseEncodingConverter.DetectEncodingFromFont(fontName) != VietnameseEncoding.Unicode)
+                if (VietnameseEncodingConverter.DetectEncodingFromFont(fontName) != LegacyEncodingType.None)
                 {
                     // Skipped legacy-font paragraphs still become the previous-paragraph context,
                     // so the next Unicode paragraph is checked against what really precedes it.
